@@ -6,7 +6,6 @@ using UnityEngine;
 
 using Random = UnityEngine.Random;
 
-using Events = ObjectEvent;
 
 public class AnimalData : ObjectDataChild {
     public int fedAmount = 0;
@@ -51,7 +50,7 @@ public class AnimalData : ObjectDataChild {
         o.RegisterGet(this, Events.IsAllRequirementsMet, IsAllRequirementsMet);
         o.RegisterGet(this, Events.GetStickers, GetStickers);
 
-        o.RegisterGet(this, Events.AffectsSystemChemistry, AffectsSystemChemistry);
+        o.RegisterGet<bool, bool, bool>(this, Events.AffectsSystemChemistry, AffectsSystemChemistry);
         o.RegisterDo<ObjectData>(this, Events.EatObject, EatObject);
         o.RegisterDo(this, Events.EatComplete, EatComplete);
         o.RegisterDo(this, Events.EatCancel, EatCancel);

@@ -392,12 +392,12 @@ public class AnimalSpec : AbstractObjectSpec
 				float desaturation = hybridiser.desaturation == null ? 0 : hybridiser.desaturation[0];
 				if (hue != 0 || pattern != null)
 				{
-					vo.SetDynamicProperties(hue: hue, normalMap: null, pattern: pattern, desaturation: desaturation);
+					vo.SetDynamicProperties(hue, null, pattern, desaturation);
 				}
 			}
 			else if (spec.fbx.hueShift != 0 || spec.fbx.patternTexture != null)
 			{
-				vo.SetDynamicProperties(hue: spec.fbx.hueShift, normalMap: null, pattern: spec.fbx.patternTexture, desaturation: 0);
+				vo.SetDynamicProperties(spec.fbx.hueShift, null, spec.fbx.patternTexture, 0);
 			}
 		}
 

@@ -4,7 +4,7 @@ using System;
 
 public partial class AnimalStats
 {
-	public class DislikesLights : CareRequirement
+	public partial class DislikesLights : CareRequirement
 	{
 		private static float Bonus = -0.5f;
 		
@@ -27,7 +27,7 @@ public partial class AnimalStats
 		}
 		public override StickerData	GetSticker(ObjectData o, ObjectSpec spec, PointValueSet basicPoints)
 		{
-			return GetStickerShowOnly(o, "dislikesLights", Show, ShowIf, "dislikesLightsSticker", right: 25);
+			return GetStickerShowOnly(o, "dislikesLights", Show, ShowIf, "dislikesLightsSticker", 25);
 		}
 		private string Show(ObjectData o) => ExtensionMethods.ColoriseText(o.hosting.hostObject.tank.GetLighting().ToString(), negColor);
 		public override bool IsFullyMet(ObjectData o) => GetBonus(o) == 0;
@@ -555,7 +555,7 @@ public partial class AnimalStats
 		}
 		public override StickerData	GetSticker(ObjectData o, ObjectSpec spec, PointValueSet basicPoints)
 		{
-			return GetStickerShowOnly(o, "heating", Show, ShowIf, "tropicalSticker", right: 5);
+			return GetStickerShowOnly(o, "heating", Show, ShowIf, "tropicalSticker", 5);
 		}
 		private string Show(ObjectData o)
 		{
@@ -620,17 +620,17 @@ public partial class AnimalStats
 			// sticker regardless of its flags.
 			if(!ModelThread.model.IsSuperchilledPresent())
 			{
-				return GetStickerShowOnly(o, "chilling", Show, ShowIf, "coldwaterSticker", right: 5);
+				return GetStickerShowOnly(o, "chilling", Show, ShowIf, "coldwaterSticker", 5);
 			}
 			if(canLiveInColdwater && canLiveInSuperchilled)
 			{
-				return GetStickerShowOnly(o, "coldwatersuperchilled", Show, ShowIf, "coldwatersuperchilledSticker", right: 5);
+				return GetStickerShowOnly(o, "coldwatersuperchilled", Show, ShowIf, "coldwatersuperchilledSticker", 5);
 			}
 			if(canLiveInSuperchilled)
 			{
-				return GetStickerShowOnly(o, "superchilled", Show, ShowIf, "superchilledSticker", right: 5);
+				return GetStickerShowOnly(o, "superchilled", Show, ShowIf, "superchilledSticker", 5);
 			}
-			return GetStickerShowOnly(o, "chilling", Show, ShowIf, "coldwaterSticker", right: 5);
+			return GetStickerShowOnly(o, "chilling", Show, ShowIf, "coldwaterSticker", 5);
 		}
 		private string Show(ObjectData o)
 		{

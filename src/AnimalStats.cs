@@ -573,7 +573,7 @@ public partial class AnimalStats
     /// <summary>
     /// Objects that give no AnimalStats never satisfy the predicate.
     /// </summary>
-    static bool CheckSatisfies(ObjectData o, Func<AnimalStats, bool> satisfies)
+    internal static bool CheckSatisfies(ObjectData o, Func<AnimalStats, bool> satisfies)
     {
         AnimalStats stats = o.Get<AnimalStats>(Events.GetAnimalStats);
         if (stats != null)
@@ -586,7 +586,7 @@ public partial class AnimalStats
         return false;
     }
     
-    static T CheckSatisfiesReturn<T>(ObjectData o, Func<AnimalStats, T> satisfies)
+    internal static T CheckSatisfiesReturn<T>(ObjectData o, Func<AnimalStats, T> satisfies)
     {
         AnimalStats stats = o.Get<AnimalStats>(Events.GetAnimalStats);
         if (stats != null)

@@ -19,7 +19,7 @@ public class AquascapingSpec : AbstractObjectSpec
 	public override void Load(ObjectSpec spec)
 	{
 		this.spec = spec;
-		spec.RegisterGet(this, EventsSpec.GetStickers, GetStickers);
+		spec.RegisterGet<Model, List<StickerData>>(this, EventsSpec.GetStickers, GetStickers);
 		spec.RegisterGet(this, EventsSpec.GetAnimalStats, GetAnimalStats);
 		spec.RegisterGet(this, EventsSpec.GetAnimalStatsFullyGrown, GetAnimalStats);
 		spec.RegisterGet(this, EventsSpec.PrestigeEnjoyChance, PrestigeEnjoyChance);

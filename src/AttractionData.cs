@@ -17,7 +17,7 @@ public class AttractionData : ObjectDataChild
 		o.RegisterDo(this, Events.PostLoad, PostLoad);
 		o.RegisterDo(this, Events.AddedToGameWorld, AddedToGameWorld);
 		o.RegisterDo(this, Events.RemovedFromGameWorld, RemovedFromGameWorld);
-		o.RegisterDo(this, Events.ObjectEntered, ObjectEntered);
+		o.RegisterDo<ObjectData>(this, Events.ObjectEntered, ObjectEntered);
 		o.RegisterDo(this, Events.FloorGridUpdated, FloorGridUpdated);
 		o.RegisterGet(this, Events.GetAttractionRange, GetAttractionRange);
 		o.RegisterGet(this, Events.GetAttractionChar, GetAttractionChar);

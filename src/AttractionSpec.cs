@@ -16,7 +16,7 @@ public class AttractionSpec : AbstractObjectSpec {
 	private ObjectSpec spec;
 	
 	public override void Load(ObjectSpec spec) {
-		spec.RegisterGet(this, Events.GetHighlightCoords, GetHighlightCoords);
+		spec.RegisterGet<Coord, int, Model, IEnumerable<CoordHeight>>(this, Events.GetHighlightCoords, GetHighlightCoords);
 		this.spec = spec;
 	}
 	public override void CreateData(ObjectData o) { if(o.attraction == null) o.attraction = new AttractionData(); }

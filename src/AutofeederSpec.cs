@@ -14,7 +14,7 @@ public class AutofeederSpec : AbstractObjectSpec {
 	public int maxSkillNumber;
 
 	public override void Load (ObjectSpec spec) {
-		spec.RegisterGet(this, EventsSpec.GetStickers, GetStickers);
+		spec.RegisterGet<Model, List<StickerData>>(this, EventsSpec.GetStickers, GetStickers);
 	}
 
 	public override void CreateData (ObjectData o) {

@@ -97,7 +97,7 @@ public partial class AvailableStaffManager
         for (int i = 0; i < n; i++)
         {
             ObjectData staff = model.CreateObjectDataOnly("aquarist");
-            staff.staff.ManualCreate();
+            staff.staff.ManualCreate(null);
             availableStaffUIDs.Add(staff.uid);
             availableStaff.Add(staff);
         }

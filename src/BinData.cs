@@ -2,7 +2,7 @@ public class BinData : ObjectDataChild {
     private BinSpec spec;
 
     public override void RegisterCallbacks () {
-        o.RegisterGet(this, Events.IsAttractedByMe, IsAttractedByMe);
+        o.RegisterGet<ObjectData, bool>(this, Events.IsAttractedByMe, IsAttractedByMe);
         o.RegisterDo<ObjectData>(this, Events.AttractionViewedBy, AttractionViewedBy);
         this.spec = o.GetSpec().bin;
     }

@@ -4,7 +4,7 @@ public class BinSpec : AbstractObjectSpec {
 	public int binTime;
 
 	public override void Load(ObjectSpec spec) {
-		spec.RegisterGet(this, EventsSpec.GetStickers, GetStickers);
+		spec.RegisterGet<Model, List<StickerData>>(this, EventsSpec.GetStickers, GetStickers);
 
 		// Only an attraction char left at default(char) is replaced with 'c'.
 		if (spec.attraction != null && spec.attraction.attractionChar == default(char)) {

@@ -11,7 +11,7 @@ public class BreakdownSpec : AbstractObjectSpec {
 	public ObjectSpec fixItemSpec;
 
 	public override void Load(ObjectSpec spec) {
-		spec.RegisterGet(this, EventsSpec.GetStickers, GetStickers);
+		spec.RegisterGet<Model, List<StickerData>>(this, EventsSpec.GetStickers, GetStickers);
 		int skillNumber = GetSkillNumber();
 		// Skill 0 adds no fixing-skill tag.
 		if (skillNumber > 0) {

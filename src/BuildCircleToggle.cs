@@ -1,4 +1,3 @@
-using Galaxy.Api;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,7 @@ using System;
 using UnityStandardAssets.ImageEffects;
 using TMPro;
 
-public class CameraControl : BaseGameObject
+public partial class CameraControl : BaseGameObject
 {
     public Camera cameraInstance;
     Camera _worldUICamera;

@@ -173,7 +173,7 @@ public class CampaignLevelSelect : BackgroundImage
                 .FlatTextButton(SS.Get("recommendBaseCampaign.goback").ToUpperInvariant(), () => { SingletonPrefab<Backbone>.instance.mainMenu.campaign.isOn = true; })
                 .FlatTextButton(SS.Get("recommendBaseCampaign.continue", SS.Get(campaignName + "-campaign")).ToUpperInvariant(), () => {
                     SingletonPrefab<Backbone>.instance.StartCoroutine(LoadCo(ModInfo.GetDLCMod(campaignName).maps));
-                }, setAsDefault: true)
+                }, isEnterCallback: true)
                 .WidthAndHeight(600, 370)
                 .Finish();
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Zoo;
 
 #pragma warning disable
 

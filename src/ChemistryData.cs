@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using pumpkin.events;
-using pumpkin.extensions;
-using pumpkin.model;
-using pumpkin.text;
 using UnityEngine;
 
 /// <summary>

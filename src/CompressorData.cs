@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using pumpkin.events;
-using pumpkin.model;
-using pumpkin.physics;
-using pumpkin.text;
 using UnityEngine;
 
 /// <summary>
@@ -164,13 +160,13 @@ public class CompressorData : ObjectDataChild {
 	}
 
 	private void ObjectAttachedToMeOrChild(ObjectData child) {
-		if (child.Get(Events.AffectsSystemChemistry, false, true)) {
+		if (child.Get<bool, bool, bool>(Events.AffectsSystemChemistry, false, true)) {
 			o.model.systemManagerAir.UpdateSystemNodeAir(o);
 		}
 	}
 
 	private void ObjectDetachedFromMeOrChild(ObjectData child) {
-		if (child.Get(Events.AffectsSystemChemistry, false, true)) {
+		if (child.Get<bool, bool, bool>(Events.AffectsSystemChemistry, false, true)) {
 			o.model.systemManagerAir.UpdateSystemNodeAir(o);
 		}
 	}

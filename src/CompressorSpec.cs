@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using pumpkin.events;
-using pumpkin.model;
 
 /// <summary>
 /// Spec-level compressor values: connection range and the maximum number of tanks.

@@ -93,7 +93,7 @@ public class ConfirmationDialog : BackgroundImage {
         return this;
     }
 
-    public ConfirmationDialog FlatTextButton(string text, Action callback, bool isEnterCallback = false) {
+    public ConfirmationDialog FlatTextButton(string text, Action callback = null, bool isEnterCallback = false) {
         if (isEnterCallback) {
             // If several buttons are flagged, the last one set is the one Enter triggers.
             enterCallback = callback;

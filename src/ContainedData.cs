@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Collections;
 using Newtonsoft.Json;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 
 /// <summary>
 /// A contained object placed inside a host's container. It holds one offset and rotation per shoal

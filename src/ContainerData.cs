@@ -119,7 +119,7 @@ public class ContainerData : ObjectDataChild
                     {
                         // Filed by where the take-off vector leads from the perch, not by the
                         // perch position itself.
-                        if (b.Contains(perchPoint.position + perchPoint.takeOffVector))
+                        if (b.Contains((Vector3)perchPoint.position + perchPoint.takeOffVector))
                         {
                             perchPointByContainer[boundsNumber].Add(perchPoint);
                         }

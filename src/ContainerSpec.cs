@@ -272,7 +272,7 @@ public class ClimbPoint
         }
         else
         {
-            return climb * (1 - ignoreXPercentOfClimb);
+            return (Vector3)climb * (1 - ignoreXPercentOfClimb);
         }
     }
 
@@ -285,7 +285,7 @@ public class ClimbPoint
         }
         else
         {
-            return climbFromPosition + ignoreXPercentOfClimb * climb;
+            return climbFromPosition + ignoreXPercentOfClimb * (Vector3)climb;
         }
     }
 
@@ -308,7 +308,7 @@ public class ClimbPoint
         {
             return position;
         }
-        Vector3 add = ignoreXPercentOfClimb * climb;
+        Vector3 add = ignoreXPercentOfClimb * (Vector3)climb;
         return new Vector3(position.x + add.x, Mathf.Max(position.y, climbStartHeight + add.y), position.z + add.z);
     }
 
@@ -384,12 +384,12 @@ public class PerchPoint
     /// </summary>
     internal Vector3 GetAdjustedTakeOffVector(float speed)
     {
-        return takeOffVector * speed * 24;
+        return (Vector3)takeOffVector * speed * 24;
     }
 
     internal float GetLandingVectorMagnitude(float speed)
     {
-        return takeOffVector.magnitude * speed * 24;
+        return ((Vector3)takeOffVector).magnitude * speed * 24;
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Galaxy.Api;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -10,7 +9,10 @@ public class Control : MonoBehaviour
 		UP, DOWN, LEFT, RIGHT, ZOOM_IN, ZOOM_OUT, PRINT_SCREEN, PRINT_SCREEN_NO_UI, ROTATE_CLOCKWISE, ROTATE_ANTICLOCKWISE, SAVE_GAME_1, SAVE_GAME_2, SAVE_GAME_3, SAVE_GAME_4,
 		SAVE_GAME_5, SAVE_GAME_6, SAVE_GAME_7, SAVE_GAME_8, SAVE_GAME_9, SAVE_GAME_0, LOAD_GAME_1, LOAD_GAME_2, LOAD_GAME_3, LOAD_GAME_4, LOAD_GAME_5, LOAD_GAME_6, LOAD_GAME_7, LOAD_GAME_8, 
 		LOAD_GAME_9, LOAD_GAME_0, PAUSE, SPEED_UP, SPEED_DOWN, ROTATE_CAMERA_CLOCKWISE, ROTATE_CAMERA_ANTICLOCKWISE, CENTER_CAMERA, MONEY, ECOLOGY, SCIENCE, TEST_SOMETHING, LEVELUPSTAFF, GROWUPANIMAL, BREEDANIMAL, TEST_SOMETHING_2, ORBIT_MODIFIER, ZOOM_MODIFIER, DELETE, MOVE, EXPAND, FILL_IN, WALLS, PLATFORMS, STAIRS, RETURN_TO_MENU, ZOOM_OUT_SLIDE, TOGGLE_UI, TOGGLE_SPEED, BUILD_MENU_SEARCH,
-		CLOSE_ALL_WINDOWS, COPY_EXISTING_OBJECT, COPY_EXISTING_PAINT, FIRST_PERSON_UP, FIRST_PERSON_LOWER
+		CLOSE_ALL_WINDOWS, COPY_EXISTING_OBJECT, COPY_EXISTING_PAINT, FIRST_PERSON_UP, FIRST_PERSON_LOWER,
+		Up, Down, Left, Right, PanNorth, PanSouth, NextSelection, PrevSelection, ZoomIn, ZoomOut, SaveCamera1, SaveCamera2, SaveCamera3, SaveCamera4, SaveCamera5, SaveCamera6, SaveCamera7, SaveCamera8, SaveCamera9, SaveCamera0,
+		LoadCamera1, LoadCamera2, LoadCamera3, LoadCamera4, LoadCamera5, LoadCamera6, LoadCamera7, LoadCamera8, LoadCamera9, LoadCamera0, Pause, Screenshot, IncreaseSimSpeed, DecreaseSimSpeed, PrevInventory, NextInventory, ToggleInfoPanel, ToggleInterface,
+		OpenMenu1, OpenMenu2, OpenMenu3, OpenMenu4, OpenMenu5, OpenMenu6, OpenMenu7, OpenMenu8, ControlModifier, GetComponentAt, ReloadSelectedCreatureRenderer, DebugAction1, DebugAction2, DebugAction3, Move, Rotate, RenderSelected, Target, Pick, StartEndLoop, TogglePlant
 	};
 
 	public const string COMMAND = "command", SHIFT = "shift", CONTROL = "control";
@@ -67,7 +69,7 @@ public class Control : MonoBehaviour
 			if(IsKeyUp(Key.MONEY))
 			{
 				ModelThread.Do(() => {
-					ModelThread.model.playerData.resources.ChangeMoneyAtMouse(500);
+					ModelThread.model.playerData.resources.ChangeMoneyAtMouse(500, ResourceData.MoneyType.None);
 				});
 			}
 			if(IsKeyUp(Key.ECOLOGY))
@@ -593,14 +595,14 @@ public class Control : MonoBehaviour
 		return false;
 	}
 
-	public Vector3 CalculateWorldPosition(Vector2 pixelPos, float y = 0f){
+	public Vector3 CalculateWorldPosition(Vector2 pixelPos, float worldYLevel = 0f){
 		// Converts pixels to the 0..1 viewport range. For example, x 960 on a 1920-wide canvas
 		// gives 0.5.
 		pixelPos.x /= UIKit.uiCanvas.pixelRect.width;
 		pixelPos.y /= UIKit.uiCanvas.pixelRect.height;
 		Ray ray = SingletonPrefab<Backbone>.instance.worldCamera.cameraInstance.ViewportPointToRay(pixelPos);
-		// Horizontal plane at height y; the result is where the ray meets it.
-		Plane plane = new Plane(Vector3.up, new Vector3(0, y, 0));
+		// Horizontal plane at height worldYLevel; the result is where the ray meets it.
+		Plane plane = new Plane(Vector3.up, new Vector3(0, worldYLevel, 0));
 		float dist;
 		plane.Raycast(ray, out dist);
 		return ray.GetPoint(dist);

@@ -265,9 +265,9 @@ public class CostData
                     chemValue += perLight * spec.chemistry.light;
                     chemTypes++;
                 }
-                if (spec.chemistry.GetAcid() > 0)
+                if (spec.chemistry.GetAcid(null) > 0)
                 {
-                    chemValue += perAcid * spec.chemistry.GetAcid();
+                    chemValue += perAcid * spec.chemistry.GetAcid(null);
                     chemTypes++;
                 }
                 if (spec.chemistry.airConditioning > 0)
@@ -327,8 +327,8 @@ public class CostData
                 value += toiletCost * (1 + spec.walkInside.prestige);
             }
 
-            AnimalStats fullStats = spec.Get(EventsSpec.GetAnimalStatsFullyGrown);
-            AnimalStats stats = spec.Get(EventsSpec.GetAnimalStats);
+            AnimalStats fullStats = spec.Get<AnimalStats>(EventsSpec.GetAnimalStatsFullyGrown);
+            AnimalStats stats = spec.Get<AnimalStats>(EventsSpec.GetAnimalStats);
 
             if (spec.aquascaping != null)
             {
@@ -472,7 +472,7 @@ public class CostData
 
     internal int GetSellValue(ObjectData currentObject)
     {
-        AnimalStats stats = currentObject.Get(Events.GetAnimalStats);
+        AnimalStats stats = currentObject.Get<AnimalStats>(Events.GetAnimalStats);
         // A gift flagged to override its cost sells for 0. Everything else sells at its current
         // cost times the sell factor, which defaults to 1.
         if(stats != null && stats.cannotBeSoldPickedUp != null && stats.cannotBeSoldPickedUp.overrideCostToZeroIfGift && currentObject.isGift)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using DankPopUp;
 using UnityEngine.EventSystems;
 #pragma warning disable
 public class DateAndTimeControls : FlatImageTextButton {

@@ -213,7 +213,7 @@ public class DropawayData: ObjectDataChild {
                         TransformationManager tm = SingletonPrefab<Backbone>.instance.gameScene.transformationManager;
                         List<VisualObject> vos = new List<VisualObject>();
                         vos.Add(vo);
-                        tm.ShrinkFromTo(vos,0.1f,1f,spec.scaleTo);
+                        tm.ShrinkFromTo(vos,0.1f,1f,spec.scaleTo, null);
                     }
                 } else {
                     // With no visual object to change, the flag is rolled back so a later call
@@ -236,7 +236,7 @@ public class DropawayData: ObjectDataChild {
                         TransformationManager tm = SingletonPrefab<Backbone>.instance.gameScene.transformationManager;
                         List<VisualObject> vos = new List<VisualObject>();
                         vos.Add(vo);
-                        tm.ShrinkFromTo(vos,0.1f, spec.scaleTo, 1f);
+                        tm.ShrinkFromTo(vos,0.1f, spec.scaleTo, 1f, null);
                     }
                 } else {
                     // With no visual object to change, the flag is rolled back so a later call

@@ -191,7 +191,7 @@ public class EntranceData : ObjectDataChild {
         foreach(Coord coord in o.GetSpec().map.CycleCoords(o.immobile.angle, new char[]{'x', '.'}, o.immobile.coord)){
             ObjectData od = o.model.GetImmobileObjectAtCoord(coord, -1);
             if (od == null || od.specId != "skirt"){
-                o.model.CreateObjectInternal("skirt", coord, 0);
+                o.model.CreateObjectInternal("skirt", coord, 0, true);
             }
         }
     }

@@ -528,8 +528,8 @@ public class HandWindow : GridLayoutWrapper
     public override void CreateUI()
     {
         base.CreateUI();
-        ScaleBy(UIKit.ScaleType.ScreenHeight)
-        .ColumnsAndWidth(4, 300).Anchor(UIAnchor.BottomLeft).Pivot(UIAnchor.TopLeft).Width(300)
+        ScaleBy(UIKit.ScaleType.ScreenHeight);
+        ColumnsAndWidth(4, 300).Anchor(UIAnchor.BottomLeft).Pivot(UIAnchor.TopLeft).Width(300)
         .Add(out modelPool)
         .SetCreateMethod(CreateModel)
         .Finish();

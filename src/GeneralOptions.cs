@@ -261,7 +261,7 @@ public class GeneralOptions : OnceLayout
         // the defaults for the new language and refreshes the UI, in that order.
         if (currentLanguage != obj.id)
         {
-            SS.SetLanguage(obj.id, store: true);
+            SS.SetLanguage(obj.id, updateSearchTags: true);
             GlobalSave.instance.SetGenericSetting<string>("language", obj.id);
             GlobalSave.instance.SetupFrenchDefaults();
             Backbone.instance.UpdateLanguage();

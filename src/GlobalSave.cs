@@ -699,7 +699,7 @@ public class GlobalSave
     /// throws. A stored value equal to default(T), such as 0, false or null, returns defaultValue
     /// instead.
     /// </summary>
-    public T GetGenericSetting<T>(string id, T defaultValue)
+    public T GetGenericSetting<T>(string id, T defaultValue = default(T))
     {
         T val = (T)this.GetType().GetField(id).GetValue(this);//It's not efficient to use reflection, but settings change so rarely that it won't matter at allll.
 

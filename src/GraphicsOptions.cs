@@ -1,5 +1,4 @@
 using TMPro;
-using StateMachineToolkit;
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.Rendering;

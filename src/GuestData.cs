@@ -780,6 +780,7 @@ public class GuestData : ObjectDataChild {
     /// </summary>
     public enum Moodlet
     {
+        NONE = 0, // not set
         None = 1,
         fun,
         energy = 4,

@@ -150,7 +150,7 @@ public class HandData  {
                 if (c.coord != null) {
                     o.Do(Events.PlaceAtCoordWithAngle, c.coord, c.angle);
                 }
-                o.AddToGameWorld(putAtPosition: true);
+                o.AddToGameWorld();
             }
 
             // o is declared inside the loop, so each queued sound keeps its own object.

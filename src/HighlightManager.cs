@@ -13,7 +13,7 @@ public class HighlightManager
 
     public Dictionary<ObjectData, Action<ObjectData, bool, bool>> doOnHighlight = new Dictionary<ObjectData, Action<ObjectData, bool, bool>>();
     
-    public void AddHighlight(VisualObject vo, bool primary, int n = 0)
+    public void AddHighlight(VisualObject vo, bool primary = true, int n = 0)
     {
         if (vo == null)
         {
@@ -70,7 +70,7 @@ public class HighlightManager
     /// The ObjectData overloads do nothing when there is no visual object, and unlike the
     /// VisualObject overloads they never touch windows.
     /// </summary>
-    public void AddHighlight(ObjectData o, bool primary, int n = 0)
+    public void AddHighlight(ObjectData o, bool primary = true, int n = 0)
     {
         VisualObject vo = o.GetVisualObject();
         if(vo != null)
@@ -82,7 +82,7 @@ public class HighlightManager
         }
     }
 
-    public void RemoveHighlight(ObjectData o, bool primary)
+    public void RemoveHighlight(ObjectData o, bool primary = true)
     {
         VisualObject vo = o.GetVisualObject();
         if(vo != null)

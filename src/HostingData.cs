@@ -41,7 +41,7 @@ public class HostingData : ObjectDataChild {
 
 		// Connection events exist only when the spec has hostedAdjacent set.
 		if (IsExternallyHosted()) {
-			o.RegisterGet(this,	 Events.CanConnectTo,	 CanConnectTo);
+			o.RegisterGet<ObjectData, bool>(this,	 Events.CanConnectTo,	 CanConnectTo);
 			o.RegisterGet(this,	 Events.GetPumpRange,	 GetPumpRange);
 			o.RegisterDo<ObjectData>(this, Events.ConnectTo,ConnectTo);
 		}
@@ -50,16 +50,16 @@ public class HostingData : ObjectDataChild {
 		o.RegisterDo(this, Events.SystemUpdated, SystemUpdated);
 
 		if (spec.passAnimationToChildren) {
-			o.RegisterDo(this, Events.AnimationHasBeenSet, AnimationHasBeenSet);
+			o.RegisterDo<AnimationData>(this, Events.AnimationHasBeenSet, AnimationHasBeenSet);
 		}
 		if (spec.childrenCanAffectAnimation) {
-			o.RegisterGet(this, Events.ConvertAnimation, ConvertAnimation);
+			o.RegisterGet<string, string>(this, Events.ConvertAnimation, ConvertAnimation);
 		}
 		if (spec.childrenCanAffectPatternTextures) {
-			o.RegisterGet(this,  Events.GetPatternForMesh, GetPatternForMesh);
+			o.RegisterGet<string, string>(this,  Events.GetPatternForMesh, GetPatternForMesh);
 		}
 		if (spec.childrenCanHideMeshes) {
-			o.RegisterGet(this,  Events.IsMeshHidden, IsMeshHidden);
+			o.RegisterGet<string, bool>(this,  Events.IsMeshHidden, IsMeshHidden);
 		}
 		if (spec.hostedOnTop) {
 			o.RegisterGet(this,  Events.GetAccessHeight, GetAccessHeight);
@@ -140,7 +140,7 @@ public class HostingData : ObjectDataChild {
 			ModelThread.DoLate(()=>{
 				// Only objects that don't affect system chemistry trigger a direct HostUpdated on
 				// the host.
-				if (!o.Get(Events.AffectsSystemChemistry, true, true)) {
+				if (!o.Get<bool, bool, bool>(Events.AffectsSystemChemistry, true, true)) {
 					hostObject.hosting.HostUpdated();
 				}
 				hostObject.Do(Events.ObjectAttachedToMeDirectly, o);
@@ -215,7 +215,7 @@ public class HostingData : ObjectDataChild {
 			o.Do(Events.AfterBeingDetached, previous);
 			previous.Do(Events.ObjectDetachedFromMeDirectly, o);
 			HostingSpec.GetTopHostOf(previous).Do(Events.ObjectDetachedFromMeOrChild, o);
-			if (!o.Get(Events.AffectsSystemChemistry, true, true)) {
+			if (!o.Get<bool, bool, bool>(Events.AffectsSystemChemistry, true, true)) {
 				previous.hosting.HostUpdated();
 			}
 		}
@@ -298,7 +298,7 @@ public class HostingData : ObjectDataChild {
 	/// </summary>
 	public bool IsOccupied(Coord offset, bool checkWithinFootprint=false) {
 		
-		if (hostedObjectByOffset != null && hostedObjectByOffset.ContainsKey(offset.Rotate(-o.Get(Events.GetAngle)))) {
+		if (hostedObjectByOffset != null && hostedObjectByOffset.ContainsKey(offset.Rotate(-o.Get<int>(Events.GetAngle)))) {
 			return true;
 		}
 		// Any occupancy layer whose cell at offset holds something other than this object counts
@@ -306,7 +306,7 @@ public class HostingData : ObjectDataChild {
 		if (checkWithinFootprint) {
 			var layers = o.GetSpec().GetWithDefault(EventsSpec.GetOccupancyLayers, Model.MainLayer);
 			foreach (int layer in layers) {
-				if (o.model.GetImmobileObjectAtCoord(o.Get(Events.GetPositionCoord)+offset, layer) != o) {
+				if (o.model.GetImmobileObjectAtCoord(o.Get<Coord>(Events.GetPositionCoord)+offset, layer) != o) {
 					return true;
 				}
 			}
@@ -327,7 +327,7 @@ public class HostingData : ObjectDataChild {
 		if (checkWithinFootprint) {
 			var layers = o.GetSpec().GetWithDefault(EventsSpec.GetOccupancyLayers, Model.MainLayer);
 			foreach (int layer in layers) {
-				if (o.model.GetImmobileObjectAtCoord(o.Get(Events.GetPositionCoord)+offset.Rotate(o.Get(Events.GetAngle)), layer) != o) {
+				if (o.model.GetImmobileObjectAtCoord(o.Get<Coord>(Events.GetPositionCoord)+offset.Rotate(o.Get<int>(Events.GetAngle)), layer) != o) {
 					return true;
 				}
 			}
@@ -424,7 +424,7 @@ public class HostingData : ObjectDataChild {
 		if (!spec.hostedOnTop || o.hosting.hostObject == null) {
 			return 0;
 		}
-		return hostObject.Get(Events.GetAccessHeight);
+		return hostObject.Get<int>(Events.GetAccessHeight);
 	}
 
 	internal ObjectData GetChild(Func<ObjectData, bool> satisfies) {
@@ -453,7 +453,7 @@ public class HostingData : ObjectDataChild {
 		string result = null;
 		foreach (ObjectData hostedObject in GetObjectsHostedOnMe()) {
 			if (hostedObject.inGameWorld) {
-				result = hostedObject.Get(Events.ConvertAnimation, animationId);
+				result = hostedObject.Get<string, string>(Events.ConvertAnimation, animationId);
 				if (result != null && result != animationId) {
 					return result;
 				}
@@ -469,7 +469,7 @@ public class HostingData : ObjectDataChild {
 		string result = null;
 		lock(RenderThreadHostedObjectsIterateLock) {
 			foreach (ObjectData hostedObject in GetObjectsHostedOnMe()) {
-				result = hostedObject.Get(Events.GetPatternForMesh, mesh);
+				result = hostedObject.Get<string, string>(Events.GetPatternForMesh, mesh);
 				if (result != null) {
 					return result;
 				}
@@ -481,7 +481,7 @@ public class HostingData : ObjectDataChild {
 	bool IsMeshHidden(string mesh) {
 		lock(RenderThreadHostedObjectsIterateLock) {
 			foreach (ObjectData hostedObject in GetObjectsHostedOnMe()) {
-				if (hostedObject.Get(Events.IsMeshHidden, mesh)) {
+				if (hostedObject.Get<string, bool>(Events.IsMeshHidden, mesh)) {
 					return true;
 				}
 			}

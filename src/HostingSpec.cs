@@ -51,7 +51,7 @@ public class HostingSpec : AbstractObjectSpec {
 
 		if (IsExternallyHosted()) {
 			spec.RegisterGet(this, EventsSpec.GetPumpRange, GetPumpRange);
-			spec.RegisterGet(this, EventsSpec.CanConnectTo, CanConnectTo);
+			spec.RegisterGet<ObjectData, bool>(this, EventsSpec.CanConnectTo, CanConnectTo);
 		}
 
 		if (hostedOnAdvanced != null) {
@@ -91,21 +91,21 @@ public class HostingSpec : AbstractObjectSpec {
 	public bool CanBeHostedOn(ObjectData parent, ObjectData child, Coord globalCoord, ref string whyInvalid)
 	{
 		if (parent.GetSpec().hosting == null || parent.GetSpec().hosting.hostTags == null || 
-			(globalCoord != null && parent.hosting.IsOccupied(globalCoord - parent.Get(Events.GetPositionCoord), false))) {
+			(globalCoord != null && parent.hosting.IsOccupied(globalCoord - parent.Get<Coord>(Events.GetPositionCoord), false))) {
 			return false;
 		}
 		if (parent.hosting.OtherHostingChecks != null) {
 			foreach (Func<ObjectSpec, ObjectData, Coord, string> check in parent.hosting.OtherHostingChecks.GetInvocationList()) {
 				// Custom checks get the coord relative to the parent's position, or null. The
 				// first non-null message rejects placement.
-				string invalidMsg = check(spec, child, (globalCoord != null ? (globalCoord - parent.Get(Events.GetPositionCoord)) : null));
+				string invalidMsg = check(spec, child, (globalCoord != null ? (globalCoord - parent.Get<Coord>(Events.GetPositionCoord)) : null));
 				if (invalidMsg != null) {
 					whyInvalid = invalidMsg;
 					return false;
 				}
 			}
 		}
-		if (globalCoord != null && parent.GetSpec().map.IsCoord((globalCoord - parent.Get(Events.GetPositionCoord)).Rotate(-parent.Get(Events.GetAngle)), hostingBlockingChar)) {
+		if (globalCoord != null && parent.GetSpec().map.IsCoord((globalCoord - parent.Get<Coord>(Events.GetPositionCoord)).Rotate(-parent.Get<int>(Events.GetAngle)), hostingBlockingChar)) {
 			return false;
 		}
 
@@ -126,7 +126,7 @@ public class HostingSpec : AbstractObjectSpec {
 		// the coord; a null coord skips the char test.
 		foreach (string tag in intersect) {
 			char requiredChar;
-			return !requiredChars.TryGetValue(tag, out requiredChar) || (globalCoord == null || parent.map.IsCoordAnyOfTheseCodes(globalCoord - parent.Get(Events.GetPositionCoord), requiredChar));
+			return !requiredChars.TryGetValue(tag, out requiredChar) || (globalCoord == null || parent.map.IsCoordAnyOfTheseCodes(globalCoord - parent.Get<Coord>(Events.GetPositionCoord), requiredChar));
 		}
 		
 		// Reason key is built from the sorted tags, e.g. hostedOn {"tank","floor"} gives
@@ -192,7 +192,7 @@ public class HostingSpec : AbstractObjectSpec {
 				}
 			}
 		}
-		if (globalCoord != null && parent.GetSpec().map.IsCoord((globalCoord - parent.Get(Events.GetPositionCoord)).Rotate(-parent.Get(Events.GetAngle)), hostingBlockingChar)) {
+		if (globalCoord != null && parent.GetSpec().map.IsCoord((globalCoord - parent.Get<Coord>(Events.GetPositionCoord)).Rotate(-parent.Get<int>(Events.GetAngle)), hostingBlockingChar)) {
 			return false;
 		}
 		

@@ -1,5 +1,4 @@
 using TMPro;
-using StateMachineToolkit;
 using UnityEngine;
 using System.Collections.Generic;
 
@@ -181,7 +180,7 @@ public class InterfaceOptions : Layout
     {
         // With no game UI there is no build menu to refresh, so the call is skipped.
         if(Backbone.instance.gameUI != null)
-            Backbone.instance.gameUI.buildWindow.placeButtonGrid.CreateTopTogglesIfReq();
+            Backbone.instance.gameUI.buildWindow.placeButtonGrid.CreateTopTogglesIfReq(false);
     }
 
     public override void Style()

@@ -232,7 +232,7 @@ public class LandMovementData : ObjectDataChild {
         // Starts at the top and runs progress back to 0, reaching the pitch of the reversed climb
         // at the base.
         progress = 1f;
-        targetClimbAngle = Quaternion.LookRotation(nextClimbPoint.climb * -1).eulerAngles.x;
+        targetClimbAngle = Quaternion.LookRotation((Vector3)nextClimbPoint.climb * -1).eulerAngles.x;
         startClimbAngle = 0f;
     }
 

@@ -127,7 +127,7 @@ public class Layout : UIObject
         return this;
     }
 
-    public Layout Padding(float left, float right, float top, float bottom)
+    public Layout Padding(float left, float right, float top = 0, float bottom = 0)
     {
         // Scaled values are truncated, e.g. 10.8 becomes 10.
         lg.padding = new RectOffset((int)UIKit.ScaleXDimension(left), (int)UIKit.ScaleXDimension(right), (int)UIKit.ScaleYDimension(top), (int)UIKit.ScaleYDimension(bottom));

@@ -171,7 +171,7 @@ public class LevelItem : BackgroundImage, IPointerEnterHandler, IPointerExitHand
                 .Title(SS.Get("newGame"))
                 .Text(SS.Get("newGameConfirmation"))
                 .FlatTextButton(SS.Get("cancel"))
-                .FlatTextButton(SS.Get("newGameConfirmationButton"), StartLevel, setAsDefault: true)
+                .FlatTextButton(SS.Get("newGameConfirmationButton"), StartLevel, isEnterCallback: true)
                 .Finish();
 
             CloseStyle();

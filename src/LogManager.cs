@@ -1,4 +1,3 @@
-using Game;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -281,7 +280,7 @@ public class LogManager {
             if (messages[i].uid == messageUID) {
                 // Level-up messages are always deletable, while others need force or IsTidyable.
                 // The search stops at the first uid match whether or not it is removed.
-                if (force || messages[i].IsTidyable(includingDevelopmentStaffMessage: true) || messages[i].id == "levelUpStaff") {
+                if (force || messages[i].IsTidyable(true) || messages[i].id == "levelUpStaff") {
                     // Freeing the staff uid lets a later level-up post a new message.
                     levelUpMessages.Remove(messages[i].levelUp);
                     messages.RemoveAt(i);

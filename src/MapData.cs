@@ -95,15 +95,15 @@ public class MapData : ObjectDataChild {
     }
 
     internal HashSet<CoordAccess> GetAccessCoords() {
-        return GetAccessibleCoords('c', !o.GetWithDefault<char, bool>(Events.GetTaskIgnoreHeight, 'c') );
+        return GetAccessibleCoords('c', !o.GetWithDefault<char, bool>(Events.GetTaskIgnoreHeight, 'c', false) );
     }
 
     internal IEnumerable<CoordAccess> CycleAccessCoords() {
-        return CycleAccessibleCoords('c', !o.GetWithDefault<char, bool>(Events.GetTaskIgnoreHeight, 'c'));
+        return CycleAccessibleCoords('c', !o.GetWithDefault<char, bool>(Events.GetTaskIgnoreHeight, 'c', false));
     }
 
     internal bool IsAccessCoord() {
-        return IsAccessibleCoord('c', !o.GetWithDefault<char, bool>(Events.GetTaskIgnoreHeight, 'c'));
+        return IsAccessibleCoord('c', !o.GetWithDefault<char, bool>(Events.GetTaskIgnoreHeight, 'c', false));
     }
 
     internal HashSet<CoordAccess> GetAccessibleCoords(char code, bool checkHeight) {

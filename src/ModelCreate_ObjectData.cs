@@ -187,7 +187,7 @@ public partial class Model {
 					if (IsRemoveWall(c, allTiles, removeWalls)) {
 						addRemoveWalls.Add(c);
 					} else {
-						addWalls.Add(new CoordVisualObject(c));
+						addWalls.Add(new CoordVisualObject(c, null));
 					}
 				} else if (o.wall != null && IsRemoveWall(c, allTiles, removeWalls)) {
 					//If there is a wall here and it is encircled, remove it:
@@ -331,8 +331,8 @@ public partial class Model {
 		CreatePlaceable(IsHostedPlaceValid(hostObject, spec), spec);
 	}
     //! Creates a new placeable at a coord.
-    internal void CreatePlaceableAtCoord(Coord coord, ObjectSpec spec, int inputAngle, bool ignoreCost = false) {
-		CreatePlaceable(IsPlaceValid(coord, spec, inputAngle), spec, ignoreCost);
+    internal void CreatePlaceableAtCoord(Coord coord, ObjectSpec spec, int angle = 0, bool ignoreCost = false) {
+		CreatePlaceable(IsPlaceValid(coord, spec, angle), spec, ignoreCost);
 	}
 
     //! Used to conjur an ObjectData up without placing it. Use PlaceFromHand afterwards to place once successfully created.
@@ -520,7 +520,7 @@ public partial class Model {
 
 	//!Given the coord the placeable is to be placed at, and the spec for the placeable,
 	//!returns a PlaceInfo that has placement validity and a reason why if not.
-	internal PlaceInfo IsPlaceValid(Coord coord, ObjectSpec spec, int angle, bool alreadyHosted = false, bool hostedInternally = false, ObjectData existingObject = null) {
+	internal PlaceInfo IsPlaceValid(Coord coord, ObjectSpec spec, int angle = 0, bool alreadyHosted = false, bool hostedInternally = false, ObjectData existingObject = null) {
 		var placeInfo = new PlaceInfo { coord = coord, spec = spec, o = existingObject };
 		if (existingObject == null && gameParameters.limit1PerSpecies) {
 			if (spec.animal != null && GetObjectBySpecId(spec.id) != null) {
@@ -547,7 +547,7 @@ public partial class Model {
 		} else {
 			floorCoords = HashSetPool<Coord>.GetHashSet();
 			floorCoords.Add(new Coord(0, 0));
-			edgeCoordAngles.Add(new CoordMulticode(new Coord(0, 0)));
+			edgeCoordAngles.Add(new CoordMulticode(new Coord(0, 0), null));
 		}
 		
 		placeInfo.valid = true;
@@ -857,7 +857,7 @@ public partial class Model {
 	private void CheckSpecialCoords(PlaceInfo placeInfo, char code, Coord coord, string notificationCode, ObjectSpec spec) {
 		if (placeInfo.valid) {
 			if (spec.map.HasAtLeastOne(code)) {
-				if (spec.map.IsAccessibleCoord(this, code, placeInfo.angle, coord)) {
+				if (spec.map.IsAccessibleCoord(this, code, placeInfo.angle, coord, false, 0)) {
 					placeInfo.valid = true;
 				} else {
 					placeInfo.valid = false;

@@ -67,7 +67,7 @@ public partial class Model {
 	/// </summary>
 	public void Init()
 	{
-		pathfinding = new PathFinding(this);
+		pathfinding = new PathFinding(this, 0, 1);
 		interaction = new Interaction();
 		tasking     = new Tasking(this);
 

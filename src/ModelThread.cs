@@ -1,4 +1,3 @@
-using Database;
 using System;
 using System.Linq;
 using System.Collections;
@@ -7,6 +6,7 @@ using System.Diagnostics;
 using System.Threading;
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
+using Debug = UnityEngine.Debug;
 using UnityEngine.Profiling;
 
 public static class ModelThread

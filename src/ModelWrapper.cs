@@ -50,7 +50,7 @@ public class ModelWrapper : UIObject, ILayoutSelfController, ILayoutController {
   }
 
 
-  public ModelWrapper SetMaskable (bool maskable) {
+  public ModelWrapper SetMaskable (bool maskable = true) {
     // The layer name is chosen only when a model loads, so clearing both caches makes the next
     // Model call reload on the new layer.
     if (this.maskable != maskable) {
@@ -116,7 +116,7 @@ public class ModelWrapper : UIObject, ILayoutSelfController, ILayoutController {
     vo.gameObject.SetActive (true);
 
     if (objectSpec.fbx != null) {
-      vo.AssignFBXModel (objectSpec, maskable ? "UIMaskable" : "UI");
+      vo.AssignFBXModel (objectSpec, maskable ? "UIMaskable" : "UI", true);
       GoToFrameOne (objectSpec);
     } else {
       vo.AssignPrefabModel (objectSpec);
@@ -166,12 +166,12 @@ public class ModelWrapper : UIObject, ILayoutSelfController, ILayoutController {
 
 
   internal void FadeIn (float d) {
-    Backbone.instance.gameScene.fadeManager.FadeIn (vo, d);
+    Backbone.instance.gameScene.fadeManager.FadeIn (vo, d, null);
   }
 
 
   internal void FadeOut (float d) {
-    Backbone.instance.gameScene.fadeManager.FadeOut (vo, d);
+    Backbone.instance.gameScene.fadeManager.FadeOut (vo, d, null);
   }
 
   protected override void OnEnable () {

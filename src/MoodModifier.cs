@@ -1,4 +1,3 @@
-using Database;
 using UnityEngine;
 
 public class MoodModifier {

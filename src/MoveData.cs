@@ -124,7 +124,7 @@ public class MoveData : ObjectDataChild {
 
 		// This runs after the current sector is set to 1, so a placement inside an entrance sector
 		// still ends up at 10.
-		List<Coord> walkableCoords = entrance.entrance.CycleAllWalkableCoords();
+		IEnumerable<Coord> walkableCoords = entrance.entrance.CycleAllWalkableCoords();
 		foreach(Coord coord in walkableCoords){
 			Sector sector2=o.model.pathfinding.GetSectorForCoord(coord,entrance.Get<int>(Events.GetAccessHeight));
 			if(sector2!=null){
@@ -626,7 +626,7 @@ public class MoveData : ObjectDataChild {
 			this.strength=strength;
 		}
 
-		public Pathfind(CoordAccess destinationCoord,ObjectData destinationObject,string eventId,int timer,PathFinding.Parameters parameters,int addToFaceAngle=0,int strength=0){
+		public Pathfind(CoordAccess destinationCoord,ObjectData destinationObject,string eventId,int timer=0,PathFinding.Parameters parameters=PathFinding.Parameters.None,int addToFaceAngle=0,int strength=0){
 			this.destinationCoord=destinationCoord.coord;
 			this.destinationObject=destinationObject;
 			// The UID is saved so Init can resolve destinationObject again after loading.
@@ -640,7 +640,7 @@ public class MoveData : ObjectDataChild {
 			this.strength=strength;
 		}
 
-		public Pathfind(ICollection<CoordAccess> accessCoords,ObjectData destinationObject,string eventId,int timer,PathFinding.Parameters parameters,int addToFaceAngle=0,int strength=0){
+		public Pathfind(ICollection<CoordAccess> accessCoords,ObjectData destinationObject,string eventId,int timer=0,PathFinding.Parameters parameters=PathFinding.Parameters.None,int addToFaceAngle=0,int strength=0){
 			this.accessCoords=accessCoords;
 			this.destinationObject=destinationObject;
 			this.destinationUID=destinationObject.uid;

@@ -104,7 +104,7 @@ public class ObjectInfoButton : BasicButton {
 	/// With populateInstantly false, the tile is hidden and marked unpopulated, so ShowIfOnScreen
 	/// fills it with this spec later. Returns this for chaining.
 	/// </summary>
-	public ObjectInfoButton Spec( ObjectSpec spec, bool currentlyBeingResearched, bool interactable, bool buildMenu, bool populateInstantly ) {
+	public ObjectInfoButton Spec( ObjectSpec spec, bool currentlyBeingResearched = false, bool interactable = true, bool buildMenu = true, bool populateInstantly = false ) {
 		this.currentlyBeingResearched	= currentlyBeingResearched;
 		mInteractable					= interactable;
 		this.buildMenu					= buildMenu;
@@ -144,7 +144,7 @@ public class ObjectInfoButton : BasicButton {
 				// A non-paint spec with cost 0 or less shows the free label. A paint shows the
 				// default-paint label only for the model's default theme and is blank otherwise.
 				if ( spec.paint == null ) {
-					int c = ModelThread.model.costData.GetCost( spec );
+					int c = ModelThread.model.costData.GetCost( spec, null );
 					if ( c > 0 ) {
 						cost.Text( Utility.GetMoneyString( c ) );
 					} else {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using MiniJSON;
-using Swing;
 
 /// <summary>
 /// Holds no state of its own; PaintSpec keeps the theme and the meshes it recolours.

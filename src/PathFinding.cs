@@ -27,7 +27,8 @@ public class PathFinding {
         AvoidStaffAreas = 1,
 		RespectReservedCoords = 2,
 		Interruptable = 4,
-		FirstWithinRange = 8
+		FirstWithinRange = 8,
+		moveNoBiomeDamage = 16
 	}
 
 	bool gridHasChanged;
@@ -251,7 +252,7 @@ public class PathFinding {
             reservedTargetCoords[c].free.move.currentlyReservedCoord = default(CoordHeight);
 			ObjectData blockerAtReservedTarget = model.GetImmobileObjectAtCoord(c.coord, 0);
             if(blockerAtReservedTarget != null) {
-                Entrance blockerAtReservedTargetEntrance = blockerAtReservedTarget.entrance;
+                EntranceData blockerAtReservedTargetEntrance = blockerAtReservedTarget.entrance;
             }
 		}
 		reservedTargetCoords[c] = o;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using MiniJSON;
-using Swing;
 using System.Linq;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using MiniJSON;
-using Swing;
 
 /// <summary>
 /// A platform or stairs stacked on nExtensions extension pieces.
@@ -52,7 +50,7 @@ public class PlatformData : ObjectDataChild
 
     void UpdateHeightMap()
     {
-        o.model.OpenHeights(o.Get<Coord>(Events.GetPositionCoord), new int[] { CalculateHeight() }, addDoorDepth: true);
+        o.model.OpenHeights(o.Get<Coord>(Events.GetPositionCoord), new int[] { CalculateHeight() }, true);
     }
 
     /// <summary>
@@ -139,7 +137,7 @@ public class PlatformData : ObjectDataChild
     {
         // Uses the current height, so it closes what was opened only if nExtensions has not
         // changed since.
-        o.model.CloseHeights(o.Get<Coord>(Events.GetPositionCoord), new int[] { CalculateHeight() }, addDoorDepth: true);
+        o.model.CloseHeights(o.Get<Coord>(Events.GetPositionCoord), new int[] { CalculateHeight() }, true);
     }
 
 }

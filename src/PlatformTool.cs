@@ -261,7 +261,7 @@ public class PlatformTool : MouseTool
       if (data.map != null && data.map.IsCoordAnyOfTheseCodes(coord, 'c'))
       {
         // Integer division: an access height of 7 gives 7 / 2 - 1 = 2.
-        maxHeight = Mathf.Max(maxHeight, data.Get(Events.GetAccessHeight) / 2 - 1);
+        maxHeight = Mathf.Max(maxHeight, data.Get<int>(Events.GetAccessHeight) / 2 - 1);
       }
       else if (maxHeight == 0 && data.platform != null)
       {

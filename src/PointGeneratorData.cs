@@ -25,12 +25,12 @@ public class PointGeneratorData : ObjectDataChild
 
     public override void RegisterCallbacks()
     {
-        o.RegisterGet(this, Events.IsAttractedByMe, IsAttractedByMe);
-        o.RegisterDo(this, Events.AttractionViewedBy, AttractionViewedBy);
+        o.RegisterGet<ObjectData, bool>(this, Events.IsAttractedByMe, IsAttractedByMe);
+        o.RegisterDo<ObjectData>(this, Events.AttractionViewedBy, AttractionViewedBy);
         o.RegisterDo(this, Events.NewDay, NewDay);
         o.RegisterDo(this, Events.RemovedFromGameWorld, RemovedFromGameWorld);
-        o.RegisterDo(this, Events.ObjectAttachedToMeOrChild, ObjectAttachedToMeOrChild);
-        o.RegisterDo(this, Events.ObjectDetachedFromMeOrChild, ObjectDetachedFromMeOrChild);
+        o.RegisterDo<ObjectData>(this, Events.ObjectAttachedToMeOrChild, ObjectAttachedToMeOrChild);
+        o.RegisterDo<ObjectData>(this, Events.ObjectDetachedFromMeOrChild, ObjectDetachedFromMeOrChild);
         o.RegisterDo(this, Events.PostInit, PostInit);
         o.RegisterDo(this, Events.AddedToGameWorld, AddedToGameWorld);
         o.RegisterDo(this, Events.SystemUpdated, SystemUpdated);

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using SimpleJSON;
 
 /// <summary>
 /// Set of active prestige thoughts, indexed by tick bucket, guest, thought, point generator,

@@ -20,7 +20,7 @@ public class PrestigeWindow : Layout {
 
 	public override void CreateUI() {
 		base.CreateUI();
-		Anchor( UIAnchor.Centre ).Pivot( UIAnchor.Centre ).ScaleBy( UIKit.ScaleType.ScreenHeight ).Vertical().Width( 880 );
+		Anchor( UIAnchor.Centre ).Pivot( UIAnchor.Centre ).ScaleBy( UIKit.ScaleType.ScreenHeight ); Vertical().Width( 880 );
 		OpenStyle( StyleSheet.WindowTopLine )
 		.Add().FixedHeight( 2f ).Anchor( UIAnchor.BottomFull ).Finish()
 		.CloseStyle()

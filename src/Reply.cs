@@ -226,7 +226,7 @@ public class Reply : Layout
     private void DoActionsForReply(MessageButton button, int replyNumber)
     {
         foreach (ScenarioAction action in button.doOnClick)
-            ModelThread.model.playerData.scenario.Do(action);
+            ModelThread.model.playerData.scenario.Do(action, null);
         mData.yourReply = replyNumber + 1;
 
         RenderThread.Do(() =>

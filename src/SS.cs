@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using ExtensionMethods;
 using UnityEngine;
 
 public static class SS

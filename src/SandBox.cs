@@ -25,6 +25,7 @@ public class DifficultyPreset
     public int animalFragility;
     public int guestDifficulty;
     public int breakdowns;
+    public enum CostLevel { Easy = -1, Regular, Challenging, Hard }
 }
 
 
@@ -42,6 +43,7 @@ public class ScenarioSetup
     public int careRequirements;
     public int equipmentBreakdowns;
 
+    public enum FishAvailability { AvailableNextRank = 1, AlwaysAvailable }
     public ScenarioSetup() { }
     /// <summary>
     /// Any copy is always given the id "custom", so a cloned setup is never mistaken for the preset

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 /// <summary>
 /// This holds a level's sections, global triggers and tutorial flags, runs them each Update, and
@@ -57,7 +56,7 @@ public class ScenarioData
         }
         if (globalTriggers != null) {
             foreach (var t in globalTriggers) {
-                t.Load();
+                t.Load(null);
             }
         }
         if (sideObjectiveManager != null) {
@@ -237,7 +236,7 @@ public class ScenarioData
         } else if (e.whaleSharkCutscene) {
             SingletonPrefab<Backbone>.instance.worldCamera.DoWhaleSharkCutscene();
         } else if (e.cutscene != null) {
-            SingletonPrefab<Backbone>.instance.worldCamera.DoCutscene(e.cutscene.animal, e.cutscene.musicName);
+            SingletonPrefab<Backbone>.instance.worldCamera.DoCutscene(e.cutscene.animal, e.cutscene.musicName, false, 78);
         } else if (e.breedingEnabled) {
             model.gameParameters.breedingDisabled = false;
             model.playerData.autoBreedingManager.PreInit(model);

@@ -1,4 +1,3 @@
-using Galaxy;
 using System.Linq;
 
 public class ScenarioSection {

@@ -1,6 +1,4 @@
-using Galaxy;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
 
 public class ScenarioAction {
 	public string needsConfirmationId;

@@ -37,9 +37,9 @@ public class SeatData : ObjectDataChild {
 		o.model.AddUpdateObject(o);
 
         // Attraction stuff
-        o.RegisterGet(this, Events.IsAttractedByMe, IsAttractedByMe);
+        o.RegisterGet<ObjectData, bool>(this, Events.IsAttractedByMe, IsAttractedByMe);
         o.RegisterDo<ObjectData>(this, Events.AttractionViewedBy, AttractionViewedBy);
-        o.RegisterGet(this, Events.GetAttractionCoordAngles, GetAttractionCoordAngles);
+        o.RegisterGet<ObjectData, ICollection<CoordAccess>>(this, Events.GetAttractionCoordAngles, GetAttractionCoordAngles);
 		o.RegisterGet(this, Events.GetAddToFaceAngle, GetAddToFaceAngle);
         o.RegisterGet(this, Events.GetStickers, GetStickers);
         this.spec = o.GetSpec().seat;
@@ -165,7 +165,7 @@ public class SeatData : ObjectDataChild {
         var result = new List<CoordAccess>();
         if (position >= 0) {
             var seatPos = rotatedSeats[position] + o.Get<Coord>(Events.GetPositionCoord);
-            foreach (CoordAccess coordAccess in o.map.CycleAccessibleCoords(o.attraction.GetAttractionChar())) {
+            foreach (CoordAccess coordAccess in o.map.CycleAccessibleCoords(o.attraction.GetAttractionChar(), !o.GetWithDefault<bool>(Events.GetAttractionIgnoreHeight, false))) {
                 // Offers only accessible cells that point at this sitter's reserved seat, in
                 // random order.
                 if (coordAccess.GetCoordAngle().GetPointsToCoord() == seatPos) {

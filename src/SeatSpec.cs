@@ -26,7 +26,7 @@ public class SeatSpec : AbstractObjectSpec {
 		if (spec.attraction != null && spec.attraction.attractionChar == default(char)) {
 			spec.attraction.attractionChar = 'c';
 		}
-		spec.RegisterGet(this, EventsSpec.GetStickers, GetStickers);
+		spec.RegisterGet<Model, List<StickerData>>(this, EventsSpec.GetStickers, GetStickers);
 	}
 
 	public List<StickerData> GetStickers(Model m) {

@@ -8,6 +8,7 @@ public class Sector : IHasNeighbours<Sector>
   public enum ConnectionType
   {
     Blocked,
+    None = Blocked, // no connection recorded
     StaffOnly,
     PosOnly,
     NegOnly,

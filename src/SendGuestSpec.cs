@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Galaxy;
 using Newtonsoft.Json;
 
 public class SendGuestData : ObjectDataChild {

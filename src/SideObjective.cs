@@ -1521,7 +1521,7 @@ public class SideObjective : ISpec, IEquatable<SideObjective>
 						};
 					}
 					else
-						message.trade.doOnComplete.AddToArray(new ScenarioAction()
+						message.trade.doOnComplete = message.trade.doOnComplete.AddToArray(new ScenarioAction()
 						{
 							money = updatedReward
 						});
@@ -1575,7 +1575,7 @@ public class SideObjective : ISpec, IEquatable<SideObjective>
 						};
 					}
 					else
-						message.trade.doOnComplete.AddToArray(new ScenarioAction()
+						message.trade.doOnComplete = message.trade.doOnComplete.AddToArray(new ScenarioAction()
 						{
 							basePrestige = updatedReward
 						});
@@ -1662,7 +1662,7 @@ public class SideObjective : ISpec, IEquatable<SideObjective>
 						};
 					}
 					else
-						message.trade.doOnComplete.AddToArray(scenarioAction);
+						message.trade.doOnComplete = message.trade.doOnComplete.AddToArray(scenarioAction);
 				}
 			}
 
@@ -1799,7 +1799,7 @@ public class SideObjective : ISpec, IEquatable<SideObjective>
 					}
 					else
 					{
-						number = reward / m.costData.GetCost(spec);
+						number = reward / m.costData.GetCost(spec, null);
 					}
 
 					var updatedMin = this.min;
@@ -1907,7 +1907,7 @@ public class SideObjective : ISpec, IEquatable<SideObjective>
 						};
 					}
 					else
-						message.trade.doOnComplete.AddToArray(scenarioAction);
+						message.trade.doOnComplete = message.trade.doOnComplete.AddToArray(scenarioAction);
 				}
 			}
 		}

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using ExtensionMethods;
 using UnityEngine;
-using Newtonsoft.Json.Linq;
 
 public class SpecSearch
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Common;
 using Newtonsoft.Json;
-using Tasking;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -203,7 +203,7 @@ public class StaffDesign : ISpec
     }
 
     #region updatecalls
-    internal static string GetSkillTooltip(string skillName, Dictionary<string, int> skillValues, Dictionary<string, int> talentValues, Dictionary<string, int> talentBonuses, ObjectData staffObject)
+    internal static string GetSkillTooltip(string skillName, Dictionary<string, int> skillValues, Dictionary<string, int> talentValues, Dictionary<string, int> talentBonuses = null, ObjectData staffObject = null)
     {
         int finalValue = 0;
 
@@ -248,7 +248,7 @@ public class StaffDesign : ISpec
         return GetLevelUpTooltip(skillName, 0, staffObject.staff.talents, staffObject.staff.GetTalentBonuses(), staffObject);
     }
 
-    internal static string GetLevelUpTooltip(string skillName, int skillValue, Dictionary<string, int> talentValues, Dictionary<string, int> talentBonuses, ObjectData staffObject)
+    internal static string GetLevelUpTooltip(string skillName, int skillValue, Dictionary<string, int> talentValues, Dictionary<string, int> talentBonuses = null, ObjectData staffObject = null)
     {
         int finalValue = 0;
 

@@ -166,7 +166,7 @@ public class StaffTooltip : Layout
 				Dictionary<string, int> skillValues = new Dictionary<string, int>();
 				Dictionary<string, int> skillPriorities = new Dictionary<string, int>();
 
-				int staffExperience = cachedStaffData.staff.experience;
+				int staffExperience = (int)cachedStaffData.staff.experience;
 
 				// Iterates priority keys and indexes skills, so every prioritised skill must also
 				// exist in skills.

@@ -16,9 +16,10 @@ public class StickerData : System.IEquatable<object> {
 
     public int skillReq;
 
+    public enum MaterialType { TransparentIcon }
     StickerData() { }
 
-    public StickerData(string image, string number, string tooltip, float order, int skillReq = 0) {
+    public StickerData(string image, string number, string tooltip, float order = 0, int skillReq = 0) {
         this.image = image;
         label = number;
         this.tooltip = tooltip;
@@ -26,7 +27,9 @@ public class StickerData : System.IEquatable<object> {
         this.order = order;
         this.skillReq = skillReq;
     }
-    public StickerData(string image, int number, string tooltip, float order) {
+    // StickerData keeps no material, so the material type changes nothing.
+    public StickerData(string image, string number, string tooltip, float order, MaterialType materialType) : this(image, number, tooltip, order) { }
+    public StickerData(string image, int number, string tooltip, float order = 0) {
         this.image = image;
         // A number of -1 leaves label null rather than writing "-1".
         if (number != -1)
@@ -39,7 +42,7 @@ public class StickerData : System.IEquatable<object> {
     /// Model-based sticker built through the private constructor: image stays null and the label
     /// string is used as given.
     /// </summary>
-    public static StickerData Model(string number, string tooltip, string model, float order, int skillReq = 0) {
+    public static StickerData Model(string number, string tooltip, string model, float order = 0, int skillReq = 0) {
         return new StickerData {
             model = model,
             label = number,

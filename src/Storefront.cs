@@ -1,4 +1,3 @@
-using GalaxyCSharp;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -127,9 +127,9 @@ public class TankData : ObjectDataChild
     void ObjectAttachedToMeOrChild(ObjectData child)
     {
         TryAddingFeedingTaskForChild(child);
-        if (child.Get<bool>(Events.AffectsSystemChemistry, true, false))
+        if (child.Get<bool, bool, bool>(Events.AffectsSystemChemistry, true, false))
             o.model.systemManager.UpdateSystemNode(o);
-        if (child.Get<bool>(Events.AffectsSystemChemistry, false, true))
+        if (child.Get<bool, bool, bool>(Events.AffectsSystemChemistry, false, true))
             o.model.systemManagerAir.UpdateSystemNodeAir(o);
     }
 
@@ -145,9 +145,9 @@ public class TankData : ObjectDataChild
             TryRemoveSupplementTask();
             TryRemoveObservationTask();
         }
-        if (child.Get<bool>(Events.AffectsSystemChemistry, true, false))
+        if (child.Get<bool, bool, bool>(Events.AffectsSystemChemistry, true, false))
             o.model.systemManager.UpdateSystemNode(o);
-        if (child.Get<bool>(Events.AffectsSystemChemistry, false, true))
+        if (child.Get<bool, bool, bool>(Events.AffectsSystemChemistry, false, true))
             o.model.systemManagerAir.UpdateSystemNodeAir(o);
     }
 
@@ -580,7 +580,7 @@ public class TankData : ObjectDataChild
         SystemPool pool = o.model.systemManager.GetPoolByNodeObject(o);
         string poolType = pool.waterType;
 
-        if (childSpec.salinity.CanGoIn(poolType, trueIfBlankAndNoImplicit: false))
+        if (childSpec.salinity.CanGoIn(poolType, false))
             return null;
 
         if (pool.ContainsAnyWhichExclusivelyNeedWaterType(poolType))

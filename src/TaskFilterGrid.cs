@@ -203,7 +203,7 @@ public class TaskFilterGrid : GridLayoutWrapper
 	{
 		// Deduplicates items offered by several unlocked dispensers.
 		HashSet<string> itemHash = HashSetPool<string>.GetHashSet();
-		List<ObjectSpec> dispensers = SingletonPrefab<Backbone>.instance.store.GetSpecsWithTag("taskItemDispenser");
+		IEnumerable<ObjectSpec> dispensers = SingletonPrefab<Backbone>.instance.store.GetSpecsWithTag("taskItemDispenser");
 		foreach (ObjectSpec spec in dispensers)
 		{
 			if (ModelThread.model.playerData.unlockableManager.IsUnlocked(spec))

@@ -125,7 +125,7 @@ public class TextWrapper : UIObject
         return text.color;
     }
 
-    public TextWrapper EnableWordWrapping(bool enableWordWrapping)
+    public TextWrapper EnableWordWrapping(bool enableWordWrapping = true)
     {
         text.enableWordWrapping = enableWordWrapping;
         return this;

@@ -9,7 +9,7 @@ using static UnityEngine.UI.ContentSizeFitter;
 /// Tabbed list of thought rows. Data is gathered on the model thread, and rows are built on the
 /// render thread by a coroutine.
 /// </summary>
-public class ThoughtAnalysis : UIObject {
+public class RecentThoughts : UIObject {
 
     ObjectPoolContainer logRowPool;
 
@@ -235,7 +235,7 @@ public class ThoughtAnalysis : UIObject {
     /// <summary>
     /// Only the sign matters: red below zero, green above, white at zero.
     /// </summary>
-    static Color Col(int value) {
+    internal static Color Col(int value) {
         if (value < 0)
             return negColor;
         if (value > 0)

@@ -214,7 +214,7 @@ public class Trade : Layout
                     }
 
                     mData.trade.complete = true;
-                    ModelThread.model.playerData.scenario.Do(mData.trade.doOnComplete);
+                    ModelThread.model.playerData.scenario.Do(mData.trade.doOnComplete, null);
 
                     RenderThread.Do(() =>
                     {

@@ -724,7 +724,7 @@ public class UnlockableManager
 	internal ObjectSpec GetRandomExcludedAnimalFromRank(int rank, HashSet<ObjectSpec> exceptList, System.Func<ObjectSpec, bool> Criteria)
 	{
 		// Ranks outside 1 to 12 are clamped, so rank 0 searches level 2.
-		rank = Mathf.Clamp(rank, minValue: 1, maxValue: 12);
+		rank = Mathf.Clamp(rank, 1, 12);
 		List<ObjectSpec> candidates = new List<ObjectSpec>();
 		foreach (string excludedId in excludedSpecs)
 		{
@@ -754,7 +754,7 @@ public class UnlockableManager
 
 	internal ObjectSpec GetRandomAvailableAnimal(int rank, HashSet<ObjectSpec> exceptList, System.Func<ObjectSpec, bool> Criteria, bool includeUnlocked, HashSet<ObjectSpec> includeList)
 	{
-		rank = Mathf.Clamp(rank, minValue: 1, maxValue: 12);
+		rank = Mathf.Clamp(rank, 1, 12);
 		List<ObjectSpec> candidates = new List<ObjectSpec>();
 		foreach (ObjectSpec spec in SingletonPrefab<Backbone>.instance.store.GetSpecsWithTag("animal"))
 		{

@@ -12,9 +12,9 @@ public class VOManager
 	List<VisualObject> vos = new List<VisualObject> ();
 	bool desaturate;
 
-	public VOManager (bool desaturate = false)
+	public VOManager (bool desaturated = false)
 	{
-		this.desaturate = desaturate;
+		this.desaturate = desaturated;
 	}
 
 	public void Finish ()

@@ -1,4 +1,3 @@
-using Database;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

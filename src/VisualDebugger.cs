@@ -1,9 +1,7 @@
-using System.ComponentModel;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
-using ProtoBuf;
 using System.Linq;
 using System.Text;
 
@@ -369,7 +367,7 @@ public class VisualDebugger
 			ResetHighlights ();
 			return;
 		}
-		Debug.LogWarning ("Viewable: " + ModelThread.model.pathfinding.IsViewableBetweenCoords (first, c, 'v').ToString ());
+		Debug.LogWarning ("Viewable: " + ModelThread.model.pathfinding.IsViewableBetweenCoords (first, c, 'v', null).ToString ());
 		first = null;
 	}
 
@@ -382,7 +380,7 @@ public class VisualDebugger
 			return;
 		}
 		// Each endpoint is taken at the lowest height of its cell.
-		Debug.LogWarning ("Walkable: " + ModelThread.model.pathfinding.IsWalkableBetweenCoords (new CoordHeight (first, ModelThread.model.pathfinding.GetLowestHeight (first.m, first.n)), new CoordHeight (c, ModelThread.model.pathfinding.GetLowestHeight (c.m, c.n))).ToString ());
+		Debug.LogWarning ("Walkable: " + ModelThread.model.pathfinding.IsWalkableBetweenCoords (new CoordHeight (first, ModelThread.model.pathfinding.GetLowestHeight (first.m, first.n)), new CoordHeight (c, ModelThread.model.pathfinding.GetLowestHeight (c.m, c.n)), false).ToString ());
 		first = null;
 	}
 

@@ -658,13 +658,13 @@ public class VisualObject : MonoBehaviour {
     }
   }
 
-  internal void SetDynamicPropertiesIfGeometryNameSatisfies(System.Func<string, bool> satisfies, int hueShift, string mainTexture, string patternTexture, float desaturation = 0) {
+  internal void SetDynamicPropertiesIfGeometryNameSatisfies(System.Func<string, bool> satisfies, int hueShift = 0, string texture = null, string patternTexture = null, float desaturation = 0) {
     if (voCollection != null) {
-      voCollection.SetDynamicPropertiesIfGeometryNameSatisfies(this, satisfies, hueShift, mainTexture, patternTexture, desaturation);
+      voCollection.SetDynamicPropertiesIfGeometryNameSatisfies(this, satisfies, hueShift, texture, patternTexture, desaturation);
     } else {
       foreach (MeshController mc in GetMeshControllers()) {
         if (satisfies (mc.name)) {
-          mc.SetDynamicProperties(0, mainTexture, patternTexture, desaturation);
+          mc.SetDynamicProperties(0, texture, patternTexture, desaturation);
         }
       }
     }

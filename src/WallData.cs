@@ -31,7 +31,7 @@ public class WallData : ObjectDataChild
 	private void PostLoad()
 	{
 		Coord mainCoord = o.Get<Coord>(Events.GetPositionCoord);
-		ObjectData skirt = o.model.GetImmobileObjectAtCoord(mainCoord);
+		ObjectData skirt = o.model.GetImmobileObjectAtCoord(mainCoord, -1);
 		if(skirt == null || skirt.specId != "skirt")
 		{
 			o.model.CreateObjectInternal("skirt", mainCoord, 0, true, false);

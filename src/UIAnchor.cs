@@ -1,0 +1,69 @@
+/// <summary>
+/// Where an element sits in its parent: one vertical flag (Upper, Middle, Lower or FillY) and one
+/// horizontal flag (Left, Center, Right or FillX). UIKit.GetAnchorMin/Max read the flags; the
+/// named positions are their combinations, several under more than one spelling.
+/// </summary>
+[System.Flags]
+public enum UIAnchor {
+	Upper = 1,
+	Middle = 2,
+	Lower = 4,
+	FillY = 8,
+	Left = 16,
+	Center = 32,
+	Right = 64,
+	FillX = 128,
+
+	TopLeft = Upper | Left,
+	UpperLeft = TopLeft,
+	TopCenter = Upper | Center,
+	TopCentre = TopCenter,
+	TOP_CENTER = TopCenter,
+	TopRight = Upper | Right,
+
+	MiddleLeft = Middle | Left,
+	MidLeft = MiddleLeft,
+	CenterLeft = MiddleLeft,
+	CentreLeft = MiddleLeft,
+	LeftCenter = MiddleLeft,
+	MIDDLE_LEFT = MiddleLeft,
+	MiddleCenter = Middle | Center,
+	Centre = MiddleCenter,
+	MidlineCenter = MiddleCenter,
+	MIDDLE_CENTER = MiddleCenter,
+	MiddleRight = Middle | Right,
+	MidRight = MiddleRight,
+	CenterRight = MiddleRight,
+	MIDDLE_RIGHT = MiddleRight,
+
+	BottomLeft = Lower | Left,
+	BotLeft = BottomLeft,
+	LowerLeft = BottomLeft,
+	BottomCenter = Lower | Center,
+	BottomCentre = BottomCenter,
+	BotCenter = BottomCenter,
+	LowerCenter = BottomCenter,
+	BOTTOM_CENTER = BottomCenter,
+	BottomRight = Lower | Right,
+
+	Stretch = FillY | FillX,
+	StretchAll = Stretch,
+	FullStretch = Stretch,
+	Fill = Stretch,
+	WholeWideInside = Stretch,
+	WholeTallInside = Stretch,
+
+	HorStretchTop = Upper | FillX,
+	TopStretch = HorStretchTop,
+	TopFull = HorStretchTop,
+	Top = HorStretchTop,
+	HorStretchMiddle = Middle | FillX,
+	BotStretch = Lower | FillX,
+	BottomStretch = BotStretch,
+	StretchBottom = BotStretch,
+	BottomFull = BotStretch,
+
+	StretchLeft = FillY | Left,
+	VertStretchCenter = FillY | Center,
+	CenterStretch = VertStretchCenter
+}
