@@ -87,9 +87,9 @@ public class Backbone : SingletonPrefab<Backbone> {
 
 	/// <summary>
 	/// Each step needs the ones before it: the strings before any UI, the style sheet and the
-	/// resources before the loading screen, every spec (mods' too) before post-processing, the
-	/// resource materials before the models, the camera's audio sources before the sounds, and the
-	/// camera before the graphics options.
+	/// resources before the loading screen, the resource materials and the textures before the
+	/// models, every spec (mods' too) and every model before post-processing, the camera's audio
+	/// sources before the sounds, and the camera before the graphics options.
 	/// </summary>
 	IEnumerator StartSequence(bool withMods) {
 		Debug.Log("Game data: " + GAME_DATA_PATH + ", user data: " + USER_DATA_PATH);
@@ -115,7 +115,6 @@ public class Backbone : SingletonPrefab<Backbone> {
 		loadingScreen = UIKit.CreateUI<LoadingScreen>(UIKit.uiCanvasRectTransform);
 		diagnosticUI = UIKit.CreateUI<DiagnosticUI>(UIKit.uiCanvasRectTransform);
 		transitionScreen = UIKit.CreateUI<TransitionScreen>(UIKit.uiCanvasRectTransform);
-		uiBaseLayer = UIKit.CreateUI<UIBaseLayer>(UIKit.uiCanvasRectTransform);
 		meshControllerManager = gameObject.AddComponent<MeshControllerManager>();
 		workerThreadManager = gameObject.AddComponent<WorkerThreadManager>();
 		meshStore = gameObject.AddComponent<MeshStore>();
@@ -123,7 +122,6 @@ public class Backbone : SingletonPrefab<Backbone> {
 		yield return null;
 
 		List<ModInfo> mods = withMods ? LoadMods() : new List<ModInfo>();
-		yield return store.PostProcessData();
 
 		yield return meshStore.LoadVanillaTextures();
 		foreach (ModInfo mod in mods) {
@@ -131,7 +129,14 @@ public class Backbone : SingletonPrefab<Backbone> {
 			yield return meshStore.ReadAllTexturesIn(mod.GetPath(), textures, e => mod.AddLoadWarning(e.Message));
 			meshStore.StoreTextures(textures);
 		}
-		yield return meshStore.CombineTextures(FBXImporter.LoadAll(GAME_DATA_PATH));
+		Dictionary<string, FBXModel> models = FBXImporter.LoadAll(GAME_DATA_PATH);
+		foreach (ModInfo mod in mods) {
+			foreach (KeyValuePair<string, FBXModel> model in FBXImporter.LoadAll(mod.GetPath(), mod)) {
+				models[model.Key] = model.Value;
+			}
+		}
+		yield return meshStore.CombineTextures(models);
+		yield return store.PostProcessData();
 
 		worldCamera = CameraControl.Create();
 		worldCamera.Init();
@@ -150,6 +155,10 @@ public class Backbone : SingletonPrefab<Backbone> {
 		control.LoadControlSettings();
 
 		Model.CheckForCorruptAutosave();
+		// The first run takes the display's resolution as its setting (the window already has it).
+		if (GlobalSave.instance.GetGenericSetting<string>("resolution") == null) {
+			GlobalSave.instance.SetGenericSetting<string>("resolution", GetNativeResolutionAsString());
+		}
 		GraphicsOptions.Init();
 		ModelThread.limitModelThread = GlobalSave.instance.GetLimitModelThread();
 		storefront.ReadAndWriteToCloud();
@@ -263,14 +272,17 @@ public class Backbone : SingletonPrefab<Backbone> {
 		if (ModelThread.model != null) {
 			yield return ExitGameCo();
 		}
+		// The game UI reads the model while it is built; the model thread initialises it first.
+		ModelThread.AssignNewModel(model);
 		gameScene = GameScene.Create();
+		// The world takes the pointer only in a game.
+		uiBaseLayer = UIKit.CreateUI<UIBaseLayer>(UIKit.uiCanvasRectTransform);
 		worldUI = UIKit.CreateUI<WorldUI>(UIKit.worldCanvas.GetRectTransform());
 		gameUI = UIKit.CreateUI<GameUI>(UIKit.uiCanvasRectTransform);
 		// Under the menu, which can open over the game.
 		gameUI.transform.SetSiblingIndex(mainMenu.transform.GetSiblingIndex());
-		gameUI.gameObject.SetActive(false);
+		uiBaseLayer.gameObject.SetActive(false);
 
-		ModelThread.AssignNewModel(model);
 		ModelThread.Do(() => {
 			model.AssignToScene();
 			model.AssignToGameUI();
@@ -289,6 +301,7 @@ public class Backbone : SingletonPrefab<Backbone> {
 		mainMenu.gameObject.SetActive(false);
 		gameUI.gameObject.SetActive(true);
 		worldUI.gameObject.SetActive(true);
+		uiBaseLayer.gameObject.SetActive(true);
 		worldCamera.SwitchToMenuMode(false);
 		control.hotkeyAndToolsDisabled = false;
 		soundManager.PlayGameMusic();
@@ -304,6 +317,7 @@ public class Backbone : SingletonPrefab<Backbone> {
 		if (gameUI != null) {
 			gameUI.gameObject.SetActive(false);
 			worldUI.gameObject.SetActive(false);
+			uiBaseLayer.gameObject.SetActive(false);
 		}
 		worldCamera.SwitchToMenuMode(true);
 		soundManager.PlayTitleMusic();
@@ -393,6 +407,8 @@ public class Backbone : SingletonPrefab<Backbone> {
 		if (gameScene != null) {
 			Destroy(gameScene.gameObject);
 			gameScene = null;
+			Destroy(uiBaseLayer.gameObject);
+			uiBaseLayer = null;
 		}
 		soundManager.ClearAtmosphereSources();
 		meshStore.ClearDynamicMaterials();

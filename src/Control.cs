@@ -10,8 +10,8 @@ public class Control : MonoBehaviour
 		SAVE_GAME_5, SAVE_GAME_6, SAVE_GAME_7, SAVE_GAME_8, SAVE_GAME_9, SAVE_GAME_0, LOAD_GAME_1, LOAD_GAME_2, LOAD_GAME_3, LOAD_GAME_4, LOAD_GAME_5, LOAD_GAME_6, LOAD_GAME_7, LOAD_GAME_8, 
 		LOAD_GAME_9, LOAD_GAME_0, PAUSE, SPEED_UP, SPEED_DOWN, ROTATE_CAMERA_CLOCKWISE, ROTATE_CAMERA_ANTICLOCKWISE, CENTER_CAMERA, MONEY, ECOLOGY, SCIENCE, TEST_SOMETHING, LEVELUPSTAFF, GROWUPANIMAL, BREEDANIMAL, TEST_SOMETHING_2, ORBIT_MODIFIER, ZOOM_MODIFIER, DELETE, MOVE, EXPAND, FILL_IN, WALLS, PLATFORMS, STAIRS, RETURN_TO_MENU, ZOOM_OUT_SLIDE, TOGGLE_UI, TOGGLE_SPEED, BUILD_MENU_SEARCH,
 		CLOSE_ALL_WINDOWS, COPY_EXISTING_OBJECT, COPY_EXISTING_PAINT, FIRST_PERSON_UP, FIRST_PERSON_LOWER,
-		Up, Down, Left, Right, PanNorth, PanSouth, NextSelection, PrevSelection, ZoomIn, ZoomOut, SaveCamera1, SaveCamera2, SaveCamera3, SaveCamera4, SaveCamera5, SaveCamera6, SaveCamera7, SaveCamera8, SaveCamera9, SaveCamera0,
-		LoadCamera1, LoadCamera2, LoadCamera3, LoadCamera4, LoadCamera5, LoadCamera6, LoadCamera7, LoadCamera8, LoadCamera9, LoadCamera0, Pause, Screenshot, IncreaseSimSpeed, DecreaseSimSpeed, PrevInventory, NextInventory, ToggleInfoPanel, ToggleInterface,
+		PanNorth, PanSouth, NextSelection, PrevSelection, SaveCamera1, SaveCamera2, SaveCamera3, SaveCamera4, SaveCamera5, SaveCamera6, SaveCamera7, SaveCamera8, SaveCamera9, SaveCamera0,
+		LoadCamera1, LoadCamera2, LoadCamera3, LoadCamera4, LoadCamera5, LoadCamera6, LoadCamera7, LoadCamera8, LoadCamera9, LoadCamera0, IncreaseSimSpeed, DecreaseSimSpeed, PrevInventory, NextInventory, ToggleInfoPanel, ToggleInterface,
 		OpenMenu1, OpenMenu2, OpenMenu3, OpenMenu4, OpenMenu5, OpenMenu6, OpenMenu7, OpenMenu8, ControlModifier, GetComponentAt, ReloadSelectedCreatureRenderer, DebugAction1, DebugAction2, DebugAction3, Move, Rotate, RenderSelected, Target, Pick, StartEndLoop, TogglePlant
 	};
 

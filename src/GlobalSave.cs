@@ -744,28 +744,28 @@ public class GlobalSave
         this.defaultKeyById = new Dictionary<Control.Key, Dictionary<bool, KeyCombination>>  
         {  
             {   
-                Control.Key.Up, 
+                Control.Key.UP, 
                 new Dictionary<bool, KeyCombination>
                 { 
                     { false, new KeyCombination(KeyCode.W) }
                 } 
             }, 
             {   
-                Control.Key.Down, 
+                Control.Key.DOWN, 
                 new Dictionary<bool, KeyCombination>
                 { 
                     { false, new KeyCombination(KeyCode.S) }
                 } 
             }, 
             {   
-                Control.Key.Left, 
+                Control.Key.LEFT, 
                 new Dictionary<bool, KeyCombination>
                 { 
                     { false, new KeyCombination(KeyCode.A) }
                 } 
             }, 
             {   
-                Control.Key.Right, 
+                Control.Key.RIGHT, 
                 new Dictionary<bool, KeyCombination>
                 { 
                     { false, new KeyCombination(KeyCode.D) }
@@ -800,14 +800,14 @@ public class GlobalSave
                 } 
             },
             {   
-                Control.Key.ZoomIn, 
+                Control.Key.ZOOM_IN, 
                 new Dictionary<bool, KeyCombination>
                 { 
                     { false, new KeyCombination(KeyCode.E) }
                 } 
             },
             {   
-                Control.Key.ZoomOut, 
+                Control.Key.ZOOM_OUT, 
                 new Dictionary<bool, KeyCombination>
                 { 
                     { false, new KeyCombination(KeyCode.Q) }
@@ -954,14 +954,14 @@ public class GlobalSave
                 } 
             },
             {   
-                Control.Key.Pause, 
+                Control.Key.PAUSE, 
                 new Dictionary<bool, KeyCombination>
                 { 
                     { false, new KeyCombination(KeyCode.Space) }
                 } 
             },
             {   
-                Control.Key.Screenshot, 
+                Control.Key.PRINT_SCREEN, 
                 new Dictionary<bool, KeyCombination>
                 { 
                     { false, new KeyCombination(KeyCode.F12) }
@@ -1169,29 +1169,29 @@ public class GlobalSave
     {
         if(this.language == "fr")
         {
-            this.defaultKeyById[Control.Key.Up] = new Dictionary<bool, KeyCombination>
+            this.defaultKeyById[Control.Key.UP] = new Dictionary<bool, KeyCombination>
             { 
                 { false, new KeyCombination(KeyCode.Z) }
             };
-            this.defaultKeyById[Control.Key.Left] = new Dictionary<bool, KeyCombination>
+            this.defaultKeyById[Control.Key.LEFT] = new Dictionary<bool, KeyCombination>
             { 
                 { false, new KeyCombination(KeyCode.Q) }
             };
-            this.defaultKeyById[Control.Key.ZoomOut] = new Dictionary<bool, KeyCombination>
+            this.defaultKeyById[Control.Key.ZOOM_OUT] = new Dictionary<bool, KeyCombination>
             { 
                 { false, new KeyCombination(KeyCode.A) }
             };
         }else
         {
-            this.defaultKeyById[Control.Key.Up] = new Dictionary<bool, KeyCombination>
+            this.defaultKeyById[Control.Key.UP] = new Dictionary<bool, KeyCombination>
             { 
                 { false, new KeyCombination(KeyCode.W) }
             };
-            this.defaultKeyById[Control.Key.Left] = new Dictionary<bool, KeyCombination>
+            this.defaultKeyById[Control.Key.LEFT] = new Dictionary<bool, KeyCombination>
             { 
                 { false, new KeyCombination(KeyCode.A) }
             };
-            this.defaultKeyById[Control.Key.ZoomOut] = new Dictionary<bool, KeyCombination>
+            this.defaultKeyById[Control.Key.ZOOM_OUT] = new Dictionary<bool, KeyCombination>
             { 
                 { false, new KeyCombination(KeyCode.Q) }
             };

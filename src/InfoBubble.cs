@@ -67,7 +67,6 @@ public class InfoBubble : UIObject, IBubble, IPointerEnterHandler, IPointerExitH
 		onClick = null;
 		currentIcon = null;
 		rectTransform.localScale = Vector3.one * WorldUI.ScaleFactor;
-		rectTransform.localRotation = Quaternion.identity;
 		canvasGroup.alpha = 1f;
 		canvasGroup.blocksRaycasts = true;
 	}

@@ -39,10 +39,13 @@ public class MainMenu : UIObject {
 		Anchor(UIAnchor.Stretch);
 		OpenStyle(StyleSheet.MainMenu);
 
+		// The tabs' panels, their scroll bars and the options' tab row.
+		OpenStyle(StyleSheet.MainMenuTabs);
 		Add(out newGameTab).Finish();
 		Add(out saveLoadTab).Finish();
 		Add(out optionsTab).Offset(ColumnWidth, 0, 0, 0).Anchor().Finish();
 		CreateOptions();
+		CloseStyle();
 
 		Add(out column).Vertical().ScaledSpacing(2).Padding(0, 0, 160, 0).DisableChildForceExpandHeight().Anchor(UIAnchor.StretchLeft).Pivot(UIAnchor.MiddleLeft).Width(ColumnWidth).Finish();
 		buttonGroup = column.gameObject.AddComponent<ToggleGroup>();
@@ -91,11 +94,9 @@ public class MainMenu : UIObject {
 		optionsTab.Add(out general).Anchor().Offset(0, 0, 55, 0).Finish();
 		optionsTab.Add(out graphics).Anchor().Offset(0, 0, 55, 0).Finish();
 		optionsTab.Add(out interfaceOptions).Anchor().Offset(0, 0, 55, 0).Finish();
-		OpenStyle(StyleSheet.MainMenuTabs);
 		optionsTabs.AddTextTab(SS.Get("generalOptions"), general);
 		optionsTabs.AddTextTab(SS.Get("graphicsOptions"), graphics);
 		optionsTabs.AddTextTab(SS.Get("interfaceOptions"), interfaceOptions);
-		CloseStyle();
 		optionsTabs.SelectTab(0);
 	}
 

@@ -29,6 +29,7 @@ public class MeshController : MonoBehaviour
 	VisualObject vo;
 	Material[] defaultMaterials;
 	Material[] dirtyMaterials;
+	float dirtyness;
 	Vector3 baseScale = Vector3.one;
 	Vector3 basePosition;
 
@@ -179,8 +180,8 @@ public class MeshController : MonoBehaviour
 			Material baseMaterial = meshStore.GetDynamicPropsOfMaterial(defaultMaterials[i]).material;
 			defaultMaterials[i] = identity ? baseMaterial : meshStore.GetDynamicMaterial(baseMaterial, hueShift, mainTex, patternTex, desaturation);
 		}
-		if (dirtyMaterials != null) {
-			SetDirtyness(dirtyMaterials.Length > 0 ? dirtyMaterials[0].GetFloat("_Dirtyness") : 0f);
+		if (dirtyness != 0) {
+			SetDirtyness(dirtyness);
 		} else if (showingDefaults) {
 			meshRenderer.sharedMaterials = defaultMaterials;
 		}
@@ -188,6 +189,7 @@ public class MeshController : MonoBehaviour
 
 	public void SetDirtyness(float dirtyness)
 	{
+		this.dirtyness = dirtyness;
 		DestroyDirtyMaterials();
 		if (dirtyness != 0) {
 			dirtyMaterials = new Material[defaultMaterials.Length];

@@ -194,6 +194,8 @@ public static class ModelThread
             startTickNumber = 0;
             animationSpeedCalcTimer = 0;
             animationSpeedCalcTicks = 0;
+            // The stopwatch starts again, so an earlier thread's last time means nothing to it.
+            lastTime = -1;
             renderThreadReady = false;
             while (!stop) {
                 var startingTime = stopwatch.ElapsedMilliseconds;
@@ -203,7 +205,8 @@ public static class ModelThread
                     Debug.LogException(new Exception("Error during ModelThread.DoActions", e));
                 }
                 DoLateActions();
-                if (Parameters.values.showDebugInfo) DoDiagnostics();
+                // In the menu there is no model to measure.
+                if (Parameters.values.showDebugInfo && model != null) DoDiagnostics();
                 if (!inMenu) {
                     // Until the render thread reports ready, ticks do not run and the model is
                     // updated as if paused.

@@ -35,7 +35,6 @@ public class TaskBubble : UIObject, IBubble, IPointerEnterHandler, IPointerExitH
 		this.task = task;
 		icon.Image(task.taskfinderTag);
 		rectTransform.localScale = Vector3.one * WorldUI.ScaleFactor * task.scale;
-		rectTransform.localRotation = Quaternion.identity;
 	}
 
 	public void UpdateValues() {

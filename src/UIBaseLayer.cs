@@ -3,10 +3,10 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
-/// The layer under all of the screen UI, covering the screen as the UI canvas's first child: the
-/// pointer events that reach no window, button or bubble land here and go to the current tool,
-/// which works on the world under the pointer. Disabled (during cutscenes) the world takes no
-/// pointer input.
+/// The layer under all of the UI, covering the screen on the back canvas (whose camera is below the
+/// world canvas's and the screen UI's): the pointer events that reach no window, button or bubble
+/// land here and go to the current tool, which works on the world under the pointer. Disabled
+/// (during cutscenes) the world takes no pointer input.
 /// </summary>
 public class UIBaseLayer : UIObject, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IDragHandler, IEndDragHandler, IScrollHandler
 {

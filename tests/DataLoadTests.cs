@@ -33,6 +33,8 @@ public class DataLoadTests {
 		};
 		LogSink.Logged += onLog;
 		try {
+			// Another test's Backbone would stay the singleton.
+			Player.Reset();
 			Backbone backbone = new GameObject("Backbone").AddComponent<Backbone>();
 			for (int i = 0; i < 1200 && !backbone.reachedMainMenu; i++) {
 				Player.Step();

@@ -10,9 +10,9 @@ using ZalsaRix.Fbx;
 // The importer on tests/data/Models: fish.fbx is a square (two triangles) placed 100 units along z,
 // with one material, the texture fish.png and a skin to one bone that the "swim" take moves
 // 100 units along x over frames 0 to 10. Each test copies it into a fresh data folder, which is also
-// GAME_DATA_PATH, so the animation cache lands in its Models/cache. Tests that set GAME_DATA_PATH
-// share this collection, so they don't run at the same time.
-[Collection("GAME_DATA_PATH")]
+// GAME_DATA_PATH, so the animation cache lands in its Models/cache. Like the other tests that set
+// GAME_DATA_PATH, it runs in the "Engine" collection, never at the same time as them.
+[Collection("Engine")]
 public class FbxImportTests : IDisposable {
 	readonly string dataPath;
 	readonly string oldGameDataPath;

@@ -10,27 +10,50 @@ using Xunit;
 // are opened and clicked on the render thread (this one) while the model thread runs.
 [Collection("Engine")]
 public class WindowTests {
-	static Backbone StartGame(out Model model, out string user) {
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "data", "Data"))) {
-			root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-		}
-		string data = Path.Combine(root, "data") + "/";
+	internal static Backbone StartGame(out Model model, out string user, string map = "first_steps") {
+		string data = GameFixture.DataPath;
 		user = Path.Combine(Path.GetTempPath(), "windows-" + Guid.NewGuid().ToString("N")) + "/";
 		Player.Reset();
+		Assets.ResourcesRoot = Assets.ResourcesRoot ?? Path.Combine(data, "..", "Resources");
 		Backbone.GAME_DATA_PATH = data;
 		Backbone.USER_DATA_PATH = user;
 		Backbone backbone = new GameObject("Backbone").AddComponent<Backbone>();
 		StepUntil(() => backbone.reachedMainMenu);
-		model = Model.Load(backbone.store.vanillaMaps[0], true, true);
-		backbone.Load(model);
+		if (map == "sandbox") {
+			// As the player starts one: the menu's Sandbox tab, then its start button.
+			Assert.True(UIInput.Click(UIInput.Find("sandbox")));
+			StepUntil(() => UIInput.Find("startGame") != null);
+			Assert.True(UIInput.Click(UIInput.Find("startGame")));
+			StepUntil(() => backbone.gameUI != null && ModelThread.model != null && !ModelThread.inMenu);
+			model = ModelThread.model;
+		} else {
+			model = Model.Load(backbone.store.vanillaMaps.First(m => m.Contains(map)), true, true);
+			model.gameParameters.difficulty = SandBox.normal.id;
+			backbone.Load(model);
+		}
 		Model loaded = model;
 		StepUntil(() => backbone.gameUI != null && ModelThread.model == loaded);
+		// The model thread has run model.Init, queued before this.
+		bool initialised = false;
+		ModelThread.Do(() => initialised = true);
+		StepUntil(() => initialised);
 		return backbone;
 	}
 
-	static void StepUntil(Func<bool> done) {
-		for (int i = 0; i < 3000 && !done(); i++) {
+	// The game's model thread stopped as the game stops it, so it ticks no more once the scene is gone.
+	internal static void EndGame(string user) {
+		for (System.Collections.IEnumerator stopping = ModelThread.StopCurrentModel(); stopping.MoveNext();) {
+			Player.Step();
+		}
+		Player.Reset();
+		if (Directory.Exists(user)) {
+			Directory.Delete(user, true);
+		}
+	}
+
+	internal static void StepUntil(Func<bool> done) {
+		// Bounded in time too: the model thread runs in real time beside the frames.
+		for (System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew(); !done() && clock.Elapsed.TotalSeconds < 60;) {
 			Player.Step();
 		}
 		Assert.True(done());
@@ -60,10 +83,7 @@ public class WindowTests {
 			Assert.Null(windows.OpenWindow(entrance));
 			Assert.Null(windows.GetObjectWindowAssociatedWithObject(entrance));
 		} finally {
-			Player.Reset();
-			if (Directory.Exists(user)) {
-				Directory.Delete(user, true);
-			}
+			EndGame(user);
 		}
 	}
 
@@ -104,10 +124,7 @@ public class WindowTests {
 			Assert.True(UIInput.Click(buttons[1].gameObject));
 			StepUntil(() => message.yourReply == 2);
 		} finally {
-			Player.Reset();
-			if (Directory.Exists(user)) {
-				Directory.Delete(user, true);
-			}
+			EndGame(user);
 		}
 	}
 

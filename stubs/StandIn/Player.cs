@@ -1,9 +1,10 @@
 // Part of the engine stand-in (no engine counterpart): the frame loop the host and tests drive, and
 // their way to feed Input and Screen. One Step is one engine frame: Time and Input advance; Start
 // reaches live components that have not started; then Update, the coroutines waiting for the next
-// frame (or for their seconds, or an AsyncOperation), LateUpdate, the coroutines waiting for the
-// end of the frame, and last the Destroy calls of the frame.
+// frame (or for their seconds, or an AsyncOperation), LateUpdate, the cameras' OnRenderImage, the
+// coroutines waiting for the end of the frame, and last the Destroy calls of the frame.
 using System.Diagnostics;
+using System.Reflection;
 using UnityEngine;
 
 namespace StandIn {
@@ -33,6 +34,7 @@ namespace StandIn {
 			RunUpdate(false);
 			Scheduler.ResumeAfterUpdate();
 			RunUpdate(true);
+			RenderCameras();
 			Scheduler.ResumeAtEndOfFrame();
 			Scene.ProcessDestroys();
 		}
@@ -48,6 +50,28 @@ namespace StandIn {
 				if (c.m_Live && c.m_Started && !c.m_Destroyed) {
 					Messages m = Messages.For(c.GetType());
 					Messages.Send(c, late ? m.LateUpdate : m.Update);
+				}
+			}
+		}
+
+		// Each enabled camera renders a blank frame of its size: the enabled components beside it
+		// get it in OnRenderImage (source, destination), as the engine sends them after rendering.
+		static void RenderCameras() {
+			foreach (GameObject go in Scene.objects.ToArray()) {
+				Camera camera = go.GetComponent<Camera>();
+				if (camera == null || !camera.isActiveAndEnabled) {
+					continue;
+				}
+				foreach (Component c in go.m_Components.ToArray()) {
+					MethodInfo m = c.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+					if (m != null && c.m_Live) {
+						RenderTexture frame = new RenderTexture(camera.pixelWidth, camera.pixelHeight, 24, RenderTextureFormat.ARGB32);
+						try {
+							m.Invoke(c, new object[] { frame, null });
+						} catch (TargetInvocationException e) {
+							UnityEngine.Debug.LogException(e.InnerException);
+						}
+					}
 				}
 			}
 		}

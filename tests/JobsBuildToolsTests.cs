@@ -1,0 +1,275 @@
+using System;
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+// Jobs 11-18: the build tools picked as the build window, zone screen or pump window picks them
+// and driven with the pointer over the map, as a player does, on the first campaign map.
+[Collection("Engine")]
+public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
+	// One game serves every job here (each on its own part of the map), ended after the last; it is
+	// started again when another test has left it.
+	public class Game : IDisposable {
+		internal Backbone backbone;
+		internal Model model;
+		internal string user;
+
+		public void Dispose() {
+			if (backbone != null && Backbone.instance == backbone) {
+				WindowTests.EndGame(user);
+			}
+		}
+	}
+
+	readonly Game game;
+
+	public JobsBuildToolsTests(Game game) {
+		this.game = game;
+	}
+
+	void Run(Action<Backbone, Model> job) {
+		if (game.backbone == null || Backbone.instance != game.backbone || ModelThread.model != game.model || ModelThread.inMenu) {
+			game.backbone = WindowTests.StartGame(out game.model, out game.user);
+			WindowTests.StepUntil(() => !ModelThread.inMenu);
+		}
+		Backbone backbone = game.backbone;
+		backbone.control.currentTool = NoTool.instance;
+		backbone.gameUI.buildWindow.DeselectAllTools();
+		Player.Step(30);
+		Model model = game.model;
+		job(backbone, model);
+	}
+
+	// The partition tool reads tile corners half a cell off the cell centres.
+	static Vector2 Pixel(Coord c, float y, float corner = 0) {
+		Vector3 v = Backbone.instance.worldCamera.cameraInstance.WorldToViewportPoint(c.ToVector() + new Vector3(corner, y, corner));
+		return new Vector2(v.x * Screen.width, v.y * Screen.height);
+	}
+
+	// The pointer over the cell at that height (the fill-in tool reads it on top of the walls).
+	static void Point(Coord c, float y = 0, float corner = 0) {
+		Vector2 p = Pixel(c, y, corner);
+		Player.MovePointer(p.x, p.y);
+		Player.Step();
+	}
+
+	static void Press(int button) {
+		Player.PressMouseButton(button);
+		Player.Step();
+		Player.ReleaseMouseButton(button);
+		Player.Step(5);
+	}
+
+	// Runs on the model thread and waits for it, stepping frames meanwhile.
+	static void OnModel(Action action) {
+		bool done = false;
+		ModelThread.Do(() => {
+			action();
+			done = true;
+		});
+		WindowTests.StepUntil(() => done);
+	}
+
+	static void Drag(Coord from, Coord to, float y = 0, float corner = 0) {
+		Point(from, y, corner);
+		Player.PressMouseButton(0);
+		Player.Step();
+		Point(to, y, corner);
+		Point(to, y, corner);
+		Player.ReleaseMouseButton(0);
+		Player.Step(2);
+	}
+
+	static void Click(Component c) {
+		Assert.True(UIInput.Click(c.gameObject));
+		Player.Step();
+	}
+
+	static int Count(Model model, string spec) {
+		return model.objects.Count(o => o.specId == spec);
+	}
+
+	// Expand dug from the east wall (m 15) out to m 16 charges the tile cost for the two walls
+	// removed and the two cells dug, and rings the new floor with walls; with the floor fixed the
+	// button refuses the tool.
+	[Fact]
+	public void ExpandDigsNewFloorAndCharges() {
+		Run((backbone, model) => {
+			Click(backbone.gameUI.buildWindow.expandTool);
+			Assert.Same(CarveTool.instance, backbone.control.currentTool);
+			int tiles = Count(model, "tile");
+			int money = model.playerData.resources.money;
+			Drag(new Coord(15, 3), new Coord(16, 4));
+			WindowTests.StepUntil(() => model.GetImmobileObjectAtCoord(new Coord(15, 4)) == null);
+			Assert.Equal(tiles + 8, Count(model, "tile"));
+			Assert.Equal(money - 4 * model.costData.GetCost("tile"), model.playerData.resources.money);
+			Assert.True(model.IsFloor(new Coord(16, 4)));
+			Assert.NotNull(model.GetImmobileObjectAtCoord(new Coord(17, 4)).wall);
+
+			Click(backbone.gameUI.buildWindow.expandTool);
+			model.gameParameters.fixedFloorspace = true;
+			Click(backbone.gameUI.buildWindow.fillInTool);
+			model.gameParameters.fixedFloorspace = false;
+			Assert.Same(NoTool.instance, backbone.control.currentTool);
+		});
+	}
+
+	// Fill-in (pointed at on top of the walls) turns two floor cells into walls at the wall cost each.
+	[Fact]
+	public void FillInWallsOverFloorAndCharges() {
+		Run((backbone, model) => {
+			Click(backbone.gameUI.buildWindow.fillInTool);
+			Assert.Same(WallTool.instance, backbone.control.currentTool);
+			int money = model.playerData.resources.money;
+			Drag(new Coord(12, 8), new Coord(12, 9), 1);
+			WindowTests.StepUntil(() => model.GetImmobileObjectAtCoord(new Coord(12, 9)) != null);
+			Assert.NotNull(model.GetImmobileObjectAtCoord(new Coord(12, 8)).wall);
+			Assert.Equal(money - 2 * model.costData.GetCost("wall"), model.playerData.resources.money);
+		});
+	}
+
+	// Four corners along n give three partitions, paid together.
+	[Fact]
+	public void PartitionsAlongEdgesAreChargedAndABlockedEdgeRefusesAll() {
+		Run((backbone, model) => {
+			Click(backbone.gameUI.buildWindow.wallTool);
+			Assert.Same(PartitionTool.instance, backbone.control.currentTool);
+			int money = model.playerData.resources.money;
+			Drag(new Coord(2, 2), new Coord(2, 5), 0, 0.5f);
+			WindowTests.StepUntil(() => Count(model, "partition") == 3);
+			Assert.Equal(money - 3 * model.costData.GetCost("partition"), model.playerData.resources.money);
+			// Out through the south wall: nothing is built.
+			Drag(new Coord(4, 3), new Coord(4, 0), 0, 0.5f);
+			Player.Step(20);
+			Assert.Equal(3, Count(model, "partition"));
+		});
+	}
+
+	// A line of three platforms, each charged as it is placed, then stairs beside them.
+	[Fact]
+	public void PlatformsAndStairsAreBuiltAndCharged() {
+		Run((backbone, model) => {
+			Click(backbone.gameUI.buildWindow.platformTool);
+			Assert.Same(PlatformTool.instance, backbone.control.currentTool);
+			int money = model.playerData.resources.money;
+			Drag(new Coord(5, 8), new Coord(7, 8));
+			WindowTests.StepUntil(() => Count(model, "platform") == 3);
+			Assert.Equal(money - 3 * model.costData.GetCost("platform"), model.playerData.resources.money);
+
+			Click(backbone.gameUI.buildWindow.stairsTool);
+			Assert.Same(StairsTool.instance, backbone.control.currentTool);
+			Drag(new Coord(8, 8), new Coord(8, 8));
+			WindowTests.StepUntil(() => Count(model, "platform_stairs") > 0);
+		});
+	}
+
+	// Job 18: with no tool a right click on the tank opens nothing and a left click opens its window.
+	[Fact]
+	public void NoToolClickOpensTheObjectsWindow() {
+		Run((backbone, model) => {
+			ObjectData tank = null;
+			OnModel(() => {
+				model.playerData.resources.money += 100000;
+				GameFixture.Place(model, "tank_small_2_2", new Coord(10, 4), 0);
+				tank = model.GetObjectBySpecId("tank_small_2_2");
+			});
+			Player.Step(30);
+			Assert.Same(tank.Get<VisualObject>(Events.GetVisualObject), backbone.control.RayCastForVisualObject(Pixel(new Coord(10, 4), 0.5f)));
+			Point(new Coord(10, 4), 0.5f);
+			Press(1);
+			Assert.Null(backbone.gameUI.windowManager.GetObjectWindowAssociatedWithObject(tank));
+			Press(0);
+			WindowTests.StepUntil(() => backbone.gameUI.windowManager.GetObjectWindowAssociatedWithObject(tank) != null);
+		});
+	}
+
+	static ObjectData PlaceOnModel(Model model, string spec, Coord at) {
+		ObjectData placed = null;
+		OnModel(() => {
+			model.playerData.resources.money += 100000;
+			GameFixture.Place(model, spec, at, 0);
+			placed = model.objects.LastOrDefault(o => o.specId == spec);
+		});
+		Assert.NotNull(placed);
+		Player.Step(30);
+		return placed;
+	}
+
+	// Job 15: the theme picked as its build-grid button picks it, then a click on the tank paints
+	// it, free of charge.
+	[Fact]
+	public void PaintToolPaintsTheClickedObject() {
+		Run((backbone, model) => {
+			ObjectData tank = PlaceOnModel(model, "tank_large_3_3", new Coord(5, 3));
+			ObjectSpec theme = backbone.store.allObjectSpecs["paint_theme_2"];
+			backbone.gameUI.buildWindow.SetToolOnOff(PaintTool.instance, true);
+			typeof(PaintTool).GetMethod("SetTheme", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(PaintTool.instance, new object[] { theme.paint.theme });
+			int money = model.playerData.resources.money;
+			Point(tank.immobile.coord, 0.5f);
+			Press(0);
+			WindowTests.StepUntil(() => tank.paintable.theme == theme.paint.theme);
+			Assert.Equal(money, model.playerData.resources.money);
+		});
+	}
+
+	// Job 16: a pump placed beside two tanks gets the pipe tool; a click on each tank connects it and
+	// their water pools become one. Right-clicking a tank in the pump's window disconnects it.
+	[Fact]
+	public void PumpConnectsTanksIntoOnePoolAndDisconnectsFromItsWindow() {
+		Run((backbone, model) => {
+			ObjectData tankA = PlaceOnModel(model, "tank_small_2_2", new Coord(10, 4));
+			ObjectData pump = PlaceOnModel(model, "pump", new Coord(12, 2));
+			Assert.Same(PipeConnectorTool.instance, backbone.control.currentTool);
+			Point(tankA.immobile.coord, 0.5f);
+			Press(0);
+			WindowTests.StepUntil(() => pump.pump.connectedToUID.Contains(tankA.uid));
+			SystemManager systems = model.systemManager;
+			Assert.Same(systems.nodeFromId[tankA.uid].systemPool, systems.nodeFromId[pump.uid].systemPool);
+
+			// The pump's window, as a click opens it: an empty slot arms the tool for the next tank.
+			ObjectData tankB = PlaceOnModel(model, "tank_small_2_2", new Coord(13, 5));
+			ObjectWindow window = backbone.gameUI.windowManager.OpenWindow(pump);
+			WindowComponents.ConnectTo section = window.GetComponentsInChildren<WindowComponents.ConnectTo>(true).Single();
+			Func<ObjectButton[]> slots = () => section.GetComponentsInChildren<ObjectButton>();
+			WindowTests.StepUntil(() => slots().Length == 4);
+			Click(slots()[1]);
+			Assert.Same(PipeConnectorTool.instance, backbone.control.currentTool);
+			Point(tankB.immobile.coord, 0.5f);
+			Press(0);
+			WindowTests.StepUntil(() => pump.pump.connectedToUID.Contains(tankB.uid));
+			Assert.Same(systems.nodeFromId[tankA.uid].systemPool, systems.nodeFromId[tankB.uid].systemPool);
+
+			Player.Step(10);
+			Assert.True(UIInput.Click(slots()[1].gameObject, UnityEngine.EventSystems.PointerEventData.InputButton.Right));
+			WindowTests.StepUntil(() => !pump.pump.connectedToUID.Contains(tankB.uid) && systems.nodeFromId[tankA.uid].systemPool != systems.nodeFromId[tankB.uid].systemPool);
+		});
+	}
+
+	// Job 17: in the zone screen (opened with the zone tool, as the staff window's zone button does)
+	// the create row makes an editable zone, a drag paints its tiles, and a zone that is not
+	// editable ignores drags.
+	[Fact]
+	public void ZoneToolCreatesAZoneAndPaintsItsTiles() {
+		Run((backbone, model) => {
+			ZoneManager zones = model.playerData.zoneManager;
+			int before = zones.zones.Count;
+			backbone.control.currentTool = ZoneTool.instance;
+			// The create row is the last.
+			Func<FlatTextToggleInputButton[]> rows = () => backbone.gameUI.zoneUI.GetComponentsInChildren<FlatTextToggleInputButton>();
+			WindowTests.StepUntil(() => rows().Length > 0);
+			Click(rows().Last());
+			WindowTests.StepUntil(() => zones.zones.Count == before + 1);
+			Zone zone = zones.zones.Values.Last();
+			Player.Step(30);
+			Drag(new Coord(2, 7), new Coord(3, 9));
+			WindowTests.StepUntil(() => zone.coords.Count == 6);
+
+			zone.isEditable = false;
+			Drag(new Coord(4, 7), new Coord(4, 9));
+			Player.Step(20);
+			Assert.Equal(6, zone.coords.Count);
+			zone.isEditable = true;
+		});
+	}
+}

@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+// Jobs 29-37: the in-game windows opened as the game bar or a click on an object opens them,
+// and their buttons clicked as a player clicks them, while the model thread runs.
+[Collection("Engine")]
+public class JobsWindowsTests {
+	static void Step(Func<bool> done) {
+		WindowTests.StepUntil(done);
+	}
+
+	static void Run(string map, Action<Backbone, Model> job) {
+		Backbone backbone = WindowTests.StartGame(out Model model, out string user, map);
+		try {
+			job(backbone, model);
+		} finally {
+			WindowTests.EndGame(user);
+		}
+	}
+
+	// The button whose click runs that method, as the player finds it by its picture or label.
+	static BasicButton ButtonFor(Component under, string method) {
+		FieldInfo click = typeof(BasicButton).GetField("LeftClick", BindingFlags.Instance | BindingFlags.NonPublic);
+		return under.GetComponentsInChildren<BasicButton>().First(b => click.GetValue(b) is Delegate d && d.GetInvocationList().Any(i => i.Method.Name == method));
+	}
+
+	static void Click(Component under, string method, string text = null) {
+		BasicButton button = method != null ? ButtonFor(under, method) : under.GetComponentsInChildren<FlatTextButton>().First(b => b.textWrapper.text.text == text);
+		Assert.True(UIInput.Click(button.gameObject));
+		Player.Step();
+	}
+
+	// Job 30: the entrance opens and closes from its window; a locked entrance stays shut.
+	[Fact]
+	public void EntranceWindowOpensAndLockedEntranceRefuses() {
+		Run("first_steps", (backbone, model) => {
+			EntranceData entrance = model.GetObjectByTag("entrance").entrance;
+			ObjectWindow window = backbone.gameUI.windowManager.OpenWindow(entrance.o);
+			Step(() => window.GetComponentsInChildren<WindowComponents.Entrance>().Length == 1);
+			bool open = entrance.open;
+			Click(window, "ToggleEntranceState");
+			Step(() => entrance.open != open);
+			ModelThread.Do(() => entrance.lockedClosed = true);
+			Click(window, "ToggleEntranceState");
+			Step(() => Notified(backbone, "cannotOpenEntranceUntilFurtherObjectivesAreComplete"));
+			Assert.NotEqual(open, entrance.open);
+		});
+	}
+
+	// Job 30: the vending machine's window raises its price and lowers it down to the minimum,
+	// never below.
+	[Fact]
+	public void VendingPriceGoesUpAndStopsAtTheMinimum() {
+		Run("first_steps", (backbone, model) => {
+			ObjectData vending = null;
+			ModelThread.Do(() => vending = model.CreateFree("vending_drinks", new Coord(4, 5), 0));
+			Step(() => vending != null && vending.inGameWorld);
+			ObjectWindow window = backbone.gameUI.windowManager.OpenWindow(vending);
+			Step(() => window.GetComponentsInChildren<WindowComponents.VendingMachine>().Length == 1);
+			int price = model.playerData.values["vending_drinks"];
+			Click(window, "IncreasePrice");
+			Step(() => model.playerData.values["vending_drinks"] == price + 1);
+			for (int i = 0; i < price + 2; i++) {
+				Click(window, "DecreasePrice");
+			}
+			Player.Step(30);
+			Assert.Equal(Parameters.values.minVendingMachinePrice, model.playerData.values["vending_drinks"]);
+		});
+	}
+
+	// Job 34: the ledger lists the tank, then its animals on the animal tab.
+	[Fact]
+	public void LedgerListsTanksThenAnimals() {
+		Run("first_steps", (backbone, model) => {
+			bool placed = false;
+			ModelThread.Do(() => {
+				ObjectData tank = model.CreateFree("tank_small_2_2", new Coord(4, 5), 0);
+				model.CreatePlaceableOnHostDirect(tank, Backbone.instance.store.allObjectSpecs["clownfish"], true);
+				model.CreatePlaceableOnHostDirect(tank, Backbone.instance.store.allObjectSpecs["clownfish"], true);
+				placed = true;
+			});
+			Step(() => placed);
+			Click(backbone.gameUI.gameBar, "OnLedgerWindowClick");
+			LedgerWindow ledger = backbone.gameUI.windowManager.ledgerWindow;
+			Step(() => ledger.GetComponentsInChildren<LedgerRow>().Length == 1);
+			Assert.True(UIInput.Click(ledger.GetComponentsInChildren<UnityEngine.UI.Toggle>()[1].gameObject));
+			Step(() => ledger.GetComponentsInChildren<LedgerRow>().Length == 2);
+		});
+	}
+
+	// Job 35: the prestige bar opens the prestige window.
+	[Fact]
+	public void PrestigeBarOpensPrestigeWindow() {
+		Run("first_steps", (backbone, model) => {
+			ModelThread.Do(() => typeof(ResourceData).GetMethod("AddBasePrestige", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model.playerData.resources, new object[] { 50 }));
+			Step(() => backbone.gameUI.gameBar.prestigeBar.gameObject.activeInHierarchy);
+			Assert.True(UIInput.Click(backbone.gameUI.gameBar.prestigeBar.gameObject));
+			Step(() => backbone.gameUI.prestigeWindow.gameObject.activeInHierarchy);
+		});
+	}
+
+	// Job 31: the first science point shows the science bar and forces a pause whose clock button
+	// opens the research window, where the next unlock is picked. Switching away from unfinished research later halves
+	// its progress.
+	[Fact]
+	public void ResearchIsPickedThenSwitchingHalvesProgress() {
+		Run("first_steps", (backbone, model) => {
+			UnlockableManager unlocks = model.playerData.unlockableManager;
+			ModelThread.Do(() => {
+				model.playerData.resources.points[PointType.Science] = 2;
+				typeof(UnlockableManager).GetMethod("PointEarned", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(unlocks, new object[] { PointType.Science, false });
+			});
+			ResearchWindow window = backbone.gameUI.researchWindowByPointType[PointType.Science];
+			Func<ObjectInfoButton> filter = () => window.GetComponentsInChildren<ObjectInfoButton>().FirstOrDefault(b => b.spec != null && b.spec.id == "filter_basic");
+			Step(() => backbone.gameUI.gameBar.scienceBar.gameObject.activeInHierarchy && model.dateAndTimeData.IsForcedPaused());
+			// The forced pause waits on the clock button; clicking it opens the window.
+			Click(backbone.gameUI.gameBar.dateAndTimeControls, "ButtonClicked");
+			Step(() => filter() != null);
+			Assert.True(UIInput.Click(filter().gameObject));
+			Step(() => unlocks.currentResearch.GetValueOrDefault(PointType.Science) == "filter_basic" && !model.dateAndTimeData.IsForcedPaused());
+
+			bool switched = false;
+			ModelThread.Do(() => {
+				model.playerData.resources.points[PointType.Science] = 6;
+				typeof(UnlockableManager).GetMethod("SetCurrentResearch", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(unlocks, new object[] { Backbone.instance.store.allObjectSpecs["bin"] });
+				switched = true;
+			});
+			Step(() => switched);
+			Assert.Equal(3, model.playerData.resources.points[PointType.Science]);
+		});
+	}
+
+	// Job 36: an option picked in the main menu's options is stored in global.data.
+	[Fact]
+	public void AutosavePeriodOptionIsStored() {
+		Run("first_steps", (backbone, model) => {
+			backbone.AutosaveThenGotoMenu(true);
+			Step(() => UIInput.Find("options") != null);
+			Assert.True(UIInput.Click(UIInput.Find("options")));
+			string five = SS.Get("autosavePeriodValue", 5);
+			Func<FlatTextToggleButton> item = () => backbone.mainMenu.GetComponentsInChildren<FlatTextToggleButton>().FirstOrDefault(b => b.textWrapper.text.text == five);
+			DropdownWrapper dropdown = backbone.mainMenu.GetComponentsInChildren<DropdownWrapper>().First(d => d.GetComponentsInChildren<FlatTextToggleButton>(true).Any(b => b.textWrapper.text.text == five));
+			Assert.True(UIInput.Click(dropdown.gameObject));
+			Step(() => item() != null);
+			Assert.True(UIInput.Click(item().gameObject));
+			Step(() => GlobalData().Contains("\"autosavePeriod\": 5"));
+		});
+	}
+
+	// Job 29: a candidate hired from the staff window's hire tab enters at the entrance; Fire
+	// asks first and the member leaves only on the second click.
+	[Fact]
+	public void HireFromStaffWindowThenFireWithConfirmation() {
+		Run("sandbox", (backbone, model) => {
+			StaffManager staff = model.playerData.staffManager;
+			Click(backbone.gameUI.gameBar, "OnStaffWindowClick");
+			StaffWindow window = backbone.gameUI.windowManager.staffWindow;
+			Step(() => window.hire.gameObject.activeInHierarchy && model.staffManager.GetAvailableStaff().Count > 0);
+			Click(window.hire, "Hire");
+			Step(() => staff.staffObjects.Count == 1);
+			ObjectData hired = staff.staffObjects.Single();
+			Step(() => hired.inGameWorld);
+
+			ObjectWindow member = backbone.gameUI.windowManager.OpenWindow(hired);
+			Step(() => member.GetComponentsInChildren<WindowComponents.Staff>().Length == 1);
+			Click(member, "Fire");
+			Step(() => backbone.gameUI.dialog != null);
+			Player.Step(30);
+			Assert.Contains(hired, staff.staffObjects);
+			Click(backbone.gameUI.dialog, null, SS.Get("fire"));
+			Step(() => staff.staffObjects.Count == 0 && !hired.inGameWorld);
+		});
+	}
+
+	// Job 32: with a tank, two fish and the aquarium open, the first level's objectives are met,
+	// its last section completes the level and global.data records it.
+	[Fact]
+	public void MeetingTheObjectivesCompletesTheLevel() {
+		Run("first_steps", (backbone, model) => {
+			ModelThread.Do(() => {
+				GameFixture.Place(model, "tank_small_2_2", new Coord(4, 5), 0);
+				ObjectData tank = model.GetObjectByTag("tank");
+				model.CreatePlaceableOnHostDirect(tank, Backbone.instance.store.allObjectSpecs["clownfish"], true);
+				model.CreatePlaceableOnHostDirect(tank, Backbone.instance.store.allObjectSpecs["clownfish"], true);
+			});
+			ObjectWindow window = backbone.gameUI.windowManager.OpenWindow(model.GetObjectByTag("entrance"));
+			Step(() => window.GetComponentsInChildren<WindowComponents.Entrance>().Length == 1);
+			Click(window, "ToggleEntranceState");
+			Step(() => GlobalData().Contains("\"justCompleted\": \"campaign-1\""));
+		});
+	}
+
+	// Job 33: the message button opens the inbox, where a message is read by clicking its row; the
+	// scenario's own messages refuse the row's delete button.
+	[Fact]
+	public void ScenarioMessageRefusesDelete() {
+		Run("sandbox", (backbone, model) => {
+			LogManager log = model.playerData.logManager;
+			Step(() => log.GetMessages().Count > 0);
+			MessageData kept = log.GetMessages()[0];
+			Click(backbone.gameUI.gameBar, "OnMessageWindowClick");
+			Func<LogRow> row = () => backbone.gameUI.messageWindow.GetComponentsInChildren<LogRow>().FirstOrDefault(r => r.IsMessage(kept.uid));
+			Step(() => row() != null);
+			// The click leaves the pointer on the row, which shows its delete button.
+			Assert.True(UIInput.Click(row().gameObject));
+			Click(row(), "DeleteClicked");
+			Step(() => Notified(backbone, "cannotDeleteMessage"));
+			Assert.Contains(kept, log.GetMessages());
+		});
+	}
+
+	// global.data as last written; it is briefly missing while the game rotates it.
+	static string GlobalData() {
+		try {
+			return File.ReadAllText(Backbone.USER_DATA_PATH + "Saves/global.data");
+		} catch (IOException) {
+			return "";
+		}
+	}
+
+	static bool Notified(Backbone backbone, string id) {
+		return backbone.gameUI.notificationBox.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text == SS.Get(id));
+	}
+}
