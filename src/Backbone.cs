@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using ZalsaRix.Fbx;
@@ -95,8 +96,12 @@ public class Backbone : SingletonPrefab<Backbone> {
 		Debug.Log("Game data: " + GAME_DATA_PATH + ", user data: " + USER_DATA_PATH);
 		RenderThread.Start();
 		ThreadProfiler.Init();
-		// A model thread left from an earlier start ends first.
-		yield return ModelThread.StopCurrentModel();
+		// A model thread left from an earlier start ends first, before this start goes on however
+		// fast the frames come.
+		IEnumerator stop = ModelThread.StopCurrentModel();
+		while (stop.MoveNext()) {
+			Thread.Sleep(1);
+		}
 
 		storefront = new StorefrontManager();
 

@@ -14,11 +14,8 @@ using Xunit;
 public class DataLoadTests {
 	[Fact]
 	public void ShippedDataLoadsWithoutError() {
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "data", "Data"))) {
-			root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-		}
-		string data = Path.Combine(root, "data") + "/";
+		string data = GameFixture.DataPath;
+		Assets.ResourcesRoot = Path.Combine(GameFixture.DataPath, "..", "Resources");
 		string user = Path.Combine(Path.GetTempPath(), "data-load-" + Guid.NewGuid().ToString("N")) + "/";
 		Backbone.GAME_DATA_PATH = data;
 		Backbone.USER_DATA_PATH = user;
@@ -34,7 +31,7 @@ public class DataLoadTests {
 		LogSink.Logged += onLog;
 		try {
 			// Another test's Backbone would stay the singleton.
-			Player.Reset();
+			GameFixture.Wipe();
 			Backbone backbone = new GameObject("Backbone").AddComponent<Backbone>();
 			for (int i = 0; i < 1200 && !backbone.reachedMainMenu; i++) {
 				Player.Step();
@@ -64,6 +61,7 @@ public class DataLoadTests {
 			List<string> maps = new List<string>(store.vanillaMaps) { data + "Maps/Special/sandbox.sav" };
 			foreach (string path in maps) {
 				Model model = Model.Load(path, true, true);
+				model.gameParameters.difficulty = SandBox.normal.id;
 				model.Init();
 				Assert.NotNull(model.GetObjectByTag("entrance"));
 				Assert.Contains(model.objects, o => o.specId == "wall");

@@ -18,9 +18,12 @@ public class JobsBuildTests : IDisposable {
 		this.game = game;
 	}
 
-	// Back to the menu the game's own way, where the next test starts from.
+	// Back to the menu the game's own way, where the next test starts from. The tool is dropped
+	// first, as Escape does, so what its deselection sends the model thread meets this model.
 	public void Dispose() {
 		if (Backbone.instance != null && Backbone.instance.gameUI != null) {
+			Backbone.instance.control.currentTool = NoTool.instance;
+			OnModelThread(() => { });
 			Backbone.instance.ExitGameAndReturnToMenu();
 			StepUntil(() => Backbone.instance.gameUI == null && ModelThread.GetThread() != null);
 		}
@@ -34,12 +37,22 @@ public class JobsBuildTests : IDisposable {
 		Assert.True(done());
 	}
 
+	static void OnModelThread(Action action) {
+		bool done = false;
+		ModelThread.Do(() => {
+			action();
+			done = true;
+		});
+		StepUntil(() => done);
+	}
+
 	static BuildWindow Build {
 		get { return Backbone.instance.gameUI.buildWindow; }
 	}
 
 	// The sandbox as the menu starts it; the map's tank (its VO there) if one is asked for.
 	ObjectData Play(bool withTank = false) {
+		GameFixture.Wipe();
 		Backbone backbone = game.Start();
 		model = Model.Load(GameFixture.DataPath + "Maps/Special/sandbox.sav", true, true);
 		model.gameParameters.difficulty = SandBox.normal.id;
@@ -123,7 +136,7 @@ public class JobsBuildTests : IDisposable {
 		PointAt(new Vector3(0, 0, 9));
 		Click();
 		StepUntil(() => Notification() == SS.Get("invalidLocation"));
-		game.Do(() => model.playerData.resources.money = 10);
+		OnModelThread(() => model.playerData.resources.money = 10);
 		PointAt(new Vector3(10, 0, 8));
 		Click();
 		StepUntil(() => Notification() == SS.Get("notEnoughMoney"));
@@ -143,12 +156,11 @@ public class JobsBuildTests : IDisposable {
 		Click(1);
 		PlaceTool.instance.currentSpec = Backbone.instance.store.allObjectSpecs[Tank];
 		PointAt(tank);
-		Press(KeyCode.C);
-		StepUntil(() => control.currentTool == PlaceTool.instance && PlaceTool.instance.currentSpec == tank.GetSpec());
+		// The hover reaches the tool through the model thread, so the key is pressed again until it lands.
+		StepUntil(() => PressUntil(KeyCode.C, () => control.currentTool == PlaceTool.instance && PlaceTool.instance.currentSpec == tank.GetSpec()));
 		Click(1);
 		PointAt(tank);
-		Press(KeyCode.V);
-		StepUntil(() => control.currentTool == PaintTool.instance);
+		StepUntil(() => PressUntil(KeyCode.V, () => control.currentTool == PaintTool.instance));
 		Assert.Equal(tank.paintable.theme, typeof(PaintTool).GetField("currentTheme", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PaintTool.instance));
 	}
 
@@ -195,6 +207,13 @@ public class JobsBuildTests : IDisposable {
 		StepUntil(() => !tank.isAlive && model.playerData.resources.money > money);
 		Assert.Equal(SS.Get("sellForX", Utility.GetMoneyString(model.playerData.resources.money - money)), shown);
 		Assert.Equal(walls, model.objects.Count(o => o.wall != null));
+	}
+
+	static bool PressUntil(KeyCode key, Func<bool> done) {
+		if (!done()) {
+			Press(key);
+		}
+		return done();
 	}
 
 	static void Press(KeyCode key) {

@@ -36,6 +36,8 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 		Backbone backbone = game.backbone;
 		backbone.control.currentTool = NoTool.instance;
 		backbone.gameUI.buildWindow.DeselectAllTools();
+		// Windows left open would take the pointer from the map.
+		backbone.gameUI.windowManager.CloseAllWindows();
 		Player.Step(30);
 		Model model = game.model;
 		job(backbone, model);
@@ -72,7 +74,9 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 	}
 
 	static void Drag(Coord from, Coord to, float y = 0, float corner = 0) {
+		// Hovered first, as a player does: the zone tool picks adding or removing while hovering.
 		Point(from, y, corner);
+		Player.Step(5);
 		Player.PressMouseButton(0);
 		Player.Step();
 		Point(to, y, corner);
@@ -86,8 +90,13 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 		Player.Step();
 	}
 
+	// Read while the model thread runs: a set changed meanwhile counts as not yet there.
 	static int Count(Model model, string spec) {
-		return model.objects.Count(o => o.specId == spec);
+		try {
+			return model.objects.Count(o => o.specId == spec);
+		} catch (InvalidOperationException) {
+			return -1;
+		}
 	}
 
 	// Expand dug from the east wall (m 15) out to m 16 charges the tile cost for the two walls
@@ -140,7 +149,7 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 			WindowTests.StepUntil(() => Count(model, "partition") == 3);
 			Assert.Equal(money - 3 * model.costData.GetCost("partition"), model.playerData.resources.money);
 			// Out through the south wall: nothing is built.
-			Drag(new Coord(4, 3), new Coord(4, 0), 0, 0.5f);
+			Drag(new Coord(4, 3), new Coord(4, -1), 0, 0.5f);
 			Player.Step(20);
 			Assert.Equal(3, Count(model, "partition"));
 		});
@@ -153,13 +162,13 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 			Click(backbone.gameUI.buildWindow.platformTool);
 			Assert.Same(PlatformTool.instance, backbone.control.currentTool);
 			int money = model.playerData.resources.money;
-			Drag(new Coord(5, 8), new Coord(7, 8));
+			Drag(new Coord(2, 8), new Coord(4, 8));
 			WindowTests.StepUntil(() => Count(model, "platform") == 3);
 			Assert.Equal(money - 3 * model.costData.GetCost("platform"), model.playerData.resources.money);
 
 			Click(backbone.gameUI.buildWindow.stairsTool);
 			Assert.Same(StairsTool.instance, backbone.control.currentTool);
-			Drag(new Coord(8, 8), new Coord(8, 8));
+			Drag(new Coord(5, 8), new Coord(5, 8));
 			WindowTests.StepUntil(() => Count(model, "platform_stairs") > 0);
 		});
 	}
@@ -171,12 +180,12 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 			ObjectData tank = null;
 			OnModel(() => {
 				model.playerData.resources.money += 100000;
-				GameFixture.Place(model, "tank_small_2_2", new Coord(10, 4), 0);
+				GameFixture.Place(model, "tank_small_2_2", new Coord(8, 4), 0);
 				tank = model.GetObjectBySpecId("tank_small_2_2");
 			});
 			Player.Step(30);
-			Assert.Same(tank.Get<VisualObject>(Events.GetVisualObject), backbone.control.RayCastForVisualObject(Pixel(new Coord(10, 4), 0.5f)));
-			Point(new Coord(10, 4), 0.5f);
+			Assert.Same(tank.Get<VisualObject>(Events.GetVisualObject), backbone.control.RayCastForVisualObject(Pixel(new Coord(8, 4), 0.5f)));
+			Point(new Coord(8, 4), 0.5f);
 			Press(1);
 			Assert.Null(backbone.gameUI.windowManager.GetObjectWindowAssociatedWithObject(tank));
 			Press(0);
@@ -262,11 +271,11 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 			WindowTests.StepUntil(() => zones.zones.Count == before + 1);
 			Zone zone = zones.zones.Values.Last();
 			Player.Step(30);
-			Drag(new Coord(2, 7), new Coord(3, 9));
+			Drag(new Coord(9, 7), new Coord(10, 9));
 			WindowTests.StepUntil(() => zone.coords.Count == 6);
 
 			zone.isEditable = false;
-			Drag(new Coord(4, 7), new Coord(4, 9));
+			Drag(new Coord(11, 7), new Coord(11, 9));
 			Player.Step(20);
 			Assert.Equal(6, zone.coords.Count);
 			zone.isEditable = true;

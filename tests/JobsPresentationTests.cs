@@ -50,7 +50,9 @@ public class JobsPresentationTests : IDisposable {
 		Backbone.instance.control.SaveKeyCombination(key, new KeyCombination(code), false);
 	}
 
+	// From a fresh start: a model another test left on the model thread is no game to leave.
 	Model Play(string map) {
+		GameFixture.Wipe();
 		Backbone backbone = game.Start();
 		Model model = Model.Load(GameFixture.DataPath + "Maps/" + map, true, true);
 		model.gameParameters.difficulty = SandBox.normal.id;
@@ -269,7 +271,7 @@ public class JobsPresentationTests : IDisposable {
 	[Fact]
 	public void CheatKeysGiveMoneyPointsAndPrestigeOnlyWithCheatsOn() {
 		Model model = Play("Special/sandbox.sav");
-		Press(KeyCode.Space);
+		game.Do(() => model.isPaused = true);
 		Bind(Control.Key.MONEY, KeyCode.F5);
 		Bind(Control.Key.SCIENCE, KeyCode.F6);
 		Bind(Control.Key.TEST_SOMETHING, KeyCode.F7);

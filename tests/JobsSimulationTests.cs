@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using StandIn;
@@ -93,10 +94,10 @@ public class JobsSimulationTests {
 		}
 	}
 
-	// A fed juvenile grows into an adult after its growth time; an adult left unfed loses health
+	// A fed juvenile grows into an adult after its growth time; an animal left unfed loses health
 	// until it dies, is logged and removed, while one with cannotDie lives on.
 	[Fact]
-	public void AnimalsGrowWhenFedAndDieAtNoHealth() {
+	public void FedAnimalsGrowAndUnfedOnesDie() {
 		Model model = game.Load("Special/sandbox.sav");
 		ObjectData fish = null, dying = null, kept = null;
 		game.Do(() => {
@@ -149,7 +150,7 @@ public class JobsSimulationTests {
 		Assert.Equal(2, animals().Length);
 		Assert.DoesNotContain(model.playerData.logManager.messages, m => m.id == "spawnEvent");
 
-		game.Do(() => model.dlcTags = new System.Collections.Generic.HashSet<string> { ModInfo.DLCTagFreshwaterFrenzy });
+		game.Do(() => model.dlcTags = new HashSet<string> { ModInfo.DLCTagFreshwaterFrenzy });
 		for (int day = 0; day < 3; day++) {
 			game.Do(() => GameFixture.EndDay(model));
 		}
@@ -194,15 +195,12 @@ public class JobsSimulationTests {
 		Assert.DoesNotContain(guest, model.objects);
 	}
 
-	// Litter makes a sweep task; broken equipment a fix task, and the fix resets its timer.
+	// Litter on the floor makes a sweep task.
 	[Fact]
-	public void LitterAndBrokenEquipmentRegisterTasks() {
+	public void LitterMakesASweepTask() {
 		Model model = game.Load("Special/sandbox.sav");
-		ObjectData rubbish = null, filter = null;
-		game.Do(() => {
-			rubbish = model.CreateFree("rubbish_can", new Coord(6, 3), 0);
-			filter = model.CreateFree("filter_basic", new Coord(10, 5), 0);
-		});
+		ObjectData rubbish = null;
+		game.Do(() => rubbish = model.CreateFree("rubbish_can", new Coord(6, 3), 0));
 		Ticks(model, 200);
 		Assert.NotNull(model.tasking.GetTask(rubbish, Events.Sweep));
 	}
@@ -212,9 +210,9 @@ public class JobsSimulationTests {
 	}
 
 	// A filter placed beside a tank cleans its pool; after its time it breaks, its part of the
-	// pool falls and a fix task comes; a hired aquarist with the fixing skill takes a toolbox from
-	// the rack (with no rack the task shows it is prevented) and mends it, the pool is clean again and the aquarist gains experience, and at
-	// full experience a level-up message comes.
+	// pool falls and a fix task comes, shown as prevented while no toolbox is to be had. A hired
+	// aquarist with the fixing skill takes one from a rack and mends it: the pool is clean again,
+	// the aquarist gains experience, and at full experience a level-up message comes.
 	[Fact]
 	public void FilterBreaksDownAndIsFixedByStaff() {
 		Model model = game.Load("Special/sandbox.sav");

@@ -13,7 +13,7 @@ public class WindowTests {
 	internal static Backbone StartGame(out Model model, out string user, string map = "first_steps") {
 		string data = GameFixture.DataPath;
 		user = Path.Combine(Path.GetTempPath(), "windows-" + Guid.NewGuid().ToString("N")) + "/";
-		Player.Reset();
+		GameFixture.Wipe();
 		Assets.ResourcesRoot = Assets.ResourcesRoot ?? Path.Combine(data, "..", "Resources");
 		Backbone.GAME_DATA_PATH = data;
 		Backbone.USER_DATA_PATH = user;

@@ -12,5 +12,16 @@ namespace UnityEngine {
 		public Rect pixelRect {
 			get { return new Rect(0f, 0f, Screen.width, Screen.height); }
 		}
+
+		// As the engine places it each frame: a screen-space canvas seen through an orthographic
+		// camera faces it 100 in front, scaled so the screen's pixels fill the camera's view.
+		void LateUpdate() {
+			if (renderMode == RenderMode.ScreenSpaceCamera && worldCamera != null && worldCamera.orthographic && Screen.height > 0) {
+				Transform c = worldCamera.transform;
+				transform.rotation = c.rotation;
+				transform.position = c.position + c.rotation * new Vector3(0f, 0f, 100f);
+				transform.localScale = Vector3.one * (2f * worldCamera.orthographicSize / Screen.height);
+			}
+		}
 	}
 }
