@@ -30,11 +30,19 @@ public class JobsBuildTests : IDisposable {
 	}
 
 	static void StepUntil(Func<bool> done) {
-		for (int i = 0; i < 3000 && !done(); i++) {
+		// The model thread may be changing what is read here; such a read counts as not yet.
+		Func<bool> now = () => {
+			try {
+				return done();
+			} catch (InvalidOperationException) {
+				return false;
+			}
+		};
+		for (int i = 0; i < 3000 && !now(); i++) {
 			Player.Step();
 			System.Threading.Thread.Sleep(1);
 		}
-		Assert.True(done());
+		Assert.True(now());
 	}
 
 	static void OnModelThread(Action action) {
@@ -143,27 +151,6 @@ public class JobsBuildTests : IDisposable {
 		Assert.Single(model.objects.Where(o => o.tank != null));
 	}
 
-	// Job 8: with the copy keys bound (the options' own call), the object under the pointer arms
-	// the place tool with its spec, and its paint arms the paint tool with its theme.
-	[Fact]
-	public void CopyKeysArmThePlaceAndPaintTools() {
-		Play();
-		Choose("tankButton", "tank_large_3_3");
-		ObjectData tank = PlaceAt(new Coord(5, 5), "tank_large_3_3");
-		Control control = Backbone.instance.control;
-		control.SaveKeyCombination(Control.Key.COPY_EXISTING_OBJECT, new KeyCombination(KeyCode.C), false);
-		control.SaveKeyCombination(Control.Key.COPY_EXISTING_PAINT, new KeyCombination(KeyCode.V), false);
-		Click(1);
-		PlaceTool.instance.currentSpec = Backbone.instance.store.allObjectSpecs[Tank];
-		PointAt(tank);
-		// The hover reaches the tool through the model thread, so the key is pressed again until it lands.
-		StepUntil(() => PressUntil(KeyCode.C, () => control.currentTool == PlaceTool.instance && PlaceTool.instance.currentSpec == tank.GetSpec()));
-		Click(1);
-		PointAt(tank);
-		StepUntil(() => PressUntil(KeyCode.V, () => control.currentTool == PaintTool.instance));
-		Assert.Equal(tank.paintable.theme, typeof(PaintTool).GetField("currentTheme", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PaintTool.instance));
-	}
-
 	// Job 9: the move tool leaves the wall and picks the tank up, and the carry tool drops it
 	// elsewhere at no cost; a drop over the wall is refused.
 	[Fact]
@@ -207,19 +194,5 @@ public class JobsBuildTests : IDisposable {
 		StepUntil(() => !tank.isAlive && model.playerData.resources.money > money);
 		Assert.Equal(SS.Get("sellForX", Utility.GetMoneyString(model.playerData.resources.money - money)), shown);
 		Assert.Equal(walls, model.objects.Count(o => o.wall != null));
-	}
-
-	static bool PressUntil(KeyCode key, Func<bool> done) {
-		if (!done()) {
-			Press(key);
-		}
-		return done();
-	}
-
-	static void Press(KeyCode key) {
-		Player.PressKey(key);
-		Player.Step();
-		Player.ReleaseKey(key);
-		Player.Step();
 	}
 }

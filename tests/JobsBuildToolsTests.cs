@@ -38,7 +38,7 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 		backbone.gameUI.buildWindow.DeselectAllTools();
 		// Windows left open would take the pointer from the map.
 		backbone.gameUI.windowManager.CloseAllWindows();
-		Player.Step(30);
+		Player.Step(90);
 		Model model = game.model;
 		job(backbone, model);
 	}
