@@ -20,6 +20,8 @@ public class DataLoadTests {
 		Backbone.GAME_DATA_PATH = data;
 		Backbone.USER_DATA_PATH = user;
 
+		// Another test's Backbone would stay the singleton, and its model thread is stopped first.
+		GameFixture.Wipe();
 		List<string> problems = new List<string>();
 		Action<LogLevel, string> onLog = (level, text) => {
 			if (level == LogLevel.Error || level == LogLevel.Exception) {
@@ -30,8 +32,6 @@ public class DataLoadTests {
 		};
 		LogSink.Logged += onLog;
 		try {
-			// Another test's Backbone would stay the singleton.
-			GameFixture.Wipe();
 			Backbone backbone = new GameObject("Backbone").AddComponent<Backbone>();
 			for (int i = 0; i < 1200 && !backbone.reachedMainMenu; i++) {
 				Player.Step();

@@ -33,7 +33,7 @@ public class StartTests {
 
 	static Backbone Start(out string user) {
 		user = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N")) + "/";
-		Player.Reset();
+		GameFixture.Wipe();
 		Assets.ResourcesRoot = Assets.ResourcesRoot ?? Path.Combine(GameFixture.DataPath, "..", "Resources");
 		Backbone.GAME_DATA_PATH = GameFixture.DataPath;
 		Backbone.USER_DATA_PATH = user;
@@ -52,8 +52,9 @@ public class StartTests {
 
 	[Fact]
 	public void SandboxStartedFromTheMenuTicksAndEarns() {
-		int exceptions = LogSink.ExceptionCount;
 		Backbone backbone = Start(out string user);
+		// Counted from here: a model thread an earlier test left behind has been stopped by now.
+		int exceptions = LogSink.ExceptionCount;
 		try {
 			Assert.True(backbone.mainMenu.gameObject.activeSelf);
 			Assert.True(ModelThread.inMenu);
@@ -97,8 +98,9 @@ public class StartTests {
 	// left), then back to the menu's campaign list as a scenario's returnToCampaignScreen does.
 	[Fact]
 	public void GamesAreLoadedOverEachOtherAndLeft() {
-		int exceptions = LogSink.ExceptionCount;
 		Backbone backbone = Start(out string user);
+		// Counted from here: a model thread an earlier test left behind has been stopped by now.
+		int exceptions = LogSink.ExceptionCount;
 		try {
 			ClickUI("campaign");
 			StepUntil(() => UIInput.Find("LevelItem") != null);
