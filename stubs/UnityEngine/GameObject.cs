@@ -81,15 +81,6 @@ namespace UnityEngine {
 		}
 
 		// The first active GameObject with that name.
-		public static GameObject Find(string name) {
-			foreach (GameObject go in Scene.objects) {
-				if (!go.m_Destroyed && go.m_Name == name && go.activeInHierarchy) {
-					return go;
-				}
-			}
-			return null;
-		}
-
 		public T AddComponent<T>() where T : Component {
 			return (T)AddComponent(typeof(T));
 		}

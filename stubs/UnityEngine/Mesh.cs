@@ -19,19 +19,7 @@ namespace UnityEngine {
 		public IndexFormat indexFormat { get; set; }
 		public Bounds bounds { get; set; }
 
-		public int vertexCount { get { return Math.Max(positions.Length, bufferVertexCount); } }
-
 		public Vector3[] vertices { get { return (Vector3[])positions.Clone(); } }
-
-		public int[] triangles {
-			get {
-				List<int> all = new List<int>();
-				foreach (int[] sub in subMeshes) {
-					all.AddRange(sub);
-				}
-				return all.ToArray();
-			}
-		}
 
 		public int subMeshCount {
 			get { return subMeshes.Count; }

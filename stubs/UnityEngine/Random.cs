@@ -5,12 +5,6 @@ namespace UnityEngine {
 		static readonly object gate = new object();
 		static System.Random generator = new System.Random();
 
-		public static void InitState(int seed) {
-			lock (gate) {
-				generator = new System.Random(seed);
-			}
-		}
-
 		public static int Range(int minInclusive, int maxExclusive) {
 			if (minInclusive == maxExclusive) {
 				return minInclusive;

@@ -17,11 +17,6 @@ namespace UnityEngine {
 		public static int height { get; private set; } = 1080;
 		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
 
-		public static bool fullScreen {
-			get { return fullScreenMode != FullScreenMode.Windowed; }
-			set { fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-		}
-
 		public static Resolution currentResolution {
 			get { return Make(1920, 1080); }
 		}
