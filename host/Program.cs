@@ -7,6 +7,10 @@
 //   key NAME        press a KeyCode for one frame, release it the next
 //   mouse X Y       move the pointer (screen pixels from the lower left), then one frame
 //   click [right]   press a mouse button at the pointer for one frame, release it the next
+//   down [right]    press a mouse button and hold it (a drag: mouse steps, then up), then one frame
+//   up [right]      release a held mouse button, then one frame
+//   hold KEY        press a KeyCode and hold it (Shift with another key), then one frame
+//   release KEY     release a held KeyCode, then one frame
 //   clickui NAME    a pointer click on the active UI object of that name, then one frame
 //   type TEXT       type into the focused input field, then one frame
 //   quit            quit, as the game's own Quit does
@@ -97,14 +101,20 @@ static class Program {
 					}
 					break;
 				case "key":
+				case "hold":
+				case "release":
 					KeyCode key;
 					if (!Enum.TryParse(rest, out key)) {
 						return Fail("no such key: " + rest);
 					}
-					Player.PressKey(key);
-					Frame();
-					Player.ReleaseKey(key);
-					Frame();
+					if (command != "release") {
+						Player.PressKey(key);
+						Frame();
+					}
+					if (command != "hold") {
+						Player.ReleaseKey(key);
+						Frame();
+					}
 					break;
 				case "mouse":
 					string[] xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -120,6 +130,14 @@ static class Program {
 					Player.PressMouseButton(button);
 					Frame();
 					Player.ReleaseMouseButton(button);
+					Frame();
+					break;
+				case "down":
+					Player.PressMouseButton(rest == "right" ? 1 : 0);
+					Frame();
+					break;
+				case "up":
+					Player.ReleaseMouseButton(rest == "right" ? 1 : 0);
 					Frame();
 					break;
 				case "clickui":
