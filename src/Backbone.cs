@@ -326,8 +326,9 @@ public class Backbone : SingletonPrefab<Backbone> {
 		}
 		worldCamera.SwitchToMenuMode(true);
 		soundManager.PlayTitleMusic();
-		mainMenu.Refresh();
+		// Active first: the tab buttons leave their group while hidden, so none would switch off.
 		mainMenu.gameObject.SetActive(true);
+		mainMenu.Refresh();
 	}
 
 	/// <summary>
@@ -509,13 +510,16 @@ public class Backbone : SingletonPrefab<Backbone> {
 	}
 
 	/// <summary>
-	/// Called on the model thread; the game UI's highlight table belongs to the render thread.
+	/// Called on the model thread, where the info bubbles keep their managers; the game UI's
+	/// highlight table belongs to the render thread.
 	/// </summary>
 	public void AssignToGameUI(ObjectData o) {
+		worldUI.infoBubbleManager.Assign(o);
 		RenderThread.Do(() => gameUI.AssignToGameUI(o));
 	}
 
 	public void UnassignFromGameUI(ObjectData o) {
+		worldUI.infoBubbleManager.Unassign(o);
 		gameUI.UnassignFromGameUI(o);
 	}
 	#endregion

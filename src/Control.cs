@@ -12,7 +12,7 @@ public class Control : MonoBehaviour
 		CLOSE_ALL_WINDOWS, COPY_EXISTING_OBJECT, COPY_EXISTING_PAINT, FIRST_PERSON_UP, FIRST_PERSON_LOWER,
 		PanNorth, PanSouth, NextSelection, PrevSelection, SaveCamera1, SaveCamera2, SaveCamera3, SaveCamera4, SaveCamera5, SaveCamera6, SaveCamera7, SaveCamera8, SaveCamera9, SaveCamera0,
 		LoadCamera1, LoadCamera2, LoadCamera3, LoadCamera4, LoadCamera5, LoadCamera6, LoadCamera7, LoadCamera8, LoadCamera9, LoadCamera0, IncreaseSimSpeed, DecreaseSimSpeed, PrevInventory, NextInventory, ToggleInfoPanel, ToggleInterface,
-		OpenMenu1, OpenMenu2, OpenMenu3, OpenMenu4, OpenMenu5, OpenMenu6, OpenMenu7, OpenMenu8, ControlModifier, GetComponentAt, ReloadSelectedCreatureRenderer, DebugAction1, DebugAction2, DebugAction3, Move, Rotate, RenderSelected, Target, Pick, StartEndLoop, TogglePlant
+		OpenMenu1, OpenMenu2, OpenMenu3, OpenMenu4, OpenMenu5, OpenMenu6, OpenMenu7, OpenMenu8, ControlModifier, GetComponentAt, ReloadSelectedCreatureRenderer, DebugAction1, DebugAction2, DebugAction3, Rotate, RenderSelected, Target, Pick, StartEndLoop, TogglePlant
 	};
 
 	public const string COMMAND = "command", SHIFT = "shift", CONTROL = "control";

@@ -266,9 +266,13 @@ public static class ExtensionMethods {
 	}
 
 	/// <summary>
-	/// HashSet.UnionWith without the boxed enumerator when other is a HashSet or List.
+	/// HashSet.UnionWith without the boxed enumerator when other is a HashSet or List; a null other
+	/// adds nothing.
 	/// </summary>
 	public static void UnionWithNoAlloc<T>(this HashSet<T> set, IEnumerable<T> other) {
+		if (other == null) {
+			return;
+		}
 		HashSet<T> otherSet = other as HashSet<T>;
 		if (otherSet != null) {
 			foreach (T item in otherSet) {

@@ -1109,7 +1109,7 @@ public class GlobalSave
                 } 
             },
             {   
-                Control.Key.Move, 
+                Control.Key.MOVE, 
                 new Dictionary<bool, KeyCombination>
                 { 
                     { false, new KeyCombination(KeyCode.M) }

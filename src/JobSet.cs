@@ -1,16 +1,14 @@
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 
 /// <summary>
-/// Runs jobs on the thread pool. Results can be read one by one in the order the jobs finish
+/// Runs jobs on the thread pool. Results can be read one by one in the order the jobs were added
 /// (GetNextResult), or all together once every job is done (GetResults). The Wait methods are
 /// coroutines that yield a frame at a time.
 /// </summary>
 public class JobSet<T> {
 	private List<Job<T>> jobs = new List<Job<T>>();
-	private ConcurrentQueue<T> finished = new ConcurrentQueue<T>();
 	private int completeCount;
 	private int readCount;
 
@@ -20,7 +18,6 @@ public class JobSet<T> {
 	}
 
 	private void OnJobComplete(Job<T> job) {
-		finished.Enqueue(job.result);
 		Interlocked.Increment(ref completeCount);
 	}
 
@@ -56,21 +53,20 @@ public class JobSet<T> {
 	}
 
 	public IEnumerator WaitUntilNextResult() {
-		while (finished.IsEmpty && HasResults()) {
+		while (HasResults() && !jobs[readCount].complete) {
 			yield return null;
 		}
 	}
 
 	/// <summary>
-	/// The next finished job's result (null for a job that failed), or default when none is
-	/// waiting.
+	/// The next job's result once it has finished (null for a job that failed), or default when
+	/// it has not.
 	/// </summary>
 	public T GetNextResult() {
-		T result;
-		if (finished.TryDequeue(out result)) {
-			readCount++;
+		if (HasResults() && jobs[readCount].complete) {
+			return jobs[readCount++].result;
 		}
-		return result;
+		return default(T);
 	}
 
 	/// <summary>

@@ -28,6 +28,8 @@ public class ObjectiveToggles : UIObject {
 		OpenStyle(StyleSheet.Window)
 			.Add(out objectivesWindow).Finish()
 		.CloseStyle();
+		// Hidden as a faded-out window is: SetSection opens it only while its canvas group is off.
+		objectivesWindow.canvasGroup.SetActive(false);
 		objectivesWindow.gameObject.SetActive(false);
 	}
 

@@ -45,12 +45,12 @@ public class PaintSpec : AbstractObjectSpec
 
     void EditVisualObject(VisualObject vo)
     {
-        string texture = "tank_" + theme;
-        string textureFloor = "floor_" + theme;
+        string texture = "tank_" + theme + ".png";
+        string textureFloor = "floor_" + theme + ".png";
 
         if (paintable != null)
         {
-            // "theme_1" passes a null texture instead of "tank_theme_1", so that theme never uses
+            // "theme_1" passes a null texture instead of "tank_theme_1.png", so that theme never uses
             // a themed texture name.
             vo.SetDynamicPropertiesIfGeometryNameSatisfies(Satisfies, 0, theme == "theme_1" ? null : texture);
         }
@@ -123,8 +123,8 @@ public class PaintableData : ObjectDataChild
         // The default theme can itself be null; the visual is then left untouched.
         if (theme != null)
         {
-            string texture = "tank_" + theme;
-            string textureFloor = "floor_" + theme;
+            string texture = "tank_" + theme + ".png";
+            string textureFloor = "floor_" + theme + ".png";
 
             if (spec.paintable != null)
             {
@@ -146,8 +146,8 @@ public class PaintableData : ObjectDataChild
     {
         this.theme = theme;
 
-        string texture = "tank_" + theme;
-        string textureFloor = "floor_" + theme;
+        string texture = "tank_" + theme + ".png";
+        string textureFloor = "floor_" + theme + ".png";
         var vo = o.GetVisualObject();
         if (vo != null)
         {
@@ -259,8 +259,8 @@ public class PaintableSpec : AbstractObjectSpec
         }
         if (theme != null)
         {
-            string texture = "tank_" + theme;
-            string textureFloor = "floor_" + theme;
+            string texture = "tank_" + theme + ".png";
+            string textureFloor = "floor_" + theme + ".png";
 
             if (paintable != null)
             {

@@ -25,6 +25,7 @@ public class SaveItem : LayoutPanel, IPointerEnterHandler, IPointerExitHandler, 
     private Layout textLayout;
 
     private FlatImageButton delete;
+    private FlatImageButton upgrade;
 
     private string fileName;
     private HashSet<string> dlcTags;
@@ -85,6 +86,7 @@ public class SaveItem : LayoutPanel, IPointerEnterHandler, IPointerExitHandler, 
         .Add(out textLayout).Vertical().ChildAlignment(TextAnchor.UpperRight).DisableChildForceExpandHeight().Width(50)
             .OpenStyle(StyleSheet.DeleteSaveButton)
             .Add(out delete).Image("exit", 0.5f).OnClick(Delete).Height(50).Width(50).Finish()
+            .Add(out upgrade).Image("plus", 0.5f).OnClick(Upgrade).Height(50).Width(50).Finish()
             .CloseStyle()
         .Finish();
 
@@ -148,6 +150,7 @@ public class SaveItem : LayoutPanel, IPointerEnterHandler, IPointerExitHandler, 
         {
             dlc.Text(string.Empty);
         }
+        upgrade.gameObject.SetActive(IsUpgradeable(model));
     }
 
     private bool IsUpgradeable(Model model)
@@ -253,6 +256,7 @@ public class SaveItem : LayoutPanel, IPointerEnterHandler, IPointerExitHandler, 
         background.color = backgroundBlock.normalColor;
         StartCoroutine(UpdateThumbForNewSave());
         delete.gameObject.SetActive(false);
+        upgrade.gameObject.SetActive(false);
         interactable = true;
     }
 
@@ -305,6 +309,7 @@ public class SaveItem : LayoutPanel, IPointerEnterHandler, IPointerExitHandler, 
     {
         interactable = true;
         delete.gameObject.SetActive(true);
+        upgrade.gameObject.SetActive(false);
         DoOnClick = Overwrite;
         backgroundBlock.normalColor = basicBackgroundColor;
         background.color = backgroundBlock.normalColor;
@@ -587,6 +592,8 @@ public class SaveItem : LayoutPanel, IPointerEnterHandler, IPointerExitHandler, 
         // Polls once per frame until the worker has stored a model.
         while (saveUpgrader.model == null)
             yield return null;
+        if (saveUpgrader.model.dlcTags == null)
+            saveUpgrader.model.dlcTags = new HashSet<string>();
         foreach (string dlc in ModInfo.GetAllCurrentlyInstalledDLCTags())
         {
             Debug.LogWarning("Adding dlc: " + dlc);

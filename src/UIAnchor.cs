@@ -38,7 +38,8 @@ public enum UIAnchor {
 
 	BottomLeft = Lower | Left,
 	BotLeft = BottomLeft,
-	LowerLeft = BottomLeft,
+	// OnceLayout's rows: stacked down from its top edge and stretched across it.
+	LowerLeft = Upper | FillX,
 	BottomCenter = Lower | Center,
 	BottomCentre = BottomCenter,
 	BotCenter = BottomCenter,

@@ -60,13 +60,14 @@ public static class UIObjectExtensions {
 	}
 
 	/// <summary>
-	/// Sets the rect's width and the preferred width a parent layout group reads.
+	/// Sets the rect's width and the minimum and preferred widths a parent layout group reads.
 	/// </summary>
 	public static T Width<T>(this T o, float width, bool scale = true) where T : UIObject {
 		if (scale) {
 			width = UIKit.ScaleXDimension(width);
 		}
 		o.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
+		o.layoutElement.minWidth = width;
 		o.layoutElement.preferredWidth = width;
 		return o;
 	}
@@ -76,6 +77,7 @@ public static class UIObjectExtensions {
 			height = UIKit.ScaleYDimension(height);
 		}
 		o.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
+		o.layoutElement.minHeight = height;
 		o.layoutElement.preferredHeight = height;
 		return o;
 	}

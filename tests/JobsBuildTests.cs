@@ -151,6 +151,49 @@ public class JobsBuildTests : IDisposable {
 		Assert.Single(model.objects.Where(o => o.tank != null));
 	}
 
+	// Job 8: with the copy keys bound (as the options' bindings are saved), the tank under the
+	// pointer arms the place tool with its spec, unless that spec is locked, and its paint arms the
+	// paint tool with its theme.
+	[Fact]
+	public void CopyKeysArmThePlaceAndPaintTools() {
+		Play();
+		Choose("tankButton", "tank_large_3_3");
+		ObjectData tank = PlaceAt(new Coord(5, 5), "tank_large_3_3");
+		Control control = Backbone.instance.control;
+		control.SaveKeyCombination(Control.Key.COPY_EXISTING_OBJECT, new KeyCombination(KeyCode.C), false);
+		control.SaveKeyCombination(Control.Key.COPY_EXISTING_PAINT, new KeyCombination(KeyCode.V), false);
+		Choose("livestockButton", "clownfish");
+		UnlockableManager unlocks = model.playerData.unlockableManager;
+		string[] unlocked = null;
+		OnModelThread(() => {
+			unlocked = unlocks.unlockedSpecs.ToArray();
+			unlocks.unlockedSpecs.Clear();
+		});
+		CopyAt(tank, KeyCode.C);
+		OnModelThread(() => unlocks.unlockedSpecs.UnionWith(unlocked));
+		Player.Step(3);
+		Assert.Same(NoTool.instance, control.currentTool);
+		CopyAt(tank, KeyCode.C);
+		StepUntil(() => control.currentTool == PlaceTool.instance);
+		Assert.Same(tank.GetSpec(), PlaceTool.instance.currentSpec);
+		CopyAt(tank, KeyCode.V);
+		StepUntil(() => control.currentTool == PaintTool.instance);
+		Assert.Equal(tank.paintable.theme, typeof(PaintTool).GetField("currentTheme", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PaintTool.instance));
+	}
+
+	// Back to no tool (a right click), the pointer on the object until its hover is seen, then
+	// the key pressed and released.
+	static void CopyAt(ObjectData o, KeyCode key) {
+		Click(1);
+		StepUntil(() => Backbone.instance.control.currentTool == NoTool.instance);
+		PointAt(o);
+		StepUntil(() => NoTool.instance.currentlyHovering == o.Get<VisualObject>(Events.GetVisualObject));
+		Player.PressKey(key);
+		Player.Step();
+		Player.ReleaseKey(key);
+		Player.Step();
+	}
+
 	// Job 9: the move tool leaves the wall and picks the tank up, and the carry tool drops it
 	// elsewhere at no cost; a drop over the wall is refused.
 	[Fact]
@@ -175,24 +218,44 @@ public class JobsBuildTests : IDisposable {
 		Assert.Equal(money, model.playerData.resources.money);
 	}
 
-	// Job 10: the delete tool sells the tank for the refund its hover shows; the wall is never
-	// sold.
+	// Job 10: the delete tool sells a tank for the refund its hover shows; a tank with a fish in
+	// it, with its contents, only once the player confirms; the wall is never sold.
 	[Fact]
 	public void DeletedObjectIsSoldForTheRefundShown() {
 		ObjectData tank = Play(true);
-		int money = model.playerData.resources.money;
+		Choose("livestockButton", "clownfish");
+		PointAt(tank);
+		Click();
+		StepUntil(() => model.GetObjectBySpecId("clownfish") != null);
+		ObjectData fish = model.GetObjectBySpecId("clownfish");
+		Choose("tankButton", "tank_large_3_3");
+		ObjectData large = PlaceAt(new Coord(11, 6), "tank_large_3_3");
 		int walls = model.objects.Count(o => o.wall != null);
 		UIInput.Click(Build.deleteTool.gameObject);
 		Player.Step();
 		PointAt(new Vector3(0, 0.5f, 9));
 		Click();
-		PointAt(tank);
-		TMPro.TMP_Text tooltip = Backbone.instance.gameUI.tooltip.GetComponentsInChildren<TMPro.TMP_Text>(true).Single();
-		StepUntil(() => Backbone.instance.gameUI.tooltip.gameObject.activeSelf);
-		string shown = tooltip.text;
-		Click();
-		StepUntil(() => !tank.isAlive && model.playerData.resources.money > money);
-		Assert.Equal(SS.Get("sellForX", Utility.GetMoneyString(model.playerData.resources.money - money)), shown);
+		Sell(large, "sellForX", false);
+		Sell(tank, "sellAndContentsForX", true);
+		Assert.False(fish.isAlive);
 		Assert.Equal(walls, model.objects.Count(o => o.wall != null));
+	}
+
+	// The object hovered until its refund is shown and clicked (and confirmed in the dialog that
+	// asks first); it is gone once the money has risen by the refund shown.
+	void Sell(ObjectData o, string text, bool asked) {
+		int money = model.playerData.resources.money;
+		PointAt(o);
+		Tooltip tooltip = Backbone.instance.gameUI.tooltip;
+		StepUntil(() => DeleteTool.instance.currentlyHovering == o.Get<VisualObject>(Events.GetVisualObject) && tooltip.gameObject.activeSelf);
+		string shown = tooltip.GetComponentsInChildren<TMPro.TMP_Text>(true).Single().text;
+		Click();
+		if (asked) {
+			StepUntil(() => Backbone.instance.gameUI.dialog != null);
+			Assert.True(o.isAlive);
+			FlatTextButton confirm = Backbone.instance.gameUI.dialog.GetComponentsInChildren<FlatTextButton>().Single(b => b.textWrapper.text.text == SS.Get("confirmSell"));
+			UIInput.Click(confirm.gameObject);
+		}
+		StepUntil(() => !o.isAlive && shown == SS.Get(text, Utility.GetMoneyString(model.playerData.resources.money - money)));
 	}
 }

@@ -205,20 +205,25 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 		return placed;
 	}
 
-	// Job 15: the theme picked as its build-grid button picks it, then a click on the tank paints
-	// it, free of charge.
+	// Job 15: the theme picked with its button in the build grid's scenery category, then a click on
+	// the tank paints it, free of charge, and its themed texture is found.
 	[Fact]
 	public void PaintToolPaintsTheClickedObject() {
 		Run((backbone, model) => {
 			ObjectData tank = PlaceOnModel(model, "tank_large_3_3", new Coord(5, 3));
-			ObjectSpec theme = backbone.store.allObjectSpecs["paint_theme_2"];
-			backbone.gameUI.buildWindow.SetToolOnOff(PaintTool.instance, true);
-			typeof(PaintTool).GetMethod("SetTheme", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(PaintTool.instance, new object[] { theme.paint.theme });
+			BuildWindow build = backbone.gameUI.buildWindow;
+			int exceptions = LogSink.ExceptionCount;
+			Click((Component)typeof(BuildWindow).GetField("scenaryButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(build));
+			WindowTests.StepUntil(() => build.placeButtonGrid.infoButtons.Any(b => b.id == "paint_theme_2" && b.gameObject.activeInHierarchy));
+			Click(build.placeButtonGrid.infoButtons.Single(b => b.id == "paint_theme_2"));
+			Assert.Same(PaintTool.instance, backbone.control.currentTool);
 			int money = model.playerData.resources.money;
 			Point(tank.immobile.coord, 0.5f);
 			Press(0);
-			WindowTests.StepUntil(() => tank.paintable.theme == theme.paint.theme);
+			WindowTests.StepUntil(() => tank.paintable.theme == "theme_2");
+			Player.Step(10);
 			Assert.Equal(money, model.playerData.resources.money);
+			Assert.Equal(exceptions, LogSink.ExceptionCount);
 		});
 	}
 
@@ -256,8 +261,8 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 	}
 
 	// Job 17: in the zone screen (opened with the zone tool, as the staff window's zone button does)
-	// the create row makes an editable zone, a drag paints its tiles, and a zone that is not
-	// editable ignores drags.
+	// the create row makes an editable zone, a drag paints tiles in and one started on its tiles
+	// takes them out, and a zone that is not editable ignores drags.
 	[Fact]
 	public void ZoneToolCreatesAZoneAndPaintsItsTiles() {
 		Run((backbone, model) => {
@@ -273,12 +278,57 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 			Player.Step(30);
 			Drag(new Coord(9, 7), new Coord(10, 9));
 			WindowTests.StepUntil(() => zone.coords.Count == 6);
+			// Started on a tile of the zone, a drag takes tiles out.
+			Drag(new Coord(9, 7), new Coord(9, 9));
+			WindowTests.StepUntil(() => zone.coords.Count == 3);
 
 			zone.isEditable = false;
 			Drag(new Coord(11, 7), new Coord(11, 9));
 			Player.Step(20);
-			Assert.Equal(6, zone.coords.Count);
+			Assert.Equal(3, zone.coords.Count);
 			zone.isEditable = true;
+		});
+	}
+
+	// Job 17: the zone button in a hired aquarist's window opens the zone screen for that staff; a
+	// new zone row's assign cell moves the aquarist into it, its rename button and typing rename it,
+	// and its delete button removes it and sends the aquarist back to the default zone.
+	[Fact]
+	public void ZoneScreenAssignsStaffRenamesAndDeletesAZone() {
+		Run((backbone, model) => {
+			ObjectData aquarist = null;
+			OnModel(() => {
+				aquarist = model.CreateObjectDataOnly("aquarist");
+				aquarist.staff.ManualCreate("staff1");
+				model.staffManager.HireStaff(aquarist);
+			});
+			ObjectWindow window = backbone.gameUI.windowManager.OpenWindow(aquarist);
+			WindowTests.StepUntil(() => window.GetComponentsInChildren<ZoneButton>().Length == 1);
+			Player.Step(10);
+			Click(window.GetComponentsInChildren<ZoneButton>().Single());
+			Assert.Same(ZoneTool.instance, backbone.control.currentTool);
+			ZoneManager zones = model.playerData.zoneManager;
+			int before = zones.zones.Count;
+			Func<ZoneToggle[]> rows = () => backbone.gameUI.zoneUI.GetComponentsInChildren<ZoneToggle>();
+			WindowTests.StepUntil(() => rows().Length > 0);
+			int count = rows().Length;
+			Click(rows().Last().GetComponentsInChildren<FlatTextToggleInputButton>().Single());
+			WindowTests.StepUntil(() => zones.zones.Count == before + 1 && rows().Length == count + 1);
+			Zone zone = zones.zones.Values.Last();
+			// The new row comes just above the create row, with only the assign cell in its grid.
+			ZoneToggle row = rows()[count - 1];
+			WindowTests.StepUntil(() => row.GetComponentsInChildren<ObjectButton>().Length == 1);
+			Click(row.GetComponentsInChildren<ObjectButton>().Single());
+			WindowTests.StepUntil(() => aquarist.staff.currentZone == zone.uid);
+
+			FlatImageButton[] buttons = row.GetComponentsInChildren<FlatImageButton>();
+			Click(buttons[1]);
+			Assert.True(TextInput.Type(new string('\b', 30) + "Tanks\n"));
+			WindowTests.StepUntil(() => zone.name == "Tanks");
+
+			Click(buttons[0]);
+			WindowTests.StepUntil(() => !zones.zones.ContainsKey(zone.uid));
+			Assert.Equal(zones.defaultZoneUID, aquarist.staff.currentZone);
 		});
 	}
 }

@@ -94,6 +94,26 @@ public class JobsSimulationTests {
 		}
 	}
 
+	// A guest's good thought with prestige past the next rank's threshold queues the rank-up
+	// pause one rank below the top, and nothing at the top rank.
+	[Fact]
+	public void NoRankUpPauseAtTheTopRank() {
+		Model model = game.Load("Special/sandbox.sav");
+		ResourceData resources = model.playerData.resources;
+		ObjectData guest = null;
+		foreach (int below in new[] { 1, 0 }) {
+			game.Do(() => {
+				model.dateAndTimeData.forcedPauses.Clear();
+				resources.rankNumber = model.gameParameters.maxRank - 1 - below;
+				resources.basePrestige = 100000;
+				guest = guest ?? model.CreateFree("guest", new Coord(8, 3), 0);
+				guest.guest.AddThought(5, "great", "Misc", "tank_small_2_2");
+			});
+			Ticks(model, 300);
+			Assert.Equal(below == 1, model.dateAndTimeData.IsAlreadyRankUpForcePause());
+		}
+	}
+
 	// A fed juvenile grows into an adult after its growth time; an animal left unfed loses health
 	// until it dies, is logged and removed, while one with cannotDie lives on.
 	[Fact]
@@ -195,14 +215,65 @@ public class JobsSimulationTests {
 		Assert.DoesNotContain(guest, model.objects);
 	}
 
-	// Litter on the floor makes a sweep task.
+	// At the third rank guests get thirsty (the test makes them so; the model's dice are seeded,
+	// as a sandbox seed does, so the litter chance falls alike each run). While the drinks machine
+	// asks too much they refuse it; at its first price each buyer takes one can of its twenty and
+	// pays. Guests view the clownfish tank for ecology points until it is dirty, and drop their
+	// empty cans. A hired aquarist takes a broom and a sponge from the cupboard, sweeps the
+	// litter and cleans the tank.
 	[Fact]
-	public void LitterMakesASweepTask() {
+	public void GuestsViewBuyAndLitterAndStaffSweepAndClean() {
 		Model model = game.Load("Special/sandbox.sav");
-		ObjectData rubbish = null;
-		game.Do(() => rubbish = model.CreateFree("rubbish_can", new Coord(6, 3), 0));
-		Ticks(model, 200);
+		ResourceData resources = model.playerData.resources;
+		ObjectData tank = null, machine = null, rubbish = null, aquarist = null;
+		int price = 0;
+		game.Do(() => {
+			model.random = new System.Random(16);
+			resources.rankNumber = 2;
+			tank = model.CreateFree("tank_small_2_2", new Coord(4, 5), 0);
+			Fish(model, tank);
+			tank.needsCleaning.viewCount = 19;
+			machine = model.CreateFree("vending_drinks", new Coord(10, 5), 0);
+			price = model.playerData.values["vending_drinks"];
+			model.playerData.values["vending_drinks"] = price * 3;
+			model.GetObjectByTag("entrance").entrance.open = true;
+		});
+		Assert.Equal(20, machine.itemBox.GetContents("drink_can"));
+		Func<Func<bool>, bool, bool> until = (done, thirsty) => {
+			for (int i = 0; i < 100 && !done(); i++) {
+				game.Do(() => {
+					foreach (ObjectData guest in model.objects.Where(o => thirsty && o.guest != null && o.guest.currentMoodlet == GuestData.Moodlet.None)) {
+						guest.guest.moodlets[GuestData.Moodlet.thirst] = 1;
+					}
+				});
+				Ticks(model, 100);
+			}
+			return done();
+		};
+		Assert.True(until(() => model.objects.Any(o => o.guest != null && o.guest.wontBuy.Contains("drink_can")), true));
+		Assert.Equal(0, machine.vendingMachine.todaySales);
+
+		game.Do(() => model.playerData.values["vending_drinks"] = price);
+		Assert.True(until(() => machine.vendingMachine.todaySales > 0, true));
+		Assert.Equal(20 - machine.vendingMachine.todaySales, machine.itemBox.GetContents("drink_can"));
+		Assert.True(resources.GetMoneyHistory().Last()[ResourceData.MoneyType.FoodAndDrinkSales] > 0);
+		Assert.True(until(() => (rubbish = model.objects.FirstOrDefault(o => o.specId == "rubbish_can")) != null && model.tasking.GetTask(tank, Events.Clean) != null, false));
+		Assert.True(resources.points[PointType.Ecology] > 0);
 		Assert.NotNull(model.tasking.GetTask(rubbish, Events.Sweep));
+
+		game.Do(() => {
+			model.GetObjectByTag("entrance").entrance.open = false;
+			model.CreateFree("cleaning_cupboard", new Coord(10, 9), 0);
+			aquarist = model.CreateObjectDataOnly("aquarist");
+			aquarist.staff.ManualCreate("staff2");
+			model.staffManager.HireStaff(aquarist);
+		});
+		for (int i = 0; i < 100 && (model.objects.Contains(rubbish) || model.tasking.GetTask(tank, Events.Clean) != null); i++) {
+			Ticks(model, 100);
+		}
+		Assert.DoesNotContain(rubbish, model.objects);
+		Assert.Null(model.tasking.GetTask(tank, Events.Clean));
+		Assert.True(tank.needsCleaning.viewCount < 20);
 	}
 
 	static SystemPool Pool(Model model, ObjectData tank) {

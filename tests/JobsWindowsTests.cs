@@ -140,9 +140,7 @@ public class JobsWindowsTests {
 	[Fact]
 	public void AutosavePeriodOptionIsStored() {
 		Run("first_steps", (backbone, model) => {
-			backbone.AutosaveThenGotoMenu(true);
-			Step(() => UIInput.Find("options") != null);
-			Assert.True(UIInput.Click(UIInput.Find("options")));
+			OpenOptions(backbone);
 			string five = SS.Get("autosavePeriodValue", 5);
 			Func<FlatTextToggleButton> item = () => backbone.mainMenu.GetComponentsInChildren<FlatTextToggleButton>().FirstOrDefault(b => b.textWrapper.text.text == five);
 			DropdownWrapper dropdown = backbone.mainMenu.GetComponentsInChildren<DropdownWrapper>().First(d => d.GetComponentsInChildren<FlatTextToggleButton>(true).Any(b => b.textWrapper.text.text == five));
@@ -213,6 +211,191 @@ public class JobsWindowsTests {
 			Step(() => Notified(backbone, "cannotDeleteMessage"));
 			Assert.Contains(kept, log.GetMessages());
 		});
+	}
+
+	// Job 29: from the staff window's manage tab a member's window opens; there the current task
+	// is cancelled, a skill's priority cycled, an item and a skill level forbidden, and the zone
+	// button leads to the zone screen, where the member is put in another zone.
+	[Fact]
+	public void StaffMemberIsDirectedFromTheStaffWindow() {
+		Run("sandbox", (backbone, model) => {
+			ObjectData aquarist = null;
+			Zone zone = null;
+			ModelThread.Do(() => {
+				ObjectData tank = model.CreateFree("tank_small_2_2", new Coord(4, 5), 0);
+				// A tank that asks for feeding skill 1, as a spec's difficulty would tag it.
+				tank.GetSpec().tags.Add("feeding_skill_1");
+				model.CreateFree("food_dispenser", new Coord(10, 5), 0);
+				model.CreatePlaceableOnHostDirect(tank, Backbone.instance.store.allObjectSpecs["clownfish"], true);
+				zone = model.playerData.zoneManager.CreateZone();
+				ObjectData staff = model.CreateObjectDataOnly("aquarist");
+				staff.staff.ManualCreate("staff1");
+				model.staffManager.HireStaff(staff);
+				aquarist = staff;
+			});
+			Step(() => aquarist != null);
+			StaffData staff = aquarist.staff;
+			// The clock button opens the doors and starts the time.
+			Click(backbone.gameUI.gameBar.dateAndTimeControls, "ButtonClicked");
+			Click(backbone.gameUI.gameBar, "OnStaffWindowClick");
+			StaffWindow window = backbone.gameUI.windowManager.staffWindow;
+			Step(() => window.gameObject.activeInHierarchy);
+			Assert.True(UIInput.Click(Tab(window, "manage").gameObject));
+			Step(() => window.manage.GetComponentsInChildren<StaffRow>().Length == 1);
+			Click(window.manage.GetComponentsInChildren<StaffRow>()[0], "OpenObjectWindow");
+			ObjectWindow member = null;
+			Step(() => (member = backbone.gameUI.windowManager.GetObjectWindowAssociatedWithObject(aquarist)) != null);
+			Step(() => aquarist.taskfinder.currentTask != null && member.GetComponentsInChildren<FlatTextButton>().Any(b => b.textWrapper.text.text == SS.Get("cancel")));
+			// Paused (the clock button again), so the task is not taken up again at once.
+			Click(backbone.gameUI.gameBar.dateAndTimeControls, "ButtonClicked");
+			Click(member, "CancelTask");
+			Step(() => aquarist.taskfinder.currentTask == null);
+
+			Dictionary<string, int> priorities = null;
+			ModelThread.Do(() => priorities = new Dictionary<string, int>(staff.priorities));
+			Step(() => priorities != null);
+			Assert.True(UIInput.Click(member.GetComponentsInChildren<SkillToggle>()[0].gameObject));
+			Step(() => staff.priorities.Any(p => p.Value == (priorities[p.Key] + 1) % 4));
+
+			Assert.True(UIInput.Click(Tab(member, "advanced").gameObject));
+			Step(() => member.GetComponentsInChildren<TaskFilterToggle>().Length > 5);
+			foreach (TaskFilterToggle toggle in member.GetComponentsInChildren<TaskFilterToggle>()) {
+				Assert.True(UIInput.Click(toggle.gameObject));
+			}
+			Step(() => staff.disallowedItems != null && staff.disallowedItems.Contains("food_flakes") && staff.disallowedSkills != null && staff.disallowedSkills.Contains("feeding_skill_1"));
+
+			Assert.True(UIInput.Click(Tab(member, "skills").gameObject));
+			Click(member.GetComponentsInChildren<ZoneButton>()[0], "GoToZoneEditor");
+			Step(() => backbone.control.currentTool == ZoneTool.instance && backbone.gameUI.zoneUI.currentStaff == aquarist);
+			// The new zone's row offers its assign cell for the member.
+			FieldInfo data = typeof(ObjectButton).GetField("data", BindingFlags.Instance | BindingFlags.NonPublic);
+			Func<ObjectButton> assign = () => backbone.gameUI.zoneUI.GetComponentsInChildren<ObjectButton>().FirstOrDefault(b => ((ObjectButton.Data)data.GetValue(b)).id == zone.uid.ToString());
+			Step(() => assign() != null);
+			Assert.True(UIInput.Click(assign().gameObject));
+			Step(() => staff.currentZone == zone.uid);
+		});
+	}
+
+	// Job 29: a member's level-up message, read in the inbox, raises the skill picked there once
+	// (a second click does not), keeps the spare experience, and goes.
+	[Fact]
+	public void LevelUpMessageRaisesTheChosenSkill() {
+		Run("sandbox", (backbone, model) => {
+			ObjectData aquarist = null;
+			MessageData message = null;
+			ModelThread.Do(() => {
+				ObjectData staff = model.CreateObjectDataOnly("aquarist");
+				staff.staff.ManualCreate("staff1");
+				model.staffManager.HireStaff(staff);
+				staff.staff.experience = 1.5f;
+				typeof(StaffData).GetMethod("GenerateLevelUpMessageIfNotAlready", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(staff.staff, null);
+				aquarist = staff;
+				message = model.playerData.logManager.GetMessages().Single(m => m.levelUp == staff.uid);
+			});
+			Step(() => message != null);
+			int feeding = aquarist.staff.skills["feeding"];
+			Click(backbone.gameUI.gameBar, "OnMessageWindowClick");
+			Func<LogRow> row = () => backbone.gameUI.messageWindow.GetComponentsInChildren<LogRow>().FirstOrDefault(r => r.IsMessage(message.uid));
+			Step(() => row() != null);
+			// The window clears its reading area as it opens; the row is read once that is done.
+			Settle();
+			Assert.True(UIInput.Click(row().gameObject));
+			Func<SkillBarButton> bar = () => backbone.gameUI.messageWindow.GetComponentsInChildren<SkillBarButton>().FirstOrDefault(b => b.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text == SS.Get("feeding")));
+			Step(() => bar() != null);
+			Assert.True(UIInput.Click(bar().gameObject));
+			Assert.True(UIInput.Click(bar().gameObject));
+			Step(() => !model.playerData.logManager.GetMessages().Contains(message));
+			Assert.Equal(feeding + 1, aquarist.staff.skills["feeding"]);
+			Assert.Equal(0.5f, aquarist.staff.experience);
+		});
+	}
+
+	// Job 36: each choice in the options' general, graphics and interface tabs is stored in
+	// global.data and applied at once: the screen, cursor, model thread, shadows, camera and the
+	// object window that a second selection keeps open.
+	[Fact]
+	public void OptionsAreStoredAndApplied() {
+		Run("first_steps", (backbone, model) => {
+			MainMenu menu = OpenOptions(backbone);
+			try {
+				Pick(menu, "1280x720");
+				Step(() => Screen.width == 1280 && GlobalData().Contains("\"resolution\": \"1280x720\""));
+				Click(menu, "DetectNativeResolution");
+				Step(() => Screen.width == 1920);
+				Pick(menu, SS.Get("window"));
+				Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+				Pick(menu, SS.Get("cursorModeUnconfined"));
+				Assert.Equal(CursorLockMode.None, Cursor.lockState);
+				Pick(menu, SS.Get("limited"));
+				Assert.True(ModelThread.limitModelThread);
+
+				Assert.True(UIInput.Click(Tab(menu, "graphicsOptions").gameObject));
+				Pick(menu, SS.Get("defaultSetting.-2"));
+				Assert.Equal(ShadowQuality.Disable, QualitySettings.shadows);
+				Pick(menu, SS.Get("defaultSetting.0"));
+				Assert.Equal(ShadowQuality.All, QualitySettings.shadows);
+				Pick(menu, SS.Get("cameraMode.orthographic"));
+				Assert.True(backbone.worldCamera.cameraInstance.orthographic);
+
+				Assert.True(UIInput.Click(Tab(menu, "interfaceOptions").gameObject));
+				Pick(menu, SS.Get("keepOpen"));
+				Step(() => GlobalData().Contains("\"secondTimeSelected\": \"keepOpen\"") && GlobalData().Contains("\"simulationSpeed\": \"limited\"") && GlobalData().Contains("\"cameraMode\": \"orthographic\""));
+
+				Assert.True(UIInput.Click(UIInput.Find("return")));
+				ObjectData entrance = model.GetObjectByTag("entrance");
+				Assert.NotNull(backbone.gameUI.windowManager.OpenWindow(entrance));
+				Assert.NotNull(backbone.gameUI.windowManager.OpenWindow(entrance));
+
+				// No window rebinds keys; Control's own call stores the binding and the hotkey follows.
+				backbone.control.SaveKeyCombination(Control.Key.PAUSE, new KeyCombination(KeyCode.P, null), false);
+				Step(() => GlobalData().Contains("\"key\": \"P\""));
+				Player.PressKey(KeyCode.P);
+				Player.Step();
+				Player.ReleaseKey(KeyCode.P);
+				Step(() => entrance.entrance.open || Notified(backbone, "completeOtherObjectivesFirst"));
+			} finally {
+				typeof(GlobalSave).GetMethod("ResetKeyBindingsToDefault", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GlobalSave.instance, null);
+				// The settings outlive the game in this process, as the stand-in's screen does.
+				foreach (string id in new[] { "screenMode", "cursorMode", "simulationSpeed", "cameraMode", "secondTimeSelected" }) {
+					GlobalSave.instance.SetGenericSetting<string>(id, null);
+				}
+				Screen.fullScreenMode = FullScreenMode.FullScreenWindow;
+				ModelThread.limitModelThread = false;
+			}
+		});
+	}
+
+	// Two round trips between the threads: what the render side asked of the model thread before
+	// this, and what that sent back, has run.
+	static void Settle() {
+		bool settled = false;
+		ModelThread.Do(() => RenderThread.Do(() => ModelThread.Do(() => RenderThread.Do(() => settled = true))));
+		Step(() => settled);
+	}
+
+	// The options as the player opens them over a game, once it shows: the menu comes with the
+	// autosave, its tabs closed.
+	static MainMenu OpenOptions(Backbone backbone) {
+		Step(() => !ModelThread.inMenu);
+		backbone.AutosaveThenGotoMenu(true);
+		Step(() => !backbone.gameUI.gameObject.activeSelf);
+		Assert.True(UIInput.Click(UIInput.Find("options")));
+		return backbone.mainMenu;
+	}
+
+	// Picks the entry of that label from the first dropdown showing that offers it, as the player
+	// opens the dropdown and clicks the entry.
+	static void Pick(Component menu, string label) {
+		Func<FlatTextToggleButton, bool> labelled = b => b.textWrapper.text.text == label;
+		DropdownWrapper dropdown = menu.GetComponentsInChildren<DropdownWrapper>().First(d => d.GetComponentsInChildren<FlatTextToggleButton>(true).Any(labelled));
+		Assert.True(UIInput.Click(dropdown.gameObject));
+		Step(() => dropdown.GetComponentsInChildren<FlatTextToggleButton>().Any(labelled));
+		Assert.True(UIInput.Click(dropdown.GetComponentsInChildren<FlatTextToggleButton>().First(labelled).gameObject));
+		Player.Step();
+	}
+
+	static FlatTextToggleButton Tab(Component under, string label) {
+		return under.GetComponentsInChildren<FlatTextToggleButton>().First(b => b.textWrapper.text.text == SS.Get(label));
 	}
 
 	// global.data as last written; it is briefly missing while the game rotates it.

@@ -10,7 +10,7 @@ using Xunit;
 // clicked by name.
 [Collection("Engine")]
 public class StartTests {
-	static void StepUntil(Func<bool> done, int frames = 3000) {
+	internal static void StepUntil(Func<bool> done, int frames = 3000) {
 		for (int i = 0; i < frames && !done(); i++) {
 			Player.Step();
 			Thread.Sleep(1);
@@ -18,7 +18,7 @@ public class StartTests {
 		Assert.True(done());
 	}
 
-	static void ClickUI(string name) {
+	internal static void ClickUI(string name) {
 		Assert.True(UIInput.Click(UIInput.Find(name)), name);
 		Player.Step();
 	}
@@ -31,9 +31,11 @@ public class StartTests {
 		}
 	}
 
-	static Backbone Start(out string user) {
+	// before(user) lays out the player's folder before the program starts.
+	internal static Backbone Start(out string user, Action<string> before = null) {
 		user = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N")) + "/";
 		GameFixture.Wipe();
+		before?.Invoke(user);
 		Assets.ResourcesRoot = Assets.ResourcesRoot ?? Path.Combine(GameFixture.DataPath, "..", "Resources");
 		Backbone.GAME_DATA_PATH = GameFixture.DataPath;
 		Backbone.USER_DATA_PATH = user;
@@ -42,7 +44,7 @@ public class StartTests {
 		return backbone;
 	}
 
-	static void End(string user) {
+	internal static void End(string user) {
 		StopModelThread();
 		Player.Reset();
 		if (Directory.Exists(user)) {
