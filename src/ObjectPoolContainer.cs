@@ -9,6 +9,13 @@ public class ObjectPoolContainer : UIObject {
 	ObjectPool<UIObject> pool;
 	List<UIObject> inUse = new List<UIObject>();
 
+	/// <summary>
+	/// Only a holder: a parent layout group gives it no room.
+	/// </summary>
+	public override void CreateUI() {
+		layoutElement.ignoreLayout = true;
+	}
+
 	public ObjectPoolContainer SetCreateMethod(Func<UIObject> create) {
 		pool = new ObjectPool<UIObject>(create);
 		return this;

@@ -15,7 +15,8 @@ public enum UIAnchor {
 	FillX = 128,
 
 	TopLeft = Upper | Left,
-	UpperLeft = TopLeft,
+	// OnceLayoutHorizontal's columns: placed along from its left edge and stretched down it.
+	UpperLeft = FillY | Left,
 	TopCenter = Upper | Center,
 	TopCentre = TopCenter,
 	TOP_CENTER = TopCenter,

@@ -60,6 +60,33 @@ public class UIObject : UIBehaviour {
 		return GetComponent<CanvasGroup>() != null;
 	}
 
+	/// <summary>
+	/// A widget takes a share of a layout group's spare room both ways until Width, Height,
+	/// Flexible... or DontExpand say otherwise.
+	/// </summary>
+	protected override void Awake() {
+		layoutElement.flexibleWidth = 1f;
+		layoutElement.flexibleHeight = 1f;
+	}
+
+	/// <summary>
+	/// A layout group that set up no ContentSizeFitter of its own, and is not laid out by a parent
+	/// group, fits its content on each axis its anchors pin to one place; on a stretched axis it
+	/// follows its parent.
+	/// </summary>
+	protected override void Start() {
+		if (GetComponent<LayoutGroup>() == null || GetComponent<ContentSizeFitter>() != null || transform.parent.GetComponent<LayoutGroup>() != null) {
+			return;
+		}
+		RectTransform rt = rectTransform;
+		if (rt.anchorMin.x == rt.anchorMax.x) {
+			contentSizeFitter.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
+		}
+		if (rt.anchorMin.y == rt.anchorMax.y) {
+			contentSizeFitter.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+		}
+	}
+
 	public virtual void CreateUI() {
 	}
 

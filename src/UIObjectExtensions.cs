@@ -9,7 +9,9 @@ public static class UIObjectExtensions {
 
 	/// <summary>
 	/// By default the offsets from the new anchors stay what they were. With preserveOffset or
-	/// normalizeOffsets false, the position and size are kept instead.
+	/// normalizeOffsets false, the position and size are kept instead. Then, on each axis the
+	/// anchor pins to one place (not a Fill one), the pivot moves there, keeping the position, so X
+	/// and Y measure from that edge; a Pivot call after this one sets another.
 	/// </summary>
 	public static T Anchor<T>(this T o, UIAnchor anchor = UIAnchor.Stretch, bool preserveOffset = true, bool normalizeOffsets = true) where T : UIObject {
 		RectTransform rt = o.rectTransform;
@@ -26,6 +28,14 @@ public static class UIObjectExtensions {
 			rt.anchoredPosition = position;
 			rt.sizeDelta = size;
 		}
+		Vector2 pivot = rt.pivot;
+		if (rt.anchorMin.x == rt.anchorMax.x) {
+			pivot.x = rt.anchorMin.x;
+		}
+		if (rt.anchorMin.y == rt.anchorMax.y) {
+			pivot.y = rt.anchorMin.y;
+		}
+		rt.pivot = pivot;
 		return o;
 	}
 
@@ -60,7 +70,8 @@ public static class UIObjectExtensions {
 	}
 
 	/// <summary>
-	/// Sets the rect's width and the minimum and preferred widths a parent layout group reads.
+	/// Sets the rect's width and the minimum and preferred widths a parent layout group reads; the
+	/// width stops being flexible.
 	/// </summary>
 	public static T Width<T>(this T o, float width, bool scale = true) where T : UIObject {
 		if (scale) {
@@ -69,6 +80,7 @@ public static class UIObjectExtensions {
 		o.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
 		o.layoutElement.minWidth = width;
 		o.layoutElement.preferredWidth = width;
+		o.layoutElement.flexibleWidth = 0f;
 		return o;
 	}
 
@@ -79,6 +91,7 @@ public static class UIObjectExtensions {
 		o.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
 		o.layoutElement.minHeight = height;
 		o.layoutElement.preferredHeight = height;
+		o.layoutElement.flexibleHeight = 0f;
 		return o;
 	}
 
