@@ -40,8 +40,6 @@ public class TopRightBar : Layout {
 		pointBubblesAlwaysToggle = AddToggle("prestige", "pointBubblesTooltip", on => Backbone.instance.worldUI.infoBubbleManager.pointBubblesAlwaysOn = on);
 		pointBubbleToggle = AddToggle("point_floats", "pointFloatsTooltip", SetPointFloats);
 		CloseStyle();
-		// The bar grows leftwards from its corner to hold its buttons.
-		contentSizeFitter.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
 	}
 
 	FlatImageToggleButton AddToggle(string sprite, string tooltip, Action<bool> onChanged) {
