@@ -217,7 +217,9 @@ public class Backbone : SingletonPrefab<Backbone> {
 		if (!reachedMainMenu) {
 			return;
 		}
+		doingRenderWork = true;
 		RenderThread.Update();
+		doingRenderWork = false;
 		soundManager.Update();
 		GlobalSave.instance.Update();
 		UpdateAutosave();
@@ -225,9 +227,32 @@ public class Backbone : SingletonPrefab<Backbone> {
 
 	void LateUpdate() {
 		if (reachedMainMenu) {
+			doingRenderWork = true;
 			RenderThread.LateUpdate();
+			doingRenderWork = false;
 		}
 	}
+
+	/// <summary>
+	/// What the game's render work starts on Backbone while its UI stands (a section's objective
+	/// tab half a second later, delayed sounds, window resizes) belongs to that game and goes no
+	/// further once the game is left; Backbone's own sequences start on the base.
+	/// </summary>
+	public new Coroutine StartCoroutine(IEnumerator routine) {
+		if (doingRenderWork && gameUI != null) {
+			routine = OfThisGame(routine, gamesLeft);
+		}
+		return base.StartCoroutine(routine);
+	}
+
+	IEnumerator OfThisGame(IEnumerator routine, int game) {
+		while (game == gamesLeft && routine.MoveNext()) {
+			yield return routine.Current;
+		}
+	}
+
+	bool doingRenderWork;
+	int gamesLeft;
 
 	/// <summary>
 	/// Every autosavePeriod minutes of play (default 1; -1 turns it off).
@@ -261,7 +286,7 @@ public class Backbone : SingletonPrefab<Backbone> {
 	/// once the render side has made what the model asked for.
 	/// </summary>
 	public void Load(Model model) {
-		StartCoroutine(LoadCo(model));
+		base.StartCoroutine(LoadCo(model));
 	}
 
 	/// <summary>
@@ -337,7 +362,7 @@ public class Backbone : SingletonPrefab<Backbone> {
 	/// </summary>
 	public void AutosaveThenGotoMenu(bool gotoMenu) {
 		autosaveTimer = 0;
-		StartCoroutine(AutosaveThenGotoMenuCo(gotoMenu));
+		base.StartCoroutine(AutosaveThenGotoMenuCo(gotoMenu));
 	}
 
 	IEnumerator AutosaveThenGotoMenuCo(bool gotoMenu) {
@@ -372,7 +397,7 @@ public class Backbone : SingletonPrefab<Backbone> {
 	}
 
 	public void ExitGameAnd(Action afterExit) {
-		StartCoroutine(ExitGameAndCo(afterExit));
+		base.StartCoroutine(ExitGameAndCo(afterExit));
 	}
 
 	IEnumerator ExitGameAndCo(Action afterExit) {
@@ -399,6 +424,9 @@ public class Backbone : SingletonPrefab<Backbone> {
 				yield return null;
 			}
 		}
+		// The model no longer ticks and its render work up to here has run: what it started ends now,
+		// before the model and then the UI it works on are gone.
+		gamesLeft++;
 		yield return ModelThread.StopCurrentModel();
 		control.currentTool = NoTool.instance;
 		if (gameUI != null) {
@@ -426,7 +454,7 @@ public class Backbone : SingletonPrefab<Backbone> {
 	/// is left, everything the start made is destroyed and the start sequence runs again.
 	/// </summary>
 	public void ReloadEntireGameWithDelay(float seconds) {
-		StartCoroutine(ReloadEntireGameCo(seconds));
+		base.StartCoroutine(ReloadEntireGameCo(seconds));
 	}
 
 	IEnumerator ReloadEntireGameCo(float seconds) {

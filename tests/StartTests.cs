@@ -127,6 +127,18 @@ public class StartTests {
 			Assert.NotNull(ModelThread.GetThread());
 			Assert.True(backbone.mainMenu.campaign.isOn);
 			Assert.False(UIInput.Find("return") != null);
+
+			// Left as soon as its first section starts, in frames of 1/60 s: what the section put
+			// off (its tab half a second later) ends with the game.
+			StepUntil(() => UIInput.Find("LevelItem") != null);
+			ClickUI("LevelItem");
+			Time.captureFramerate = 60;
+			StepUntil(() => ModelThread.model != null && !ModelThread.inMenu && ModelThread.model.playerData.scenario.currentSections.Count > 0);
+			backbone.ExitGameAndReturnToMenu();
+			StepUntil(() => ModelThread.model == null && backbone.mainMenu.gameObject.activeSelf);
+			for (int i = 0; i < 60; i++) {
+				Player.Step();
+			}
 			Assert.Equal(exceptions, LogSink.ExceptionCount);
 		} finally {
 			End(user);
