@@ -231,9 +231,10 @@ public class Coord {
 	}
 
 	/// <summary>
-	/// Floods out from the start cells up to range side steps, but only onto accessible cells and
-	/// across edges that the code can see through. Each cell comes back at its access heights; an
-	/// unchecked height (99) becomes the open height closest to the ground.
+	/// Floods out from the start cells up to range side steps across edges that the code can see
+	/// through: the first step only onto accessible cells, the rest over walkable cells. An
+	/// accessible cell comes back at its access heights (an unchecked height, 99, becomes the open
+	/// height closest to the ground), any other at its lowest open height.
 	/// </summary>
 	public static HashSet<CoordHeight> GetCoordsWithinRangeFlood(Model model, HashSet<Coord> start, HashSet<CoordAccess> accessible, int range, ObjectData self, char code) {
 		Dictionary<Coord, List<int>> heightsByCoord = new Dictionary<Coord, List<int>>();
@@ -246,12 +247,14 @@ public class Coord {
 			heights.Add(model.pathfinding.CheckSpecialHeightCodes(ca.coord.m, ca.coord.n, ca.height, 99));
 		}
 		HashSet<CoordHeight> result = new HashSet<CoordHeight>();
-		foreach (Coord c in Flood(start, range, (from, to) => heightsByCoord.ContainsKey(to) && model.pathfinding.IsViewableBetweenCoords(from, to, code, self))) {
+		foreach (Coord c in Flood(start, range, (from, to) => (start.Contains(from) ? heightsByCoord.ContainsKey(to) : model.pathfinding.IsWalkable(to)) && model.pathfinding.IsViewableBetweenCoords(from, to, code, self))) {
 			List<int> heights;
 			if (heightsByCoord.TryGetValue(c, out heights)) {
 				foreach (int h in heights) {
 					result.Add(new CoordHeight(c, h));
 				}
+			} else if (!start.Contains(c)) {
+				result.Add(new CoordHeight(c, model.pathfinding.GetLowestHeight(c.m, c.n)));
 			}
 		}
 		return result;

@@ -90,4 +90,22 @@ public class PlacementTests {
 		Assert.Equal(new HashSet<Coord> { new Coord(1, 1), new Coord(2, 1), new Coord(3, 1), new Coord(2, 2) }, new HashSet<Coord>(reached));
 		Assert.Equal(4, reached.Count);
 	}
+
+	// An attraction used from one side draws guests from there out over the floor within its
+	// range: the drinks machine at (10,3) is used from (10,4) and draws from (10,9), 6 steps
+	// away, but not from (10,10).
+	[Fact]
+	public void AttractionUsedFromOneSideReachesFloorWithinRangeFromThatSide() {
+		Model model = game.Load("Special/sandbox.sav");
+		ObjectSpec machine = Backbone.instance.store.allObjectSpecs["vending_drinks"];
+		List<Coord> reached = null;
+		game.Do(() => {
+			reached = machine.Get<Coord, int, Model, IEnumerable<CoordHeight>>(Events.GetHighlightCoords, new Coord(10, 3), 0, model).Select(ch => ch.coord).ToList();
+		});
+
+		Assert.Contains(new Coord(10, 4), reached);
+		Assert.Contains(new Coord(10, 9), reached);
+		Assert.DoesNotContain(new Coord(10, 10), reached);
+		Assert.DoesNotContain(new Coord(10, 3), reached);
+	}
 }
