@@ -153,6 +153,7 @@ public class JobsSavesTests {
 	}
 
 	static void Cancel(Backbone backbone) {
+		StepUntil(() => backbone.mainMenu.GetComponentsInChildren<ConfirmationDialog>().Length > 0);
 		Player.Step(60);
 		Assert.True(UIInput.Click(backbone.mainMenu.GetComponentsInChildren<ConfirmationDialog>()[0].GetComponentsInChildren<FlatTextButton>()[0].gameObject));
 		Player.Step(120);
