@@ -190,8 +190,23 @@ public class RecentThoughts : UIObject {
         ModelThread.Do(() => { currentlyUpdating = false; });
     }
 
+    /// <summary>
+    /// One row for each thing the guests thought about on the tab shown: the share of good thoughts
+    /// and their net prestige, in order. A thing that is no object spec (a paint group) sorts first.
+    /// </summary>
     private List<ThoughtRow.Data> GetSummarisedInsights() {
-        return null;
+        var list = new List<ThoughtRow.Data>();
+        HashSet<PrestigeData> thoughts;
+        if (!ModelThread.model.playerData.prestigeList.GetPrestigeByCategory().TryGetValue(currentToggle == Tag.Animals ? PrestigeData.Animal : PrestigeData.Decoration, out thoughts))
+            return list;
+        foreach (var bySpec in thoughts.GroupBy(pd => pd.spec)) {
+            ObjectSpec spec;
+            SingletonPrefab<Backbone>.instance.store.allObjectSpecs.TryGetValue(bySpec.Key, out spec);
+            int sum = bySpec.Sum(pd => pd.value);
+            string text = SS.Get("thoughtSummary", SS.Get(bySpec.Key), ColorP(Mathf.RoundToInt(100f * bySpec.Count(pd => pd.value > 0) / bySpec.Count())), sum.ToStringWithSign().ColoriseText(Col(sum)) + Utility.PointSprite(PointType.Prestige));
+            list.Add(new ThoughtRow.Data(text, spec == null ? AnimalOrder : GetSpecOrder(spec)));
+        }
+        return list.OrderBy(d => d.order).ThenBy(d => d.text).ToList();
     }
 
     static Color guestColor = Utility.ColorFromHex(0x71B8CEFF);

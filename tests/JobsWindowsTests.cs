@@ -94,14 +94,33 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 35: the prestige bar opens the prestige window.
+	// Jobs 22, 35: the prestige bar opens the prestige window, whose recent thoughts tab sums up
+	// the guests' thoughts by thing, animals and decorations each on their own tab.
 	[Fact]
 	public void PrestigeBarOpensPrestigeWindow() {
 		Run("first_steps", (backbone, model) => {
-			ModelThread.Do(() => typeof(ResourceData).GetMethod("AddBasePrestige", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model.playerData.resources, new object[] { 50 }));
+			int exceptions = LogSink.ExceptionCount;
+			ModelThread.Do(() => {
+				typeof(ResourceData).GetMethod("AddBasePrestige", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model.playerData.resources, new object[] { 50 });
+				GuestData guest = model.CreateFree("guest", new Coord(8, 3), 0).guest;
+				guest.AddThought(2, "good", PrestigeData.Animal, "clownfish");
+				guest.AddThought(-1, "ill", PrestigeData.Animal, "clownfish");
+				guest.AddPaintCount("paintGroupBasic", Parameters.values.paintCountRequiredForThought);
+			});
 			Step(() => backbone.gameUI.gameBar.prestigeBar.gameObject.activeInHierarchy);
 			Assert.True(UIInput.Click(backbone.gameUI.gameBar.prestigeBar.gameObject));
-			Step(() => backbone.gameUI.prestigeWindow.gameObject.activeInHierarchy);
+			PrestigeWindow window = backbone.gameUI.prestigeWindow;
+			Step(() => window.gameObject.activeInHierarchy);
+			Func<string> rows = () => string.Join("|", window.GetComponentsInChildren<ThoughtRow>().Select(r => r.GetComponentsInChildren<TMPro.TMP_Text>()[0].text));
+			Action<string> tab = label => {
+				Assert.True(UIInput.Click(window.GetComponentsInChildren<FlatTextToggleButton>().First(b => b.textWrapper.text.text == SS.Get(label)).gameObject));
+				Player.Step();
+			};
+			tab("recentThoughts");
+			Step(() => rows().StartsWith("Clownfish: ") && rows().Contains("50%") && !rows().Contains("|"));
+			tab("decorationsHeading");
+			Step(() => rows().StartsWith("basic paint: ") && rows().Contains("100%") && !rows().Contains("|"));
+			Assert.Equal(exceptions, LogSink.ExceptionCount);
 		});
 	}
 
