@@ -40,7 +40,7 @@ public partial class Model {
         m.playerData.scenario.SetForSandbox(setup, m);
         //Add random staff stuff.
         m.staffManager.SetRandomisedStaff();
-		m.scenarioSetup = setup;
+		m.scenarioSetup = new ScenarioSetup(setup) { id = setup.id };
 
 
 		return m;

@@ -187,7 +187,8 @@ public class JobsSavesTests {
 	}
 
 	// The options chosen in the sandbox tab make the game: rank, money, difficulty (its costs),
-	// and the seed's world; a start over a running game asks first, and Cancel keeps the game.
+	// and the seed's world; a start over a running game asks first, and Cancel keeps the game
+	// and its own setup.
 	[Fact]
 	public void SandboxGamesFollowTheirOptions() {
 		Backbone backbone = Start(out string user);
@@ -217,6 +218,7 @@ public class JobsSavesTests {
 			ClickUI("startGame");
 			Cancel(backbone);
 			Assert.Same(hard, ModelThread.model);
+			Assert.Equal(1, hard.scenarioSetup.unlimitedMoney);
 			ClickUI("startGame");
 			Key(KeyCode.Return);
 			StepUntil(() => ModelThread.model != hard && ModelThread.model != null && !ModelThread.inMenu);
