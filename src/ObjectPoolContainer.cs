@@ -3,7 +3,8 @@ using System.Collections.Generic;
 
 /// <summary>
 /// An ObjectPool of widgets that is added with the builder. The create method builds each new
-/// widget wherever it belongs; the pool only deactivates returned ones and hands them out again.
+/// widget wherever it belongs; returned ones are deactivated and moved into this container, so
+/// callers place them again when they are handed out.
 /// </summary>
 public class ObjectPoolContainer : UIObject {
 	ObjectPool<UIObject> pool;
@@ -30,15 +31,17 @@ public class ObjectPoolContainer : UIObject {
 	public void ReturnToPool(UIObject instance) {
 		inUse.Remove(instance);
 		pool.ReturnToPool(instance);
+		instance.rectTransform.SetParent(rectTransform, false);
 	}
 
 	/// <summary>
 	/// Returned last first, so the next GetInstance calls hand them out in the order they were
-	/// taken and they keep their places among their siblings.
+	/// taken.
 	/// </summary>
 	public void ReturnAllToPool() {
 		for (int i = inUse.Count - 1; i >= 0; i--) {
 			pool.ReturnToPool(inUse[i]);
+			inUse[i].rectTransform.SetParent(rectTransform, false);
 		}
 		inUse.Clear();
 	}
