@@ -380,6 +380,8 @@ public class SaveItem : LayoutPanel, IPointerEnterHandler, IPointerExitHandler, 
 
     public void SetLoadable()
     {
+        // A pooled row may have been the new-save row, which hides the delete button.
+        delete.gameObject.SetActive(true);
         // Rows needing missing add-ons become non-interactable, so the hover and press handlers
         // never overwrite the warning colour.
         if (!Model.AreDLCInstalledForLoad(dlcTags))

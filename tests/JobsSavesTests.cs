@@ -72,22 +72,33 @@ public class JobsSavesTests {
 			Key(KeyCode.Return);
 			StepUntil(() => File.ReadAllText(mine + ".sav").Contains("123456") && !backbone.mainMenu.gameObject.activeSelf);
 
+			// The third visit (rows the pool hands out again) lists the new-save row first again.
+			InMenu(backbone, "saveGame");
+			SaveItem[] rows = Rows(backbone, 2);
+			Assert.Equal(new[] { SS.Get("newSave"), "mine" }, rows.Select(Title));
+			Assert.True(UIInput.Click(rows[0].gameObject));
+			Assert.True(TextInput.Type("other\n"));
+			StepUntil(() => File.Exists(user + "Saves/other.sav") && !backbone.mainMenu.gameObject.activeSelf);
+
 			// Loaded over the running game after the confirmation: the world is the saved one.
 			int objects = model.objects.Count;
 			int day = model.dayTick.dayNumber;
 			InMenu(backbone, "loadGame");
-			Assert.True(UIInput.Click(Rows(backbone, 1)[0].gameObject));
+			Assert.True(UIInput.Click(Rows(backbone, 2).First(r => Title(r) == "mine").gameObject));
 			Key(KeyCode.Return);
 			StepUntil(() => ModelThread.model != model && ModelThread.model != null && !ModelThread.inMenu);
 			Assert.Equal(123456, ModelThread.model.playerData.resources.money);
 			Assert.Equal(objects, ModelThread.model.objects.Count);
 			Assert.Equal(day, ModelThread.model.dayTick.dayNumber);
 
-			// Deleted after the confirmation: the save and its thumbnail are gone.
+			// Deleted after the confirmation, from the newest row (the pool's former new-save row):
+			// the save and its thumbnail are gone.
 			InMenu(backbone, "loadGame");
-			Assert.True(UIInput.Click(Rows(backbone, 1)[0].GetComponentsInChildren<FlatImageButton>()[0].gameObject));
+			rows = Rows(backbone, 2);
+			Assert.Equal(new[] { "other", "mine" }, rows.Select(Title));
+			Assert.True(UIInput.Click(rows[0].GetComponentsInChildren<FlatImageButton>(true)[0].gameObject));
 			Key(KeyCode.Return);
-			StepUntil(() => !File.Exists(mine + ".sav") && !File.Exists(mine + ".png"));
+			StepUntil(() => !File.Exists(user + "Saves/other.sav") && !File.Exists(user + "Saves/other.png"));
 			Assert.Equal(exceptions, LogSink.ExceptionCount);
 		} finally {
 			End(user);
