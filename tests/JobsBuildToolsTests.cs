@@ -241,9 +241,15 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 			SystemManager systems = model.systemManager;
 			Assert.Same(systems.nodeFromId[tankA.uid].systemPool, systems.nodeFromId[pump.uid].systemPool);
 
-			// The pump's window, as a click opens it: an empty slot arms the tool for the next tank.
+			// The pump's window, opened by a click on the pump with no tool (a placeholder with volume
+			// stands over its tile): an empty slot arms the tool for the next tank.
 			ObjectData tankB = PlaceOnModel(model, "tank_small_2_2", new Coord(13, 5));
-			ObjectWindow window = backbone.gameUI.windowManager.OpenWindow(pump);
+			backbone.control.currentTool = NoTool.instance;
+			Point(pump.immobile.coord, 0.5f);
+			Press(0);
+			Func<ObjectWindow> opened = () => backbone.gameUI.windowManager.GetComponentsInChildren<ObjectWindow>().FirstOrDefault(w => w.currentObject == pump);
+			WindowTests.StepUntil(() => opened() != null);
+			ObjectWindow window = opened();
 			WindowComponents.ConnectTo section = window.GetComponentsInChildren<WindowComponents.ConnectTo>(true).Single();
 			Func<ObjectButton[]> slots = () => section.GetComponentsInChildren<ObjectButton>();
 			WindowTests.StepUntil(() => slots().Length == 4);
