@@ -206,9 +206,9 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 	}
 
 	// Job 15: the theme picked with its button in the build grid's scenery category, then a click on
-	// the tank paints it, free of charge, and its themed texture is found.
+	// the tank and a drag over the floor paint them, free of charge, and the themed texture is found.
 	[Fact]
-	public void PaintToolPaintsTheClickedObject() {
+	public void PaintToolPaintsTheClickedObjectAndTheDraggedFloor() {
 		Run((backbone, model) => {
 			ObjectData tank = PlaceOnModel(model, "tank_large_3_3", new Coord(5, 3));
 			BuildWindow build = backbone.gameUI.buildWindow;
@@ -221,6 +221,9 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 			Point(tank.immobile.coord, 0.5f);
 			Press(0);
 			WindowTests.StepUntil(() => tank.paintable.theme == "theme_2");
+			// A drag started on the floor paints every tile of the rectangle.
+			Drag(new Coord(0, 10), new Coord(1, 11));
+			WindowTests.StepUntil(() => new[] { new Coord(0, 10), new Coord(0, 11), new Coord(1, 10), new Coord(1, 11) }.All(c => model.floorObjectByCoord[c].paintable.theme == "theme_2"));
 			Player.Step(10);
 			Assert.Equal(money, model.playerData.resources.money);
 			Assert.Equal(exceptions, LogSink.ExceptionCount);
