@@ -117,6 +117,8 @@ public class JobsWindowsTests {
 				Player.Step();
 			};
 			tab("recentThoughts");
+			string[] keys = { "prestigeTitleBar", "overview", "recentThoughts", "animalsHeading", "decorationsHeading" };
+			Assert.DoesNotContain(window.GetComponentsInChildren<TMPro.TMP_Text>(), t => keys.Contains(t.text));
 			Step(() => rows().StartsWith("Clownfish: ") && rows().Contains("50%") && !rows().Contains("|"));
 			tab("decorationsHeading");
 			Step(() => rows().StartsWith("basic paint: ") && rows().Contains("100%") && !rows().Contains("|"));
