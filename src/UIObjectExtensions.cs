@@ -11,9 +11,16 @@ public static class UIObjectExtensions {
 	/// By default the offsets from the new anchors stay what they were. With preserveOffset or
 	/// normalizeOffsets false, the position and size are kept instead. Then, on each axis the
 	/// anchor pins to one place (not a Fill one), the pivot moves there, keeping the position, so X
-	/// and Y measure from that edge; a Pivot call after this one sets another.
+	/// and Y measure from that edge; a Pivot call after this one sets another. An anchor with no
+	/// flag for one direction (Center, Left) takes the middle there, as UIKit falls back to.
 	/// </summary>
 	public static T Anchor<T>(this T o, UIAnchor anchor = UIAnchor.Stretch, bool preserveOffset = true, bool normalizeOffsets = true) where T : UIObject {
+		if ((anchor & (UIAnchor.Upper | UIAnchor.Middle | UIAnchor.Lower | UIAnchor.FillY)) == 0) {
+			anchor |= UIAnchor.Middle;
+		}
+		if ((anchor & (UIAnchor.Left | UIAnchor.Center | UIAnchor.Right | UIAnchor.FillX)) == 0) {
+			anchor |= UIAnchor.Center;
+		}
 		RectTransform rt = o.rectTransform;
 		Vector2 position = rt.anchoredPosition;
 		Vector2 size = rt.sizeDelta;
