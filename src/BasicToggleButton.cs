@@ -88,7 +88,7 @@ public class BasicToggleButton : UIObject, IPointerEnterHandler, IPointerExitHan
 	/// Moves the on bar to the left edge, width pixels wide (scaled).
 	/// </summary>
 	public BasicToggleButton LeftBar(int width) {
-		on.Anchor(UIAnchor.StretchLeft).Pivot(UIAnchor.MiddleLeft).Width(width);
+		on.Anchor(UIAnchor.UpperLeft).Pivot(UIAnchor.MiddleLeft).Width(width);
 		return this;
 	}
 

@@ -47,7 +47,7 @@ public class MainMenu : UIObject {
 		CreateOptions();
 		CloseStyle();
 
-		Add(out column).Vertical().ScaledSpacing(2).Padding(0, 0, 160, 0).DisableChildForceExpandHeight().Anchor(UIAnchor.StretchLeft).Pivot(UIAnchor.MiddleLeft).Width(ColumnWidth).Finish();
+		Add(out column).Vertical().ScaledSpacing(2).Padding(0, 0, 160, 0).DisableChildForceExpandHeight().Anchor(UIAnchor.UpperLeft).Pivot(UIAnchor.MiddleLeft).Width(ColumnWidth).Finish();
 		buttonGroup = column.gameObject.AddComponent<ToggleGroup>();
 		buttonGroup.allowSwitchOff = true;
 

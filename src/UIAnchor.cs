@@ -15,7 +15,7 @@ public enum UIAnchor {
 	FillX = 128,
 
 	TopLeft = Upper | Left,
-	// OnceLayoutHorizontal's columns: placed along from its left edge and stretched down it.
+	// Stretched down the left edge (OnceLayoutHorizontal's columns, placed along from there).
 	UpperLeft = FillY | Left,
 	TopCenter = Upper | Center,
 	TopCentre = TopCenter,
@@ -65,7 +65,9 @@ public enum UIAnchor {
 	StretchBottom = BotStretch,
 	BottomFull = BotStretch,
 
-	StretchLeft = FillY | Left,
+	// DropdownWrapper's header, list and items: stretched across from the top, as wide as the
+	// dropdown and as high as their own content or Height.
+	StretchLeft = Upper | FillX,
 	VertStretchCenter = FillY | Center,
 	CenterStretch = VertStretchCenter
 }

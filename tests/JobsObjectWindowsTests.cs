@@ -36,6 +36,20 @@ public class JobsObjectWindowsTests {
 		Player.Step();
 	}
 
+	// A pointer click at the centre of the object's rect on the screen, as the player clicks.
+	static void ClickAt(Component target) {
+		Vector3[] corners = new Vector3[4];
+		((RectTransform)target.transform).GetWorldCorners(corners);
+		Vector3 centre = UIKit.uiCanvasRectTransform.InverseTransformPoint((corners[0] + corners[2]) / 2f);
+		Rect r = UIKit.uiCanvasRectTransform.rect;
+		Player.MovePointer((centre.x - r.xMin) * Screen.width / r.width, (centre.y - r.yMin) * Screen.height / r.height);
+		Player.Step();
+		Player.PressMouseButton(0);
+		Player.Step();
+		Player.ReleaseMouseButton(0);
+		Player.Step();
+	}
+
 	static ObjectData Tank(Model model, int fish) {
 		ObjectData tank = null;
 		ModelThread.Do(() => {
@@ -97,10 +111,10 @@ public class JobsObjectWindowsTests {
 			Step(() => window.GetComponentsInChildren<WindowComponents.Autofeeder>().Length == 1);
 			DropdownWrapper dropdown = window.GetComponentsInChildren<DropdownWrapper>().Single();
 			Func<string, FlatTextToggleButton> item = text => dropdown.GetComponentsInChildren<FlatTextToggleButton>().FirstOrDefault(b => b.textWrapper.text.text == SS.Get(text));
-			Click(dropdown);
+			ClickAt(dropdown);
 			Step(() => item("food_flakes") != null && item("nothing") != null);
 			Assert.Null(item("food_pellets"));
-			Click(item("food_flakes"));
+			ClickAt(item("food_flakes"));
 			Step(() => feeder.autofeeder.foodType == "food_flakes");
 		});
 	}
