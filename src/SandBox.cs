@@ -558,7 +558,7 @@ public class SandBox : BackgroundImage
             .DisableChildForceExpandWidth()
             .Anchor(AnchorPresets.HorStretchTop)
             .Pivot(PivotPresets.MiddleCenter)
-            .Y(55)
+            .Y(-55)
             .DisableContentSizeFitter()
             .Height(55)
             .OpenStyle(StyleSheet.DifficultyTitle)
