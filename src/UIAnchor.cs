@@ -59,7 +59,9 @@ public enum UIAnchor {
 	TopStretch = HorStretchTop,
 	TopFull = HorStretchTop,
 	Top = HorStretchTop,
-	HorStretchMiddle = Middle | FillX,
+	// GeneralOptions' dropdown rows, re-anchored after OnceLayout placed them from its top: they keep
+	// that row, stretched across (measured from the middle they lay ~540 px below their labels).
+	HorStretchMiddle = Upper | FillX,
 	BotStretch = Lower | FillX,
 	BottomStretch = BotStretch,
 	StretchBottom = BotStretch,

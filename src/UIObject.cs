@@ -16,6 +16,8 @@ public class UIObject : UIBehaviour {
 
 	UIObject parent;
 	float widthToHeight;
+	// A width or height set while that axis stretches (0: none), kept as the parent resizes.
+	Vector2 stretchedSize;
 
 	public RectTransform rectTransform {
 		get { return this.GetRectTransform(); }
@@ -151,7 +153,18 @@ public class UIObject : UIBehaviour {
 		OnRectTransformDimensionsChange();
 	}
 
+	internal void SetStretchedSize(int axis, float size) {
+		RectTransform rt = rectTransform;
+		stretchedSize[axis] = rt.anchorMin[axis] != rt.anchorMax[axis] ? size : 0f;
+	}
+
 	protected override void OnRectTransformDimensionsChange() {
+		RectTransform rt = rectTransform;
+		for (int axis = 0; axis < 2; axis++) {
+			if (stretchedSize[axis] > 0 && rt.anchorMin[axis] != rt.anchorMax[axis] && rt.rect.size[axis] != stretchedSize[axis]) {
+				rt.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, stretchedSize[axis]);
+			}
+		}
 		if (widthToHeight > 0) {
 			float width = rectTransform.rect.height * widthToHeight;
 			if (rectTransform.rect.width != width) {

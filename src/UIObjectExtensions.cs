@@ -78,13 +78,15 @@ public static class UIObjectExtensions {
 
 	/// <summary>
 	/// Sets the rect's width and the minimum and preferred widths a parent layout group reads; the
-	/// width stops being flexible.
+	/// width stops being flexible. On a stretched axis the width holds when the parent is resized
+	/// (GeneralOptions sizes its rows while the tab is still 0 wide), until Offset sets insets.
 	/// </summary>
 	public static T Width<T>(this T o, float width, bool scale = true) where T : UIObject {
 		if (scale) {
 			width = UIKit.ScaleXDimension(width);
 		}
 		o.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
+		o.SetStretchedSize(0, width);
 		o.layoutElement.minWidth = width;
 		o.layoutElement.preferredWidth = width;
 		o.layoutElement.flexibleWidth = 0f;
@@ -96,6 +98,7 @@ public static class UIObjectExtensions {
 			height = UIKit.ScaleYDimension(height);
 		}
 		o.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
+		o.SetStretchedSize(1, height);
 		o.layoutElement.minHeight = height;
 		o.layoutElement.preferredHeight = height;
 		o.layoutElement.flexibleHeight = 0f;
@@ -152,6 +155,8 @@ public static class UIObjectExtensions {
 	}
 
 	public static T FixedOffset<T>(this T o, float left, float right, float top, float bottom) where T : UIObject {
+		o.SetStretchedSize(0, 0f);
+		o.SetStretchedSize(1, 0f);
 		o.rectTransform.offsetMin = new Vector2(left, bottom);
 		o.rectTransform.offsetMax = new Vector2(-right, -top);
 		return o;

@@ -36,13 +36,17 @@ public class JobsObjectWindowsTests {
 		Player.Step();
 	}
 
-	// A pointer click at the centre of the object's rect on the screen, as the player clicks.
-	static void ClickAt(Component target) {
+	// A pointer click at the centre of the object's rect, which lies on the screen, as the player clicks.
+	internal static void ClickAt(Component target) {
 		Vector3[] corners = new Vector3[4];
 		((RectTransform)target.transform).GetWorldCorners(corners);
 		Vector3 centre = UIKit.uiCanvasRectTransform.InverseTransformPoint((corners[0] + corners[2]) / 2f);
 		Rect r = UIKit.uiCanvasRectTransform.rect;
-		Player.MovePointer((centre.x - r.xMin) * Screen.width / r.width, (centre.y - r.yMin) * Screen.height / r.height);
+		float x = (centre.x - r.xMin) * Screen.width / r.width;
+		float y = (centre.y - r.yMin) * Screen.height / r.height;
+		Assert.InRange(x, 0f, Screen.width);
+		Assert.InRange(y, 0f, Screen.height);
+		Player.MovePointer(x, y);
 		Player.Step();
 		Player.PressMouseButton(0);
 		Player.Step();

@@ -157,7 +157,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 36: an option picked in the main menu's options is stored in global.data.
+	// Job 36: an option picked by the pointer in the main menu's options is stored in global.data.
 	[Fact]
 	public void AutosavePeriodOptionIsStored() {
 		Run("first_steps", (backbone, model) => {
@@ -165,9 +165,9 @@ public class JobsWindowsTests {
 			string five = SS.Get("autosavePeriodValue", 5);
 			Func<FlatTextToggleButton> item = () => backbone.mainMenu.GetComponentsInChildren<FlatTextToggleButton>().FirstOrDefault(b => b.textWrapper.text.text == five);
 			DropdownWrapper dropdown = backbone.mainMenu.GetComponentsInChildren<DropdownWrapper>().First(d => d.GetComponentsInChildren<FlatTextToggleButton>(true).Any(b => b.textWrapper.text.text == five));
-			Assert.True(UIInput.Click(dropdown.gameObject));
+			JobsObjectWindowsTests.ClickAt(dropdown);
 			Step(() => item() != null);
-			Assert.True(UIInput.Click(item().gameObject));
+			JobsObjectWindowsTests.ClickAt(item());
 			Step(() => GlobalData().Contains("\"autosavePeriod\": 5"));
 		});
 	}
