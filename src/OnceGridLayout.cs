@@ -31,8 +31,8 @@ public class OnceGridLayout : UIObject {
   public OnceGridLayout AddUIObject (UIObject uiObject) {
     uiObject.rectTransform.SetParent (this.transform);
 
-    uiObject.Anchor (UIAnchor.Center, normalizeOffsets: false);
-    uiObject.Pivot (UIAnchor.Center);
+    uiObject.Anchor (UIAnchor.TopLeft, normalizeOffsets: false);
+    uiObject.Pivot (UIAnchor.TopLeft);
 
     // Cell size and positions must be set before the first add.
     uiObject.FixedWidth (cellWidth).FixedHeight (cellHeight).FixedX (x).FixedY (y);

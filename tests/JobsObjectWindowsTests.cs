@@ -36,22 +36,35 @@ public class JobsObjectWindowsTests {
 		Player.Step();
 	}
 
-	// A pointer click at the centre of the object's rect, which lies on the screen, as the player clicks.
+	// A pointer click at the centre of the object's rect, as the player clicks: the rect lies on
+	// the screen and inside each area that clips it.
 	internal static void ClickAt(Component target) {
-		Vector3[] corners = new Vector3[4];
-		((RectTransform)target.transform).GetWorldCorners(corners);
-		Vector3 centre = UIKit.uiCanvasRectTransform.InverseTransformPoint((corners[0] + corners[2]) / 2f);
-		Rect r = UIKit.uiCanvasRectTransform.rect;
-		float x = (centre.x - r.xMin) * Screen.width / r.width;
-		float y = (centre.y - r.yMin) * Screen.height / r.height;
-		Assert.InRange(x, 0f, Screen.width);
-		Assert.InRange(y, 0f, Screen.height);
-		Player.MovePointer(x, y);
+		Rect rect = ScreenRect(target.transform);
+		for (Transform t = target.transform.parent; t != null; t = t.parent) {
+			if (t.GetComponent<UnityEngine.UI.RectMask2D>() != null) {
+				Rect clip = ScreenRect(t);
+				Assert.True(clip.xMin <= rect.xMin + 1 && rect.xMax <= clip.xMax + 1 && clip.yMin <= rect.yMin + 1 && rect.yMax <= clip.yMax + 1, "clipped by " + t.name);
+			}
+		}
+		Vector2 centre = new Vector2(rect.x + rect.width / 2f, rect.y + rect.height / 2f);
+		Assert.InRange(centre.x, 0f, Screen.width);
+		Assert.InRange(centre.y, 0f, Screen.height);
+		Player.MovePointer(centre.x, centre.y);
 		Player.Step();
 		Player.PressMouseButton(0);
 		Player.Step();
 		Player.ReleaseMouseButton(0);
 		Player.Step();
+	}
+
+	// The object's rect in screen pixels.
+	static Rect ScreenRect(Transform t) {
+		Vector3[] corners = new Vector3[4];
+		((RectTransform)t).GetWorldCorners(corners);
+		Vector3 min = UIKit.uiCanvasRectTransform.InverseTransformPoint(corners[0]);
+		Vector3 max = UIKit.uiCanvasRectTransform.InverseTransformPoint(corners[2]);
+		Rect r = UIKit.uiCanvasRectTransform.rect;
+		return new Rect((min.x - r.xMin) * Screen.width / r.width, (min.y - r.yMin) * Screen.height / r.height, (max.x - min.x) * Screen.width / r.width, (max.y - min.y) * Screen.height / r.height);
 	}
 
 	static ObjectData Tank(Model model, int fish) {

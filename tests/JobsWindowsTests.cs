@@ -143,7 +143,7 @@ public class JobsWindowsTests {
 			// The forced pause waits on the clock button; clicking it opens the window.
 			Click(backbone.gameUI.gameBar.dateAndTimeControls, "ButtonClicked");
 			Step(() => filter() != null);
-			Assert.True(UIInput.Click(filter().gameObject));
+			JobsObjectWindowsTests.ClickAt(filter());
 			Step(() => unlocks.currentResearch.GetValueOrDefault(PointType.Science) == "filter_basic" && !model.dateAndTimeData.IsForcedPaused());
 
 			bool switched = false;
