@@ -49,7 +49,7 @@ public class ObjectivesWindow : UIObject, IWindow {
         .Add(out titleBar).ShowDismiss(false).SetNotDraggable().Height(73)
             .OpenStyle(StyleSheet.ObjectiveAbandonButton)
             .Add(out abandonObjective).Image("exit", 0.4f)
-            .OnClick(AbandonObjective).Anchor(UIAnchor.BottomCenter).Pivot(UIAnchor.BottomCenter).X(-15).Y(-15)
+            .OnClick(AbandonObjective).Anchor(UIAnchor.BottomCenter).Pivot(UIAnchor.BottomCenter).X(-15).Y(15)
             .Finish()
             .CloseStyle()
         .Finish()

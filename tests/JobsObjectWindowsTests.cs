@@ -176,7 +176,7 @@ public class JobsObjectWindowsTests {
 			ObjectivesWindow objectives = backbone.gameUI.objectiveToggles.GetComponentsInChildren<ObjectivesWindow>(true).Single();
 			FlatImageButton abandon = (FlatImageButton)typeof(ObjectivesWindow).GetField("abandonObjective", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(objectives);
 			Step(() => objectives.currentSection == section && abandon.gameObject.activeInHierarchy);
-			Click(abandon);
+			ClickAt(abandon.icon);
 			Step(() => backbone.gameUI.dialog != null);
 			Player.Step(30);
 			Step(() => scenario.sections.Contains(section));
