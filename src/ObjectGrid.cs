@@ -22,8 +22,13 @@ public class ObjectGrid : GridLayoutWrapper {
 	Action<ObjectData> onHoverOut;
 	Action<ObjectButton.Data> onClickFullData;
 
+	/// <summary>
+	/// Pinned to its parent's top left, the corner its cells are laid out from: as a scroll area's
+	/// content (ContentsGrid) it starts at the viewport's left, and LedgerRow's X counts from there.
+	/// </summary>
 	public override void CreateUI() {
 		base.CreateUI();
+		Anchor(UIAnchor.TopLeft);
 		background = gameObject.AddComponent<Image>();
 		Add(out buttonPool).SetCreateMethod(CreateButton).Finish();
 		buttonPool.layoutElement.ignoreLayout = true;

@@ -100,19 +100,20 @@ public class JobsObjectWindowsTests {
 		});
 	}
 
-	// Job 30: the tank's window lists its fish; with the move tool on, a click on one picks it up
-	// into the hand (a right click, with any tool, is the trade's way below).
+	// Job 30: the tank's window lists its fish; with the move tool on, a click on one (the third
+	// cell, the grid's last column in view) picks it up into the hand (a right click, with any
+	// tool, is the trade's way below).
 	[Fact]
 	public void TankWindowContentsArePickedUpWithTheMoveTool() {
 		Run("first_steps", (backbone, model) => {
-			ObjectData tank = Tank(model, 2);
+			ObjectData tank = Tank(model, 3);
 			ObjectWindow window = backbone.gameUI.windowManager.OpenWindow(tank);
 			Func<ObjectButton[]> fish = () => window.GetComponentsInChildren<WindowComponents.ContentsGrid>().SelectMany(g => g.GetComponentsInChildren<ObjectButton>()).ToArray();
-			Step(() => fish().Length == 2);
+			Step(() => fish().Length == 3);
 			Click(backbone.gameUI.buildWindow.moveTool);
 			Step(() => backbone.control.currentTool == MoveTool.instance);
-			Click(fish()[0]);
-			Step(() => model.playerData.handData.GetFirstObject() is ObjectData held && !held.inGameWorld && fish().Length == 1);
+			ClickAt(fish()[2]);
+			Step(() => model.playerData.handData.GetFirstObject() is ObjectData held && !held.inGameWorld && fish().Length == 2);
 		});
 	}
 
@@ -175,7 +176,8 @@ public class JobsObjectWindowsTests {
 			Step(() => (section = scenario.sections.FirstOrDefault(c => !c.mainSection && scenario.currentSections.Contains(c.sectionId))) != null && message.yourReply == 1);
 			ObjectivesWindow objectives = backbone.gameUI.objectiveToggles.GetComponentsInChildren<ObjectivesWindow>(true).Single();
 			FlatImageButton abandon = (FlatImageButton)typeof(ObjectivesWindow).GetField("abandonObjective", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(objectives);
-			Step(() => objectives.currentSection == section && abandon.gameObject.activeInHierarchy);
+			// Clicked once the window has faded in and takes clicks.
+			Step(() => objectives.currentSection == section && abandon.gameObject.activeInHierarchy && objectives.canvasGroup.alpha == 1f);
 			ClickAt(abandon.icon);
 			Step(() => backbone.gameUI.dialog != null);
 			Player.Step(30);
