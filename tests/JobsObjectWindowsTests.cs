@@ -109,7 +109,8 @@ public class JobsObjectWindowsTests {
 			ObjectData tank = Tank(model, 3);
 			ObjectWindow window = backbone.gameUI.windowManager.OpenWindow(tank);
 			Func<ObjectButton[]> fish = () => window.GetComponentsInChildren<WindowComponents.ContentsGrid>().SelectMany(g => g.GetComponentsInChildren<ObjectButton>()).ToArray();
-			Step(() => fish().Length == 3);
+			// The list's scroll area takes the grid's height on a later update of the window.
+			Step(() => fish().Length == 3 && window.GetComponentsInChildren<ScrollViewWrapper>()[0].rectTransform.rect.height > 0);
 			Click(backbone.gameUI.buildWindow.moveTool);
 			Step(() => backbone.control.currentTool == MoveTool.instance);
 			ClickAt(fish()[2]);
