@@ -36,8 +36,8 @@ public class JobsObjectWindowsTests {
 		Player.Step();
 	}
 
-	// A pointer click at the centre of the object's rect, as the player clicks: the rect lies on
-	// the screen and inside each area that clips it.
+	// A pointer click at the centre of the object's rect, as the player clicks: the centre lies on
+	// the screen and the rect inside each area that clips it.
 	internal static void ClickAt(Component target) {
 		Rect rect = ScreenRect(target.transform);
 		for (Transform t = target.transform.parent; t != null; t = t.parent) {
