@@ -405,14 +405,15 @@ public class JobsWindowsTests {
 	}
 
 	// Picks the entry of that label from the first dropdown showing that offers it, as the player
-	// opens the dropdown and clicks the entry.
+	// opens the dropdown and clicks the entry, by position.
 	static void Pick(Component menu, string label) {
 		Func<FlatTextToggleButton, bool> labelled = b => b.textWrapper.text.text == label;
 		DropdownWrapper dropdown = menu.GetComponentsInChildren<DropdownWrapper>().First(d => d.GetComponentsInChildren<FlatTextToggleButton>(true).Any(labelled));
-		Assert.True(UIInput.Click(dropdown.gameObject));
-		Step(() => dropdown.GetComponentsInChildren<FlatTextToggleButton>().Any(labelled));
-		Assert.True(UIInput.Click(dropdown.GetComponentsInChildren<FlatTextToggleButton>().First(labelled).gameObject));
+		// A frame for the layout of a tab just shown.
 		Player.Step();
+		JobsObjectWindowsTests.ClickAt(dropdown);
+		Step(() => dropdown.GetComponentsInChildren<FlatTextToggleButton>().Any(labelled));
+		JobsObjectWindowsTests.ClickAt(dropdown.GetComponentsInChildren<FlatTextToggleButton>().First(labelled));
 	}
 
 	static FlatTextToggleButton Tab(Component under, string label) {
