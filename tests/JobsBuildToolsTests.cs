@@ -38,6 +38,8 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 		backbone.gameUI.buildWindow.DeselectAllTools();
 		// Windows left open would take the pointer from the map.
 		backbone.gameUI.windowManager.CloseAllWindows();
+		// Paused, so the money counted around a build changes by what it costs alone.
+		ModelThread.Do(() => ModelThread.SetPaused(true));
 		Player.Step(90);
 		Model model = game.model;
 		job(backbone, model);

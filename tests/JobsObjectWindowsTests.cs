@@ -23,12 +23,7 @@ public class JobsObjectWindowsTests {
 	}
 
 	static void Run(string map, Action<Backbone, Model> job) {
-		Backbone backbone = WindowTests.StartGame(out Model model, out string user, map);
-		try {
-			job(backbone, model);
-		} finally {
-			WindowTests.EndGame(user);
-		}
+		JobsWindowsTests.Run(map, job);
 	}
 
 	static void Click(Component target, PointerEventData.InputButton button = PointerEventData.InputButton.Left) {

@@ -187,6 +187,8 @@ public class JobsSavesTests {
 			Assert.Same(game, ModelThread.model);
 			Assert.True(backbone.mainMenu.gameObject.activeSelf);
 			ClickUI("LevelItem");
+			StepUntil(() => backbone.mainMenu.GetComponentsInChildren<ConfirmationDialog>().Length > 0);
+			Player.Step(60);
 			Key(KeyCode.Return);
 			StepUntil(() => ModelThread.model != game && ModelThread.model != null && !ModelThread.inMenu);
 			Assert.Equal("campaign-1-first_steps", ModelThread.model.mapName);

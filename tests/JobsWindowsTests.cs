@@ -15,7 +15,7 @@ public class JobsWindowsTests {
 		WindowTests.StepUntil(done);
 	}
 
-	static void Run(string map, Action<Backbone, Model> job) {
+	internal static void Run(string map, Action<Backbone, Model> job) {
 		Backbone backbone = WindowTests.StartGame(out Model model, out string user, map);
 		try {
 			job(backbone, model);
