@@ -7,6 +7,5 @@ public static class AnchorPresets {
 	public const UIAnchor TopStretch = UIAnchor.TopStretch;
 	public const UIAnchor StretchTop = UIAnchor.HorStretchTop;
 	public const UIAnchor BottomStretch = UIAnchor.BottomStretch;
-	public const UIAnchor BottomLeft = UIAnchor.BottomLeft;
 	public const UIAnchor MiddleRight = UIAnchor.MiddleRight;
 }

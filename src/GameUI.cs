@@ -62,7 +62,8 @@ public class GameUI : UIObject
         .CloseStyle();
 
         // These start hidden. The hand window is shown by HandWindow.UpdateValues only when more
-        // than one object is held.
+        // than one object is held; the notification box fades in with its first notification.
+        notificationBox.gameObject.SetActive(false);
         ecologyWindow.gameObject.SetActive(false);
         scienceWindow.gameObject.SetActive(false);
         levelUpWindow.gameObject.SetActive(false);

@@ -44,19 +44,19 @@ public class LedgerRow : BackgroundImage
         Anchor(UIAnchor.TopLeft).Pivot(UIAnchor.BottomLeft);
         OpenStyle(StyleSheet.LedgerRow);
         OpenStyle(StyleSheet.Portrait);
-        Add(out portrait).RemoveText().OnClick(ClickOnContents).OnRightClick(PickUp).OnHoverOver(HoverOverContents).OnHoverOut(HoverOutContents).Anchor(UIAnchor.MiddleLeft).Width(40f).Finish();
+        Add(out portrait).RemoveText().OnClick(ClickOnContents).OnRightClick(PickUp).OnHoverOver(HoverOverContents).OnHoverOut(HoverOutContents).Anchor(UIAnchor.MiddleLeft).Width(40f).Height(LedgerTable.RowHeight).Finish();
         CloseStyle();
-        Add(out title).TruncateWithHover().Margin(6f, 6f, 0, 0).Alignment(TextAlignmentOptions.MidlineLeft).Anchor(UIAnchor.MiddleLeft).Width(TitleWidth).X(40f).Finish();
+        Add(out title).TruncateWithHover().Margin(6f, 6f, 0, 0).Alignment(TextAlignmentOptions.MidlineLeft).Anchor(UIAnchor.MiddleLeft).Width(TitleWidth).Height(LedgerTable.RowHeight).X(40f).Finish();
 
         OpenStyle(StyleSheet.BestFit);
-        Add(out tankTitle).LinkCallback(OpenTank).Margin(6f, 6f, 0f, 0f).Alignment(TextAlignmentOptions.MidlineLeft).Anchor(UIAnchor.MiddleLeft).Width(TankTitleWidth).X(ContentsXPosition).Finish();
+        Add(out tankTitle).LinkCallback(OpenTank).Margin(6f, 6f, 0f, 0f).Alignment(TextAlignmentOptions.MidlineLeft).Anchor(UIAnchor.MiddleLeft).Width(TankTitleWidth).Height(LedgerTable.RowHeight).X(ContentsXPosition).Finish();
         CloseStyle();
 
         // Closes the LedgerRow style opened above; styles nest, so the open and close calls must
         // stay paired in this order.
         CloseStyle();
 
-        Add(out stickers).SetMaskable().Anchor(UIAnchor.MiddleLeft).X(StickersXPosition).Finish();
+        Add(out stickers).SetMaskable().Anchor(UIAnchor.MiddleLeft).Height(LedgerTable.RowHeight).X(StickersXPosition).Finish();
 
         Add(out contentsButtonGrid).Maskable().SetNoText().OnClick(ClickOnContents).OnRightClick(PickUp).OnHoverOver(HoverOverContents).OnHoverOut(HoverOutContents).CellSize(40, 40).Contraint(GridLayoutGroup.Constraint.FixedColumnCount, 8).X(ContentsXPosition).Finish();
         Destroy(contentsButtonGrid.background);

@@ -49,7 +49,7 @@ public class LedgerTable : ScrollViewWrapperPanel
         base.CreateUI();
         OpenStyle(StyleSheet.LedgerTable);
         AddScrollBar(8f).Anchor(0f, 1f, 0f, 1f).Finish();
-        Add(out table).Anchor(UIAnchor.TopLeft).Finish();
+        Add(out table).Anchor(UIAnchor.TopStretch).Finish();
         SetScrollableArea(table.rectTransform);
         Add(out rowPool).SetCreateMethod(CreateRow).Finish();
         CloseStyle();

@@ -30,14 +30,14 @@ public class PrestigeWindow : Layout {
 
 			.OpenStyle( StyleSheet.ResearchWindowBackground )
 			.Add().Height( 700 )
-				.Add( out normalStuff ).Anchor( UIAnchor.TopFull )
+				.Add( out normalStuff ).Anchor( UIAnchor.Stretch )
 					.Add( out recentThoughts ).Anchor( 0, 1, 0, 0.94f ).Finish()
 					.Add( out overview ).Anchor( 0, 1, 0, 0.94f )
 						.Add( out currentRank ).Anchor( 0, 1, 0.56f, 1 ).Finish()
 						.Add( out nextRank ).Anchor( 0, 1, 0, 0.56f ).Finish()
 					.Finish()
 
-					.Add( out tabs ).Horizontal().Spacing( 1 ).Pivot( 0.5f, 1f ).Anchor( UIAnchor.BottomFull ).Height( 43 ).Finish()
+					.Add( out tabs ).Horizontal().Spacing( 1 ).Pivot( 0.5f, 1f ).Anchor( UIAnchor.TopFull ).Height( 43 ).Finish()
 				.Finish()
 				.Add( out rankUp ).Anchor( 0, 1, 0, 1 ).Finish()
 			.Finish()

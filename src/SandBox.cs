@@ -432,7 +432,7 @@ public class SandBox : BackgroundImage
             .Add<TextWrapperPanel>().Text(SS.Get("seedTitle")).Alignment(TextAlignmentOptions.Midline).Margin(5, 5, 5, 5).Width(175).Finish()
             .CloseStyle().OpenStyle(StyleSheet.DifficultyButtons)
                 .Add<HoverBackgroundImage>().TooltipMainMenu("seed.tooltip").Width(175).Height(55)
-                .Add(out seedText).SetValidation(TMP_InputField.CharacterValidation.Alphanumeric).SetCharLimit(15).Margin(5, 5, 5, 5).Alignment(TextAlignmentOptions.Midline).Anchor(AnchorPresets.BottomLeft).Pivot(PivotPresets.TopCenter)
+                .Add(out seedText).SetValidation(TMP_InputField.CharacterValidation.Alphanumeric).SetCharLimit(15).Margin(5, 5, 5, 5).Alignment(TextAlignmentOptions.Midline).Anchor(AnchorPresets.StretchAll).Pivot(PivotPresets.TopCenter)
             .Finish().Finish().CloseStyle().Finish();
         RandomiseSeed();
 

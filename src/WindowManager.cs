@@ -177,9 +177,15 @@ public class WindowManager : UIObject {
 	}
 
 	/// <summary>
-	/// Moves the window by the least amount that puts its rect inside this manager's.
+	/// The frame after it opens, once the window has started and can be laid out to its size, moves
+	/// it by the least amount that puts its rect inside this manager's.
 	/// </summary>
 	void KeepOnScreen(RectTransform window) {
+		StartCoroutine(Utility.DoInOneFrame(() => MoveOnScreen(window)));
+	}
+
+	void MoveOnScreen(RectTransform window) {
+		UnityEngine.UI.LayoutRebuilder.ForceRebuildLayoutImmediate(window);
 		Rect area = rectTransform.rect;
 		Rect r = window.rect;
 		Vector3 p = window.localPosition;

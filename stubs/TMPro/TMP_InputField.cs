@@ -4,7 +4,9 @@
 // or KeypadEnter, Escape (which restores the text from before the edit), the event system
 // selecting something else (a press elsewhere), disabling or DeactivateInputField end the edit
 // (onEndEdit). Typed text comes from
-// Input.inputString (StandIn.Player.TypeText) or at once from StandIn.TextInput.Type.
+// Input.inputString (StandIn.Player.TypeText) or at once from StandIn.TextInput.Type. Once enabled
+// with its text set, the field puts a caret graphic first beside the text, over the text's area,
+// as the library does: a press on the text area hits the caret and so reaches the field.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -92,6 +94,34 @@ namespace TMPro {
 			}
 			base.OnPointerDown(eventData);
 			ActivateInputField();
+		}
+
+		protected override void OnEnable() {
+			base.OnEnable();
+			AddCaret();
+		}
+
+		protected override void Start() {
+			base.Start();
+			AddCaret();
+		}
+
+		void AddCaret() {
+			if (textComponent == null || textComponent.transform.parent == null || textComponent.transform.parent.GetComponentsInChildren<TMP_SelectionCaret>(true).Length > 0) {
+				return;
+			}
+			GameObject go = new GameObject("Caret");
+			RectTransform caret = go.AddComponent<RectTransform>();
+			RectTransform text = textComponent.rectTransform;
+			caret.SetParent(text.parent, false);
+			caret.SetAsFirstSibling();
+			go.layer = gameObject.layer;
+			caret.anchorMin = text.anchorMin;
+			caret.anchorMax = text.anchorMax;
+			caret.pivot = text.pivot;
+			caret.anchoredPosition = text.anchoredPosition;
+			caret.sizeDelta = text.sizeDelta;
+			go.AddComponent<TMP_SelectionCaret>();
 		}
 
 		protected override void OnDisable() {
@@ -184,6 +214,11 @@ namespace TMPro {
 			}
 			onValueChanged.Invoke(m_Text);
 		}
+	}
+}
+
+namespace TMPro {
+	public class TMP_SelectionCaret : MaskableGraphic {
 	}
 }
 
