@@ -115,11 +115,17 @@ public class JobsBuildTests : IDisposable {
 		return (string)typeof(NotificationBox).GetField("currentText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Backbone.instance.gameUI.notificationBox);
 	}
 
-	// Job 6: a category lists only its unlocked specs (blue_tang is locked in the sandbox), and an
-	// item clicked arms the place tool with it.
+	// Job 6: the search field, clicked at its centre and typed into, lists what matches; a category
+	// lists only its unlocked specs (blue_tang is locked in the sandbox), and an item clicked arms
+	// the place tool with it.
 	[Fact]
 	public void BuildWindowListsUnlockedItemsAndArmsThePlaceTool() {
 		Play();
+		UIInput.Click(Build.searchButton.gameObject);
+		StepUntil(() => Build.placeButtonGrid.GetComponentsInChildren<TMPro.TMP_InputField>().Length == 1);
+		JobsObjectWindowsTests.ClickAt(Build.placeButtonGrid.GetComponentsInChildren<TMPro.TMP_InputField>()[0]);
+		Assert.True(TextInput.Type("clown"));
+		StepUntil(() => Build.placeButtonGrid.infoButtons.Select(b => b.id).SequenceEqual(new[] { "clownfish" }));
 		Choose("livestockButton", "clownfish");
 		Assert.Equal(new[] { "clownfish" }, Build.placeButtonGrid.infoButtons.Select(b => b.id));
 		Assert.Same(PlaceTool.instance, Backbone.instance.control.currentTool);

@@ -31,9 +31,10 @@ public class JobsObjectWindowsTests {
 		Player.Step();
 	}
 
-	// A pointer click at the centre of the object's rect, as the player clicks: the centre lies on
-	// the screen and the rect inside each area that clips it.
+	// A pointer click at the centre of the object's rect, as the player clicks, once a frame has
+	// laid it out: the centre lies on the screen and the rect inside each area that clips it.
 	internal static void ClickAt(Component target) {
+		Player.Step();
 		Rect rect = ScreenRect(target.transform);
 		for (Transform t = target.transform.parent; t != null; t = t.parent) {
 			if (t.GetComponent<UnityEngine.UI.RectMask2D>() != null) {

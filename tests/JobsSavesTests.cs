@@ -157,8 +157,9 @@ public class JobsSavesTests {
 		Player.Step();
 	}
 
+	// The seed field clicked at its centre, as the player focuses it, then typed over.
 	static void Seed(SandBox sandbox, string seed) {
-		Assert.True(UIInput.Click(sandbox.GetComponentsInChildren<TMPro.TMP_InputField>()[0].gameObject));
+		JobsObjectWindowsTests.ClickAt(sandbox.GetComponentsInChildren<TMPro.TMP_InputField>()[0]);
 		Assert.True(TextInput.Type(new string('\b', 15) + seed + "\n"));
 		Player.Step();
 	}

@@ -74,28 +74,48 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 34: the ledger lists the tank, then its animals on the animal tab.
+	// Job 28: the money button opens the cashflow window inside the screen, where its title bar's
+	// close button, clicked at its centre, closes it.
+	[Fact]
+	public void CashflowWindowOpensOnTheScreenAndClosesFromItsTitleBar() {
+		Run("first_steps", (backbone, model) => {
+			CashflowWindow window = backbone.gameUI.windowManager.cashflowWindow;
+			JobsObjectWindowsTests.ClickAt(ButtonFor(backbone.gameUI.gameBar, "OnCashflowWindowClick"));
+			Step(() => window.gameObject.activeInHierarchy);
+			JobsObjectWindowsTests.ClickAt(ButtonFor(window, "Dismiss"));
+			Step(() => !window.gameObject.activeSelf);
+		});
+	}
+
+	// Job 34: the ledger lists the tank, then its animals on the animal tab, where a row's tank
+	// link and portrait, clicked at their centres, open the tank's and the animal's windows.
 	[Fact]
 	public void LedgerListsTanksThenAnimals() {
 		Run("first_steps", (backbone, model) => {
-			bool placed = false;
+			ObjectData tank = null;
 			ModelThread.Do(() => {
-				ObjectData tank = model.CreateFree("tank_small_2_2", new Coord(4, 5), 0);
-				model.CreatePlaceableOnHostDirect(tank, Backbone.instance.store.allObjectSpecs["clownfish"], true);
-				model.CreatePlaceableOnHostDirect(tank, Backbone.instance.store.allObjectSpecs["clownfish"], true);
-				placed = true;
+				ObjectData t = model.CreateFree("tank_small_2_2", new Coord(4, 5), 0);
+				model.CreatePlaceableOnHostDirect(t, Backbone.instance.store.allObjectSpecs["clownfish"], true);
+				model.CreatePlaceableOnHostDirect(t, Backbone.instance.store.allObjectSpecs["clownfish"], true);
+				tank = t;
 			});
-			Step(() => placed);
+			Step(() => tank != null);
 			Click(backbone.gameUI.gameBar, "OnLedgerWindowClick");
 			LedgerWindow ledger = backbone.gameUI.windowManager.ledgerWindow;
 			Step(() => ledger.GetComponentsInChildren<LedgerRow>().Length == 1);
 			Assert.True(UIInput.Click(ledger.GetComponentsInChildren<UnityEngine.UI.Toggle>()[1].gameObject));
-			Step(() => ledger.GetComponentsInChildren<LedgerRow>().Length == 2);
+			Step(() => ledger.GetComponentsInChildren<LedgerRow>().Length == 2 && ledger.GetComponentsInChildren<LinkTextWrapper>().Length == 2);
+			LedgerRow row = ledger.GetComponentsInChildren<LedgerRow>()[0];
+			JobsObjectWindowsTests.ClickAt(row.GetComponentsInChildren<LinkTextWrapper>()[0]);
+			Step(() => backbone.gameUI.windowManager.GetObjectWindowAssociatedWithObject(tank) != null);
+			JobsObjectWindowsTests.ClickAt(row.GetComponentsInChildren<ObjectButton>()[0]);
+			Step(() => tank.hosting.GetObjectsHostedOnMe().Any(fish => backbone.gameUI.windowManager.GetObjectWindowAssociatedWithObject(fish) != null));
 		});
 	}
 
 	// Jobs 22, 35: the prestige bar opens the prestige window, whose recent thoughts tab sums up
-	// the guests' thoughts by thing, animals and decorations each on their own tab.
+	// the guests' thoughts by thing, animals and decorations each on their own tab, in sight under
+	// the tabs; the title bar's close button closes it. Tabs and buttons are clicked at their centres.
 	[Fact]
 	public void PrestigeBarOpensPrestigeWindow() {
 		Run("first_steps", (backbone, model) => {
@@ -110,11 +130,11 @@ public class JobsWindowsTests {
 			Step(() => backbone.gameUI.gameBar.prestigeBar.gameObject.activeInHierarchy);
 			Assert.True(UIInput.Click(backbone.gameUI.gameBar.prestigeBar.gameObject));
 			PrestigeWindow window = backbone.gameUI.prestigeWindow;
-			Step(() => window.gameObject.activeInHierarchy);
+			// It rises into place first.
+			Step(() => window.gameObject.activeInHierarchy && window.rectTransform.anchoredPosition == Vector2.zero);
 			Func<string> rows = () => string.Join("|", window.GetComponentsInChildren<ThoughtRow>().Select(r => r.GetComponentsInChildren<TMPro.TMP_Text>()[0].text));
 			Action<string> tab = label => {
-				Assert.True(UIInput.Click(window.GetComponentsInChildren<FlatTextToggleButton>().First(b => b.textWrapper.text.text == SS.Get(label)).gameObject));
-				Player.Step();
+				JobsObjectWindowsTests.ClickAt(window.GetComponentsInChildren<FlatTextToggleButton>().First(b => b.textWrapper.text.text == SS.Get(label)));
 			};
 			tab("recentThoughts");
 			string[] keys = { "prestigeTitleBar", "overview", "recentThoughts", "animalsHeading", "decorationsHeading" };
@@ -122,6 +142,10 @@ public class JobsWindowsTests {
 			Step(() => rows().StartsWith("Clownfish: ") && rows().Contains("50%") && !rows().Contains("|"));
 			tab("decorationsHeading");
 			Step(() => rows().StartsWith("basic paint: ") && rows().Contains("100%") && !rows().Contains("|"));
+			// The row lies inside its list's viewport: a click at its centre reaches it.
+			JobsObjectWindowsTests.ClickAt(window.GetComponentsInChildren<ThoughtRow>()[0]);
+			JobsObjectWindowsTests.ClickAt(ButtonFor(window, "DismissPressed"));
+			Step(() => !window.gameObject.activeSelf);
 			Assert.Equal(exceptions, LogSink.ExceptionCount);
 		});
 	}
@@ -234,7 +258,8 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 29: from the staff window's manage tab a member's window opens; there the current task
+	// Job 29: from the staff window's manage tab a skill's priority is cycled and a member's window
+	// opens; there the current task
 	// is cancelled, a skill's priority cycled, an item and a skill level forbidden, and the zone
 	// button leads to the zone screen, where the member is put in another zone.
 	[Fact]
@@ -263,6 +288,13 @@ public class JobsWindowsTests {
 			Step(() => window.gameObject.activeInHierarchy);
 			Assert.True(UIInput.Click(Tab(window, "manage").gameObject));
 			Step(() => window.manage.GetComponentsInChildren<StaffRow>().Length == 1);
+			// A priority toggle of the row's shown skill bars, clicked at its centre, cycles it.
+			Func<SkillToggle> rowToggle = () => window.manage.GetComponentsInChildren<ToggleSkillBarLevelUp>().Where(b => b.GetComponent<CanvasGroup>().alpha == 1f).Select(b => b.GetComponentsInChildren<SkillToggle>()[0]).FirstOrDefault();
+			Dictionary<string, int> before = null;
+			ModelThread.Do(() => before = new Dictionary<string, int>(staff.priorities));
+			Step(() => before != null && rowToggle() != null);
+			JobsObjectWindowsTests.ClickAt(rowToggle());
+			Step(() => staff.priorities.Any(p => p.Value == (before[p.Key] + 1) % 4));
 			Click(window.manage.GetComponentsInChildren<StaffRow>()[0], "OpenObjectWindow");
 			ObjectWindow member = null;
 			Step(() => (member = backbone.gameUI.windowManager.GetObjectWindowAssociatedWithObject(aquarist)) != null);
