@@ -92,10 +92,10 @@ public class JobsWindowsTests {
 	[Fact]
 	public void LedgerListsTanksThenAnimals() {
 		Run("first_steps", (backbone, model) => {
-			ObjectData tank = null;
+			ObjectData tank = null, fish = null;
 			ModelThread.Do(() => {
 				ObjectData t = model.CreateFree("tank_small_2_2", new Coord(4, 5), 0);
-				model.CreatePlaceableOnHostDirect(t, Backbone.instance.store.allObjectSpecs["clownfish"], true);
+				fish = model.CreatePlaceableOnHostDirect(t, Backbone.instance.store.allObjectSpecs["clownfish"], true);
 				model.CreatePlaceableOnHostDirect(t, Backbone.instance.store.allObjectSpecs["clownfish"], true);
 				tank = t;
 			});
@@ -109,7 +109,7 @@ public class JobsWindowsTests {
 			JobsObjectWindowsTests.ClickAt(row.GetComponentsInChildren<LinkTextWrapper>()[0]);
 			Step(() => backbone.gameUI.windowManager.GetObjectWindowAssociatedWithObject(tank) != null);
 			JobsObjectWindowsTests.ClickAt(row.GetComponentsInChildren<ObjectButton>()[0]);
-			Step(() => tank.hosting.GetObjectsHostedOnMe().Any(fish => backbone.gameUI.windowManager.GetObjectWindowAssociatedWithObject(fish) != null));
+			Step(() => backbone.gameUI.windowManager.GetObjectWindowAssociatedWithObject(fish) != null);
 		});
 	}
 
