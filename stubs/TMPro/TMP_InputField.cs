@@ -4,7 +4,7 @@
 // or KeypadEnter, Escape (which restores the text from before the edit), the event system
 // selecting something else (a press elsewhere), disabling or DeactivateInputField end the edit
 // (onEndEdit). Typed text comes from
-// Input.inputString (StandIn.Player.TypeText) or at once from StandIn.TextInput.Type. Once enabled
+// Input.inputString (StandIn.Player.TypeText) or at once from StandIn.TextInput.Type. Once started
 // with its text set, the field puts a caret graphic first beside the text, over the text's area,
 // as the library does: a press on the text area hits the caret and so reaches the field.
 using UnityEngine;
@@ -96,18 +96,9 @@ namespace TMPro {
 			ActivateInputField();
 		}
 
-		protected override void OnEnable() {
-			base.OnEnable();
-			AddCaret();
-		}
-
 		protected override void Start() {
 			base.Start();
-			AddCaret();
-		}
-
-		void AddCaret() {
-			if (textComponent == null || textComponent.transform.parent == null || textComponent.transform.parent.GetComponentsInChildren<TMP_SelectionCaret>(true).Length > 0) {
+			if (textComponent == null) {
 				return;
 			}
 			GameObject go = new GameObject("Caret");
@@ -215,9 +206,7 @@ namespace TMPro {
 			onValueChanged.Invoke(m_Text);
 		}
 	}
-}
 
-namespace TMPro {
 	public class TMP_SelectionCaret : MaskableGraphic {
 	}
 }
