@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// Image background with a centred text child. Text, Margin and Alignment forward to that child.
+/// Image background with a text child that fills it. Text, Margin and Alignment forward to that child.
 /// </summary>
 public class TextWrapperPanel : ImageWrapper
 {
@@ -11,7 +11,7 @@ public class TextWrapperPanel : ImageWrapper
     public override void CreateUI()
     {
         base.CreateUI();
-        Add(out text).Anchor(UIAnchor.MiddleCenter).Finish();
+        Add(out text).Anchor(UIAnchor.Stretch).Finish();
     }
 
     public override void Style()

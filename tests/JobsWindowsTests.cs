@@ -74,14 +74,16 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 28: the money button opens the cashflow window inside the screen, where its title bar's
-	// close button, clicked at its centre, closes it.
+	// Job 28: the money button opens the cashflow window inside the screen, its rows' text filling
+	// the rows, where its title bar's close button, clicked at its centre, closes it.
 	[Fact]
 	public void CashflowWindowOpensOnTheScreenAndClosesFromItsTitleBar() {
 		Run("first_steps", (backbone, model) => {
 			CashflowWindow window = backbone.gameUI.windowManager.cashflowWindow;
 			JobsObjectWindowsTests.ClickAt(ButtonFor(backbone.gameUI.gameBar, "OnCashflowWindowClick"));
 			Step(() => window.gameObject.activeInHierarchy);
+			Rect row = window.GetComponentsInChildren<TextWrapperPanel>()[0].text.rectTransform.rect;
+			Assert.True(row.width > 0 && row.height > 0, "a row's text has no room");
 			JobsObjectWindowsTests.ClickAt(ButtonFor(window, "Dismiss"));
 			Step(() => !window.gameObject.activeSelf);
 		});
