@@ -6,7 +6,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The Toggle version of BasicButton: the background is tinted from the style's button colours,
-/// and a bar along the bottom (or the left, see LeftBar) is the Toggle's graphic, shown while on.
+/// and an image over the whole button (or a bar on the left, see LeftBar) is the Toggle's graphic,
+/// shown while on.
 /// Hover and click play "hover_"/"click_" + soundId while interactable.
 /// </summary>
 public class BasicToggleButton : UIObject, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler {

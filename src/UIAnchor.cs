@@ -62,10 +62,12 @@ public enum UIAnchor {
 	// GeneralOptions' dropdown rows, re-anchored after OnceLayout placed them from its top: they keep
 	// that row, stretched across (measured from the middle they lay ~540 px below their labels).
 	HorStretchMiddle = Upper | FillX,
-	BotStretch = Lower | FillX,
-	BottomStretch = BotStretch,
-	StretchBottom = BotStretch,
-	BottomFull = BotStretch,
+	BottomStretch = Lower | FillX,
+	StretchBottom = BottomStretch,
+	BottomFull = BottomStretch,
+	// The buttons' labels, on graphics and models: the whole button, so a centred label is centred
+	// in it and the label's counterToggleOnColor stands on the toggleOnColor of the on graphic.
+	BotStretch = Stretch,
 
 	// DropdownWrapper's header, list and items: stretched across from the top, as wide as the
 	// dropdown and as high as their own content or Height.
