@@ -117,7 +117,8 @@ public class JobsWindowsTests {
 
 	// Jobs 22, 35: the prestige bar opens the prestige window, whose recent thoughts tab sums up
 	// the guests' thoughts by thing, animals and decorations each on their own tab, in sight under
-	// the tabs; the title bar's close button closes it. Tabs and buttons are clicked at their centres.
+	// the tabs; the title bar's close button closes it. Tabs, their labels filling them, and buttons
+	// are clicked at their centres.
 	[Fact]
 	public void PrestigeBarOpensPrestigeWindow() {
 		Run("first_steps", (backbone, model) => {
@@ -136,7 +137,10 @@ public class JobsWindowsTests {
 			Step(() => window.gameObject.activeInHierarchy && window.rectTransform.anchoredPosition == Vector2.zero);
 			Func<string> rows = () => string.Join("|", window.GetComponentsInChildren<ThoughtRow>().Select(r => r.GetComponentsInChildren<TMPro.TMP_Text>()[0].text));
 			Action<string> tab = label => {
-				JobsObjectWindowsTests.ClickAt(window.GetComponentsInChildren<FlatTextToggleButton>().First(b => b.textWrapper.text.text == SS.Get(label)));
+				FlatTextToggleButton button = window.GetComponentsInChildren<FlatTextToggleButton>().First(b => b.textWrapper.text.text == SS.Get(label));
+				// Its label fills it.
+				Assert.Equal(button.rectTransform.rect.size, button.textWrapper.rectTransform.rect.size);
+				JobsObjectWindowsTests.ClickAt(button);
 			};
 			tab("recentThoughts");
 			string[] keys = { "prestigeTitleBar", "overview", "recentThoughts", "animalsHeading", "decorationsHeading" };
