@@ -115,9 +115,9 @@ public class JobsBuildTests : IDisposable {
 		return (string)typeof(NotificationBox).GetField("currentText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Backbone.instance.gameUI.notificationBox);
 	}
 
-	// Job 6: the search field, clicked at its centre and typed into, lists what matches; a category
-	// lists only its unlocked specs (blue_tang is locked in the sandbox), and an item clicked arms
-	// the place tool with it.
+	// Job 6: the search field, clicked at its centre and typed into, lists what matches, stickers and
+	// all; a category lists only its unlocked specs (blue_tang is locked in the sandbox), and an item
+	// clicked arms the place tool with it.
 	[Fact]
 	public void BuildWindowListsUnlockedItemsAndArmsThePlaceTool() {
 		Play();
@@ -126,6 +126,8 @@ public class JobsBuildTests : IDisposable {
 		JobsObjectWindowsTests.ClickAt(Build.placeButtonGrid.GetComponentsInChildren<TMPro.TMP_InputField>()[0]);
 		Assert.True(TextInput.Type("clown"));
 		StepUntil(() => Build.placeButtonGrid.infoButtons.Select(b => b.id).SequenceEqual(new[] { "clownfish" }));
+		// Its stickers, filled while the tile waited out of sight, have room once it shows.
+		StepUntil(() => Build.placeButtonGrid.infoButtons.First().GetComponentsInChildren<Sticker>().Count(s => s.rectTransform.rect.width > 0) == 6);
 		Choose("livestockButton", "clownfish");
 		Assert.Equal(new[] { "clownfish" }, Build.placeButtonGrid.infoButtons.Select(b => b.id));
 		Assert.Same(PlaceTool.instance, Backbone.instance.control.currentTool);

@@ -75,6 +75,7 @@ namespace UnityEngine {
 			}
 			if (now) {
 				Scene.ActivateTree(this);
+				(m_Transform as RectTransform)?.CheckDimensionsOfTree();
 			} else {
 				Scene.DeactivateTree(this);
 			}

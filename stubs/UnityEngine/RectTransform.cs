@@ -2,7 +2,8 @@
 // with the engine's formulas. The anchored position is kept; the local position is worked out from
 // the parent's rect, so children follow when a parent is resized. A root RectTransform with a
 // screen-space Canvas is the size of the screen. A size change sends OnRectTransformDimensionsChange
-// to the object's components (and on down to children whose size follows).
+// to the object's components (and on down to children whose size follows), or, while the object is
+// inactive, when it is next activated.
 using StandIn;
 
 namespace UnityEngine {
@@ -59,12 +60,13 @@ namespace UnityEngine {
 		}
 
 		internal void CheckDimensions() {
+			// An inactive object hears of a change once it is active again (GameObject.SetActive).
 			Vector2 size = Size();
-			if (size == m_LastSize) {
+			if (size == m_LastSize || !m_GameObject.activeInHierarchy) {
 				return;
 			}
 			m_LastSize = size;
-			if (m_GameObject.activeInHierarchy && !m_GameObject.m_IsAsset) {
+			if (!m_GameObject.m_IsAsset) {
 				foreach (Component c in m_GameObject.m_Components.ToArray()) {
 					if (c.m_Awoken && !c.m_Destroyed) {
 						Messages.Send(c, Messages.For(c.GetType()).OnRectTransformDimensionsChange);
@@ -74,6 +76,16 @@ namespace UnityEngine {
 			foreach (Transform child in m_Children.ToArray()) {
 				if (child is RectTransform rt) {
 					rt.CheckDimensions();
+				}
+			}
+		}
+
+		// Each object of a tree just activated, whose size may have changed while it was inactive.
+		internal void CheckDimensionsOfTree() {
+			CheckDimensions();
+			foreach (Transform child in m_Children.ToArray()) {
+				if (child is RectTransform rt && child.m_GameObject.m_ActiveSelf) {
+					rt.CheckDimensionsOfTree();
 				}
 			}
 		}
