@@ -16,8 +16,8 @@ public class UIObject : UIBehaviour {
 
 	UIObject parent;
 	float widthToHeight;
-	// A width or height set while that axis stretches (0: none), kept as the parent resizes.
-	Vector2 stretchedSize;
+	// A width and a height set while that axis stretches (0: none), kept as the parent resizes.
+	float[] stretchedSize = new float[2];
 
 	public RectTransform rectTransform {
 		get { return this.GetRectTransform(); }
@@ -154,15 +154,19 @@ public class UIObject : UIBehaviour {
 	}
 
 	internal void SetStretchedSize(int axis, float size) {
+		stretchedSize[axis] = Stretches(axis) ? size : 0f;
+	}
+
+	bool Stretches(int axis) {
 		RectTransform rt = rectTransform;
-		stretchedSize[axis] = rt.anchorMin[axis] != rt.anchorMax[axis] ? size : 0f;
+		return axis == 0 ? rt.anchorMin.x != rt.anchorMax.x : rt.anchorMin.y != rt.anchorMax.y;
 	}
 
 	protected override void OnRectTransformDimensionsChange() {
-		RectTransform rt = rectTransform;
 		for (int axis = 0; axis < 2; axis++) {
-			if (stretchedSize[axis] > 0 && rt.anchorMin[axis] != rt.anchorMax[axis] && rt.rect.size[axis] != stretchedSize[axis]) {
-				rt.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, stretchedSize[axis]);
+			float size = axis == 0 ? rectTransform.rect.width : rectTransform.rect.height;
+			if (stretchedSize[axis] > 0 && Stretches(axis) && size != stretchedSize[axis]) {
+				rectTransform.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, stretchedSize[axis]);
 			}
 		}
 		if (widthToHeight > 0) {
