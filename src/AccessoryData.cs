@@ -162,6 +162,14 @@ public class AccessoryData : ObjectDataChild
 		{
 			oldHostObject.free.move.EnteredCoord -= new Action<CoordHeight>(this.EnteredCoord);
 		}
+		if (this.registerdCoords != null)
+		{
+			foreach (CoordHeight registeredCoord in this.registerdCoords)
+			{
+				this.o.model.interaction.UnregisterListenerAtCoord(registeredCoord, this.o);
+			}
+			this.registerdCoords.Clear();
+		}
 	}
 
 	private bool IsObjectFreeMover(ObjectData obj)
