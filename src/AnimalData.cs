@@ -509,7 +509,7 @@ public class AnimalData : ObjectDataChild {
         int minSizeOrFoodAmount = spec.stages[0].GetSizeOrFoodAmount();
         int maxSizeOrFoodAmount = spec.GetMaxSizeOrFoodAmount();
 
-        return (float) sizeOrFoodAmount / (maxSizeOrFoodAmount - minSizeOrFoodAmount);
+        return (float) (sizeOrFoodAmount - minSizeOrFoodAmount) / (maxSizeOrFoodAmount - minSizeOrFoodAmount);
     }
 
     void NewDay() {
