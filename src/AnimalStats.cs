@@ -790,7 +790,7 @@ public partial class AnimalStats
         {
             return new StickerData(icon, Show(o), SS.Get(tooltip, insert, insertb) + (ShowIf(o) ? "\n" + SS.Get(tooltip + "NotMet", insert, insertb).ColoriseText(negColor) : string.Empty), order);
         }
-        return new StickerData(icon, null, SS.Get(tooltip, insert), order);
+        return new StickerData(icon, null, SS.Get(tooltip, insert, insertb), order);
     }
 
     static string GetStickerEater(ObjectData o, ObjectSpec spec, string name, float sizeRatio, bool fullyGrown, int min)
