@@ -862,9 +862,9 @@ public partial class AnimalStats
         {
             // Takes the largest size among animals of other specs. Non-animals and animals of the
             // same spec count as 0.
-            return GetOtherHostedObjects(o).Max(otherObj => otherObj.animal != null && otherObj.specId != o.specId
+            return GetOtherHostedObjects(o).Select(otherObj => otherObj.animal != null && otherObj.specId != o.specId
                 ? otherObj.animal.size
-                : 0);
+                : 0).DefaultIfEmpty(0).Max();
         }
 
         public override StickerData GetSticker(ObjectData o, ObjectSpec spec,
