@@ -134,11 +134,15 @@ public class AnimationToPNG : MonoBehaviour
 			// Screen pixels can only be read after the frame has finished rendering.
 			yield return new WaitForEndOfFrame();
 			
+			if (texb) DestroyImmediate(texb);
+			if (texw) DestroyImmediate(texw);
+			if (outputtex) DestroyImmediate(outputtex);
+			
 			if(useRenderTexture)
 			{
 				//Render black first
-				blackCamRenderTexture = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
-				whiteCamRenderTexture = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
+				if (blackCamRenderTexture == null) blackCamRenderTexture = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
+				if (whiteCamRenderTexture == null) whiteCamRenderTexture = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
 				blackCam.targetTexture = blackCamRenderTexture;
                 blackCam.Render();
                 RenderTexture.active = blackCamRenderTexture;
