@@ -19,9 +19,11 @@ public class BubblePositioner : UIObject
 
     /// <summary>
     /// startHeight is one field shared by all objects. UpdateBubbleHeights uses whatever value was
-    /// set by the most recent AssignBubble, including when RemoveBubble reflows a stack.
+    /// set by the most recent AssignBubble, or the object's stored value when RemoveBubble reflows a stack.
     /// </summary>
     float startHeight, heightIncrement;
+
+    Dictionary<ObjectData, float> startHeightByObject = new Dictionary<ObjectData, float>();
 
     int objectCycler = 0;
 
@@ -69,6 +71,7 @@ public class BubblePositioner : UIObject
                     {
                         startHeight = 1.3f + addHeight;
                     }
+                    startHeightByObject[o] = startHeight;
                     
                     var bubbleList = GetBubbleList(o);
                     bubbleList.Add(bubble);
@@ -83,6 +86,7 @@ public class BubblePositioner : UIObject
         else
         {
             startHeight = o.GetVisualObject().boxCollider.bounds.max.y - 0.5f + addHeight - vo.transform.position.y;
+            startHeightByObject[o] = startHeight;
             var bubbleList = GetBubbleList(o);
             bubbleList.Add(bubble);
             
@@ -129,9 +133,11 @@ public class BubblePositioner : UIObject
             Spacer root = GetRoot(o);
             if (root != null) rootPool.ReturnToPool(root);
             rootByObject.Remove(o);
+            startHeightByObject.Remove(o);
         }
         else
         {
+            if (startHeightByObject.TryGetValue(o, out float storedHeight)) startHeight = storedHeight;
             UpdateBubbleHeights(bubbleList);
         }
     }
