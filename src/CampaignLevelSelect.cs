@@ -24,6 +24,7 @@ public class CampaignLevelSelect : BackgroundImage
 
     bool initialised = false;
     private bool showAllLevels = false;
+    private int loadGeneration = 0;
 
     public override void CreateUI()
     {
@@ -199,6 +200,7 @@ public class CampaignLevelSelect : BackgroundImage
     /// </summary>
     private IEnumerator LoadCo(List<string> mapPaths)
     {
+        int generation = loadGeneration;
         JobSet<Model> jobSet;
 
         if(Parameters.values.showDebugInfo || SingletonPrefab<Backbone>.instance.control.showAllLevels)
@@ -215,6 +217,9 @@ public class CampaignLevelSelect : BackgroundImage
         jobSet.DoJobsOnThreadPool();
 
         yield return jobSet.WaitUntilFinished();
+
+        if (generation != loadGeneration)
+            yield break;
 
         DisplayLevels(jobSet.GetResults());
     }
@@ -307,6 +312,7 @@ public class CampaignLevelSelect : BackgroundImage
             levelItem.ClearMapMemory();
         }
         levelItems.Clear();
+        loadGeneration++;
 
         levelItemPool.ReturnAllToPool();
     }
