@@ -303,7 +303,7 @@ public class CarryTool : MouseTool {
 			containersOffset += Quaternion.Euler(0, placeInfo.angle, 0) * placeInfo.o.contained.offset[0];
 		}
 		ObjectSpec specOfObjectInHand = currentObject.GetSpec();
-		if (specOfObjectInHand.fbx != null && specOfObjectInHand.fbx.defaultAnimation != null && !specOfObjectInHand.fbx.dontPlayDefaultAnimationAutomatically) {
+		if (specOfObjectInHand.fbx != null && placeInfo.spec.fbx != null && specOfObjectInHand.fbx.defaultAnimation != null && !specOfObjectInHand.fbx.dontPlayDefaultAnimationAutomatically) {
 			vo.DoAnimation(AnimationData.Create(placeInfo.spec.fbx.GetAnimation(specOfObjectInHand.fbx.defaultAnimation)).IgnorePause());
 		}
 		if (placeInfo.valid) {
