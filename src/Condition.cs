@@ -515,7 +515,7 @@ public class Condition
 				objects.RemoveAll(o =>
 				{
 					var stats = o.Get<AnimalStats>(Events.GetAnimalStats);
-					return stats != null && stats.science != null;
+					return stats == null || stats.science == null;
 				});
 			}
 
@@ -2586,7 +2586,7 @@ public class Condition
 	public class FishAvailability : SubCondition
 	{
 		public int value;
-		private bool lessThanOrEqual;
+		[JsonProperty] private bool lessThanOrEqual;
 
 		public override bool IsComplete(Model model)
 		{
