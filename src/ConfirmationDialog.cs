@@ -17,6 +17,8 @@ public class ConfirmationDialog : BackgroundImage {
 
     private Action enterCallback = null;
 
+    private bool dismissing = false;
+
     TitleBar titleBar;
 
     protected Layout buttonLayout;
@@ -55,6 +57,7 @@ public class ConfirmationDialog : BackgroundImage {
     /// callback, if one was set, then dismisses.
     /// </summary>
     void Update() {
+        if (dismissing) return;
         if (Input.GetKeyDown(KeyCode.Escape)) {
             Dismiss();
         } else if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) {
@@ -101,6 +104,7 @@ public class ConfirmationDialog : BackgroundImage {
         OpenStyle(StyleSheet.ConfirmationDialog);
         OpenStyle(StyleSheet.ConfirmationDialogButtons);
         buttonLayout.Add<FlatTextButton>().Text(text).Margin(10).OnClick(() => {
+            if (dismissing) return;
             // A null callback makes a button that only dismisses.
             if (callback != null) { callback(); }
             Dismiss();
@@ -129,6 +133,8 @@ public class ConfirmationDialog : BackgroundImage {
     }
 
     public override void Dismiss() {
+        if (dismissing) return;
+        dismissing = true;
         // The fade runs before the object is destroyed.
         UITransitions.FadeOut(gameObject, () => Destroy(gameObject));
     }
