@@ -155,7 +155,11 @@ public class ConnectToData : ObjectDataChild
 
 	private void ConnectToUID(int uid)
 	{
-		this.o.Do(Events.ConnectTo, this.o.model.GetObjectByUID(uid));
+		ObjectData other = this.o.model.GetObjectByUID(uid);
+		if (other != null)
+		{
+			this.o.Do(Events.ConnectTo, other);
+		}
 	}
 	
     private void ConnectTo(ObjectData connectedTo)
