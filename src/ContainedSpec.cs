@@ -44,10 +44,18 @@ public class ContainedSpec : AbstractObjectSpec
 		{
 			landMovement = null;
 		}
+		else if (landMovement != null)
+		{
+			landMovement.Load(spec);
+		}
 
 		if (!ModInfo.IsFlyDLCInstalled())
 		{
 			flyMovement = null;
+		}
+		else if (flyMovement != null)
+		{
+			flyMovement.Load(spec);
 		}
 	}
 
