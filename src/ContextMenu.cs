@@ -80,6 +80,7 @@ public class ContextMenu : UIObject {
         }
 
         Vector2 position = Input.mousePosition;
+        position.y -= Screen.height;
 
         // Places the menu's top-left corner 5 units right of and 5 units below the pointer.
         position += OffsetVector;
