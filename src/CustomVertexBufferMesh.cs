@@ -30,7 +30,7 @@ public class CustomVertexBufferMesh : MonoBehaviour
     private bool updateVerts4 = false;
     protected object vBufLock = new object();
     private VertexAttributeDescriptor[] customVertexStream = null;
-    private IndexFormat indexFormat = IndexFormat.UInt16;
+    private IndexFormat indexFormat = IndexFormat.UInt32;
 
     /// <summary>
     /// Stream 0 holds only the position, so it can be re-sent on its own with
