@@ -36,7 +36,7 @@ public class DirectAccessList<T>
             {
                 // Grows to twice the written index. For example, length 4 written at index 4
                 // becomes length 8.
-                T[] newArray = new T[index * 2];
+                T[] newArray = new T[Math.Max(index * 2, 1)];
                 Array.Copy(array, newArray, array.Length);
                 array = newArray;
             }
