@@ -203,6 +203,7 @@ public class DropdownWrapper : UIObject, IPointerEnterHandler, IPointerExitHandl
 		itemByData[data] = item;
 		item.OnValueChanged((bool v) => {
 			if (v) {
+				currentlySelected = data;
 				label.Text(data.text);
 				DataSelected(data);
 				if (open) {
