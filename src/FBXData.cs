@@ -209,6 +209,10 @@ public class FBXData : ObjectDataChild
             {
                 for (int i = 0; i < vos.Length; i++)
                 {
+                    if (vos[i] == null)
+                    {
+                        continue;
+                    }
                     // Each model leaves the manager before it is recycled. Vos then becomes null,
                     // so later lookups return null.
                     vos[i].RemoveFromVisualObjectManagerIfAppropriate();
@@ -402,6 +406,10 @@ public class FBXData : ObjectDataChild
             for (int i = 0; i < vos.Length; i++)
             {
                 VisualObject vo = GetVisualObjectByIndex(i);
+                if (vo == null)
+                {
+                    continue;
+                }
                 // Shadows are turned back on first, then the spec exclusions are applied, and
                 // finally the detail check may turn them all off.
                 vo.SetShadowsActive(true);
