@@ -543,6 +543,7 @@ public class FBXSpec : AbstractObjectSpec, IGeometryContainer
                                 }
                                 else
                                 {
+                                    fbxA = null;
                                     lastFBX = Backbone.instance.meshStore.fbxModelById[tileData.fbx];
                                 }
                             }
@@ -692,6 +693,7 @@ public class FBXSpec : AbstractObjectSpec, IGeometryContainer
                             }
                             else
                             {
+                                fbxA = null;
                                 fbxModel = Backbone.instance.meshStore.fbxModelById[tileData.fbx];
                             }
                         }
@@ -739,6 +741,16 @@ public class FBXSpec : AbstractObjectSpec, IGeometryContainer
                 {
                     try
                     {
+                        if (tileData.fbx.Contains("{alt}"))
+                        {
+                            FBXModel fbxA = Backbone.instance.meshStore.fbxModelById[tileData.fbx.Replace("{alt}", this.fbx.altA)];
+                            FBXModel fbxB = Backbone.instance.meshStore.fbxModelById[tileData.fbx.Replace("{alt}", this.fbx.altB)];
+                            foreach (Coord offset in map.CycleCoords(0, height, null))
+                            {
+                                count += (Utility.Mod(offset.m + offset.n, 2) == 0 ? fbxA : fbxB).geometries.Count;
+                            }
+                            continue;
+                        }
                         fbx = Backbone.instance.meshStore.fbxModelById[tileData.fbx];
                     }
                     catch (KeyNotFoundException)
