@@ -435,7 +435,7 @@ public class FlyMovementData : ObjectDataChild
             Vector3 euler = currentRotation.eulerAngles;
             // The bank shrinks by a factor of 0.75 per game-speed unit, e.g. 0.5625 at game speed
             // 2.
-            euler.z = (euler.z) * (Mathf.Pow(0.75f, ModelThread.GetGameSpeed()));
+            euler.z = Mathf.DeltaAngle(0f, euler.z) * (Mathf.Pow(0.75f, ModelThread.GetGameSpeed()));
             contained.SetAndUpdateRotation(0, Quaternion.Euler(euler));
         }
         else
