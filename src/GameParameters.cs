@@ -110,6 +110,7 @@ public class GameParameters {
             // An extra rank is appended only while the list is still shorter than its number, so
             // extra ranks must follow on in order. Each new rank starts with the previous rank's
             // threshold.
+            bool maxRankUnset = maxRank == 0;
             if (m.dlcTags != null && Parameters.values.dlcExtraRanks != null) {
                 foreach (string dlc in m.dlcTags) {
                     if (Parameters.values.dlcExtraRanks.ContainsKey(dlc)) {
@@ -117,7 +118,7 @@ public class GameParameters {
                         for (int i = 13; i < 20; i++) {
                             if (ranks.Count < i && dlcRanks.Contains(i)) {
                                 ranks.Add(new Rank { rankNumber = i, nextRankAt = ranks[i - 2].nextRankAt });
-                                if (maxRank == 0) {
+                                if (maxRankUnset && maxRank < i) {
                                     maxRank = i;
                                 }
                             }
