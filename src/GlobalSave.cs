@@ -157,7 +157,7 @@ public class GlobalSave
 
         // Progress only ever moves up: per campaign, the larger of local and cloud wins, and
         // campaigns only in the cloud are added.
-        foreach(KeyValuePair<string, int> pair in cloudSave.campaignProgress)
+        foreach(KeyValuePair<string, int> pair in cloudSave.campaignProgress ?? new AutoPrimitiveDictionary<string, int>())
         {
             int val;
             if(this.campaignProgress.TryGetValue(pair.Key, out val))
@@ -179,7 +179,7 @@ public class GlobalSave
 
         // Stat counters merge the same way, taking the larger count rather than summing, so
         // merging twice does not double them.
-        foreach(KeyValuePair<string, int> pair in cloudSave.values)
+        foreach(KeyValuePair<string, int> pair in cloudSave.values ?? new AutoPrimitiveDictionary<string, int>())
         {
             int val;
             if(this.values.TryGetValue(pair.Key, out val))
@@ -199,7 +199,7 @@ public class GlobalSave
             this.levelStats = new Dictionary<string, LevelStats>();
         }
 
-        foreach(KeyValuePair<string, LevelStats> pair in cloudSave.levelStats)
+        foreach(KeyValuePair<string, LevelStats> pair in cloudSave.levelStats ?? new Dictionary<string, LevelStats>())
         {
             LevelStats val;
             if(this.levelStats.TryGetValue(pair.Key, out val))
