@@ -14,6 +14,7 @@ public class Graph : UIObject {
     private float maxY;
     private AutoDictionary<string, List<Vector2>> points = new AutoDictionary<string, List<Vector2>>();
     private Dictionary<string, VectorLine> lines = new Dictionary<string, VectorLine>();
+    private string updatedLabel;
 
     public override void CreateUI()
     {
@@ -40,6 +41,7 @@ public class Graph : UIObject {
         {
             points[label].RemoveAt(0);
         }
+        updatedLabel = label;
         UpdateLine();
     }
 
@@ -61,9 +63,10 @@ public class Graph : UIObject {
             List<Vector2> nextFrame = new List<Vector2>();
             for(int i = 0; i < points[l].Count; i++)
             {
-                // Every call moves all stored points one slot right. With an x range of 0 to 60
+                // Every call moves the updated label's stored points one slot right. With an x range of 0 to 60
                 // and 600 points, each call adds 0.1 to every x.
-                points[l][i] = new Vector2(points[l][i].x + graphWidth / pointCount, points[l][i].y);
+                if(l == updatedLabel)
+                    points[l][i] = new Vector2(points[l][i].x + graphWidth / pointCount, points[l][i].y);
                 // With an x range of 60 on a 200-wide rect, x = 30 lands 100 units right of the
                 // rect position. SetAxes must give max above min first, or this divides by zero.
                 nextFrame.Add(new Vector2(points[l][i].x / graphWidth * width, points[l][i].y / graphHeight * height) + pos);
