@@ -399,7 +399,7 @@ public class HostingData : ObjectDataChild {
 			hostedObject.hosting.originallyNotInGameWorld = !hostedObject.inGameWorld;
 			hostedObject.inGameWorld = false;
 			hostedObject.hosting.RemoveChildrenFromGameWorld();
-			if (!hostedObject.HasTag("unselectable")) {
+			if (!hostedObject.hosting.originallyNotInGameWorld && !hostedObject.HasTag("unselectable")) {
 				// Must stay symmetric with the increment in AddChildrenToGameWorld.
 				o.model.objectsInGameWorldCounts [hostedObject.GetCountsAsSpec().GetModifiedId()]--;
 			}
