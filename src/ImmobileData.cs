@@ -629,7 +629,7 @@ public class ImmobileSpec : AbstractObjectSpec
         }
         else if (maxAngle % 90 != 0)
         {
-            cachedWrapAngle += 90 - (maxAngle % 90);
+            cachedWrapAngle = maxAngle + 90 - (maxAngle % 90);
         }
         else
         {
