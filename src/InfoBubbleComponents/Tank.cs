@@ -416,7 +416,7 @@ public class Tank : AbstractInfoBubbleComponent {
 	}
 
 	private bool ToolHasSpec(string specName) {
-		return SingletonPrefab<Backbone>.instance.control.currentTool == PlaceTool.instance && PlaceTool.instance.CurrentSpecHasSpec(specName) || SingletonPrefab<Backbone>.instance.control.currentTool == CarryTool.instance && CarryTool.instance.CurrentSpecHasSpec(specName) || SingletonPrefab<Backbone>.instance.control.currentTool == PipeConnectorTool.instance && PipeConnectorTool.instance.currentObject.HasSpec(specName);
+		return SingletonPrefab<Backbone>.instance.control.currentTool == PlaceTool.instance && PlaceTool.instance.CurrentSpecHasSpec(specName) || SingletonPrefab<Backbone>.instance.control.currentTool == CarryTool.instance && CarryTool.instance.CurrentSpecHasSpec(specName) || SingletonPrefab<Backbone>.instance.control.currentTool == PipeConnectorTool.instance && PipeConnectorTool.instance.currentObject != null && PipeConnectorTool.instance.currentObject.HasSpec(specName);
 	}
 
 	/// <summary>
