@@ -316,7 +316,7 @@ public class ItemBoxData : ObjectDataChild
             {
                 if (Backbone.instance.store.allObjectSpecs[item].item.nonConsumable && !firstCreated)
                 {
-                    return;
+                    continue;
                 }
 
                 RefillItem(item, firstCreated, chargeMoney);
