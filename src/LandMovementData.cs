@@ -284,6 +284,10 @@ public class LandMovementData : ObjectDataChild {
             // Drawn from the land bounds the creature is in now, so it may leave by a different
             // point than the one it came up.
             var climbPoint = o.hosting.hostObject.container.GetRandomClimbPointInContainerNumber(contained.myBoundsNumber);
+            if (climbPoint == null) {
+                StartBasking();
+                return;
+            }
             nextClimbPoint = climbPoint;
             state = State.WalkingB;
             o.Do(Events.SetAnimation, AnimationData.Create("move.land").UseBlendedTime());
