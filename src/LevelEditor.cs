@@ -131,7 +131,7 @@ public static class LevelEditor
                 }
         }
 
-        if (tempOldScenario.globalTriggers != null)
+        if (tempOldScenario.globalTriggers != null && final.playerData.scenario.globalTriggers != null)
             foreach (var trigger in tempOldScenario.globalTriggers)
             {
                 // Unlike section triggers, every matching global trigger takes the old flag, not
