@@ -132,6 +132,7 @@ public class LevelItem : BackgroundImage, IPointerEnterHandler, IPointerExitHand
         if (tex != null)
         try
         {
+            thumb.gameObject.SetActive(true);
             thumb.Texture(tex);
             AnimateIn();
         }
