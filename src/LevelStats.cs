@@ -18,10 +18,10 @@ public class LevelStats
     {
         try
         {           
-            // Throws for an unknown or null difficulty on either side, including the first call,
-            // when highestDifficulty is still null. The catch logs it and leaves both fields
+            // Throws for an unknown or null difficulty. On the first call, a known difficulty
+            // is taken as the highest. The catch logs it and leaves both fields
             // unchanged.
-            if (DifficultyValues[difficulty] > DifficultyValues[highestDifficulty])
+            if (highestDifficulty == null && DifficultyValues.ContainsKey(difficulty) || DifficultyValues[difficulty] > DifficultyValues[highestDifficulty])
             {
                 this.days = days;
                 highestDifficulty = difficulty;
