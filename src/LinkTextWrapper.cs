@@ -7,7 +7,7 @@ using System;
 /// A text wrapper that also handles link events, which allows posting of links in texts.
 /// </summary>
 public class LinkTextWrapper : TextWrapper, 
-    IPointerClickHandler
+    IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler
 {
 
     /// <summary>
