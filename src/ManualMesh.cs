@@ -23,8 +23,8 @@ public class ManualMesh : MonoBehaviour
     private List<Vector3> normalBuffer = null;
     private bool updateMesh = false;
     /// <summary>
-    /// The shared bounds are only assigned on the first rebuild with triangles after Clear. Later
-    /// rebuilds skip the assignment.
+    /// The shared bounds are assigned on every rebuild with triangles, since mesh.Clear resets
+    /// them.
     /// </summary>
     private bool boundsOverriden = false;
     private void Awake()
@@ -111,6 +111,7 @@ public class ManualMesh : MonoBehaviour
             // Clearing first drops the old indices, so a new vertex count cannot clash with stale
             // triangles.
             mesh.Clear();
+            boundsOverriden = false;
             if (vertexBuffer != null)
             {
                 mesh.SetVertices(vertexBuffer);
