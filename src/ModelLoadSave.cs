@@ -130,6 +130,7 @@ public partial class Model {
 				}catch(Exception e2){
 					Debug.LogException(new Exception("Error trying to put up the error dialog when a save fails.", e2));
 				}
+                tempSavePause = false;
                 return;
             }
 		}
