@@ -63,12 +63,12 @@ public static class ModelThread
     }
 
     static void DoLateActions() {
-        try {
-            foreach (var action in lateActions) {
-                action();
+        for (int i = 0; i < lateActions.Count; i++) {
+            try {
+                lateActions[i]();
+            } catch (Exception e) {
+                Debug.LogException(new Exception("Error during ModelThread.DoLateActions", e));
             }
-        } catch (Exception e) {
-            Debug.LogException(new Exception("Error during ModelThread.DoLateActions", e));
         }
         lateActions.Clear();
     }
@@ -333,8 +333,8 @@ public static class ModelThread
     public static void StopExistingThreadIfAny() {
         if (thread!=null) {
             Debug.Log("Stopping old model thread.");
-            stop = true;
             threadHasNotStoppedYet = true;
+            stop = true;
         }
     }
     #endregion
