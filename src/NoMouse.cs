@@ -166,7 +166,7 @@ public class DeleteTool : MouseTool
             if (deleteMessage == null)
             {
                 // Objects holding non-item children need a confirmation dialog first.
-                if (o.hosting.HasNonItemChildren())
+                if (o.hosting != null && o.hosting.HasNonItemChildren())
                 {
                     RenderThread.Do(() => {
                         // Skipped while a dialog is open, so repeated clicks do not stack dialogs.
@@ -238,6 +238,7 @@ public class DeleteTool : MouseTool
         refundByMoneyType.Clear();
         // Plain assignment works because the buffer was just cleared.
         refundByMoneyType[ModelThread.model.costData.GetMoneyType(o.GetSpec())] = ModelThread.model.costData.GetSellValue(o);
+        if (o.hosting != null)
         foreach (var hosted in o.hosting.GetObjectsHostedOnMe()) {
             if (hosted.item == null) {
                 refundByMoneyType[ModelThread.model.costData.GetMoneyType(hosted.GetSpec())] += ModelThread.model.costData.GetSellValue(hosted);
