@@ -219,7 +219,7 @@ public class ObjectSpec : ISpec, IEquatable<ObjectSpec>
 			AddSearchTag(SS.Get(dlcTag));
 		}
 
-		foreach(var tag in this.tags)
+		foreach(var tag in this.tags ?? Enumerable.Empty<string>())
 		{
 			if (SS.Exists(tag))
 			{
