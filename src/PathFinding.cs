@@ -33,6 +33,7 @@ public class PathFinding {
 
 	bool gridHasChanged;
 	bool sectorMapUpdateInProgress = false;
+	int sectorMapGeneration = 0;
 
 	/// <summary>
 	/// The grid starts out covering only 0,0 to 1,1. ResizeIfNecessary grows it on demand.
@@ -182,6 +183,7 @@ public class PathFinding {
 	/// </summary>
 	public void UpdateSectorMapImmediately()
 	{
+		 sectorMapGeneration++;
 		 sectorMap = new SectorMap(grid.Clone());
 		 gridHasChanged = false;
 	}
@@ -198,6 +200,7 @@ public class PathFinding {
         Debug.Log("sectorMapUpdateInProgress = true;");
 		sectorMapUpdateInProgress = true;
 		Grid copy = grid.Clone();
+		int generation = sectorMapGeneration;
 
 		Debug.Log("Sector map update started on tick number: " + ModelThread.model.tickNumber);
 
@@ -218,7 +221,9 @@ public class PathFinding {
 			}
 
 			ModelThread.Do(() => {
-				sectorMap = newSectorMap;
+				if (generation == sectorMapGeneration) {
+					sectorMap = newSectorMap;
+				}
 				Debug.Log("sectorMapUpdateInProgress = false;");
 				sectorMapUpdateInProgress = false;
 				Debug.Log("Sector map update finished on tick number: " + ModelThread.model.tickNumber);
