@@ -316,6 +316,7 @@ public class PipeConnectorTool : MouseTool {
 				VectorLine.Destroy(ref ll);
 			}
 		}
+		otherLines.Clear();
 	}
 
 	private void DrawMainLine(Vector3 startPos, Vector3 endPos) {
