@@ -545,7 +545,7 @@ public class PodiumData : ObjectDataChild
         if(!attracted)
         {
             string thoughtKey = td.id + "AlreadyThought";
-            if(!o.guest.seen.unique.ContainsKey(thoughtKey))
+            if(person != null && !o.guest.seen.unique.ContainsKey(thoughtKey))
             {
                 string niceName = td.insert != null ? SS.Get(td.name + ".thought", SS.Get(td.insert)) : SS.Get(td.name + ".thought");
                 o.guest.AddThought(0, SS.Get("alreadyHeardTalk", niceName, person.name, o.name), "Talk", td.id);
