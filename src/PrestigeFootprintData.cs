@@ -75,7 +75,14 @@ public class PrestigeFootprintData : ObjectDataChild
         {
             foreach(Coord coord in interactionCoords)
             {
-                o.model.interaction.UnregisterListenerAtCoord(coord, o);
+                if (spec.triggerHeight == -1)
+                {
+                    o.model.interaction.UnregisterListenerAtCoord(coord, o);
+                }
+                else
+                {
+                    o.model.interaction.UnregisterListenerAtCoord(new CoordHeight(coord, spec.triggerHeight), o);
+                }
             }
             // Nulling the set means a later unregister does nothing.
             interactionCoords = null;
