@@ -51,7 +51,9 @@ public class PrestigeList : HashSet<PrestigeData> {
 	}
 
 	public void AddThought( PrestigeData pd, bool createPointBubble ) {
-		Add( pd );
+		if ( !Add( pd ) ) {
+			return;
+		}
 		Cache( pd );
 
 		// A zero value makes no bubble. A positive value counts as Prestige, and a negative one as
@@ -115,7 +117,11 @@ public class PrestigeList : HashSet<PrestigeData> {
 	}
 
 	internal IEnumerable<PrestigeData> GetThoughtsAssociatedWithGuest( ObjectData o ) {
-		return byGuest[ o.uid ];
+		HashSet<PrestigeData> guestPrestigeData;
+		if ( byGuest.TryGetValue( o.uid, out guestPrestigeData ) ) {
+			return guestPrestigeData;
+		}
+		return Enumerable.Empty<PrestigeData>();
 	}
 
 	public void RemoveThoughtsAssociatedWithTickBucket( int tickBucket ) {
