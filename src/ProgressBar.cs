@@ -60,7 +60,7 @@ public class ProgressBar : UIObject
     public virtual ProgressBar Vertical()
     {
         vertical = true;
-        foreground.Anchor(UIAnchor.BottomRight).Pivot(UIAnchor.TopRight);
+        foreground.Anchor(UIAnchor.BottomRight).Pivot(UIAnchor.BottomRight);
         return this;
     }
 
