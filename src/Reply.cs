@@ -149,6 +149,7 @@ public class Reply : Layout
                 replyStringId = "opt_standard.reply." + (mData.yourReply - 1);
             reply.Text(SS.Get("youReplied", SS.Get(replyStringId, inserts)));
             reply.gameObject.SetActive(true);
+            gameObject.SetActive(true);
         }
         // Keeps the reply block after the other reader content.
         rectTransform.SetAsLastSibling();
@@ -162,6 +163,8 @@ public class Reply : Layout
     {
         ModelThread.Do(() =>
         {
+            if (mData.yourReply != 0)
+                return;
             MessageButton button = mData.buttons[int.Parse(id)];
             if (button.req != null && !button.req.IsComplete(ModelThread.model))
             {
@@ -225,6 +228,8 @@ public class Reply : Layout
     /// </summary>
     private void DoActionsForReply(MessageButton button, int replyNumber)
     {
+        if (mData.yourReply != 0)
+            return;
         foreach (ScenarioAction action in button.doOnClick)
             ModelThread.model.playerData.scenario.Do(action, null);
         mData.yourReply = replyNumber + 1;
