@@ -37,7 +37,7 @@ public class ResearchWindow : Layout {
 	private bool initialised;
 	private bool forcedPause;
 	private bool showUnlockedAndUnavailable;
-	private int lastPickedTab;
+	private int lastPickedTab = -1;
 	private Coroutine currentCoroutine;
 
 	public override void CreateUI() {
@@ -195,7 +195,7 @@ public class ResearchWindow : Layout {
 	/// <summary>
 	/// A tab is usable only if the player's rank reaches it and it either still has something to
 	/// unlock or unlocked items are being shown. A disabled tab that was last picked resets
-	/// lastPickedTab to 0, which Populate and ShowUnlockedAndUnavailable read as "no tab picked".
+	/// lastPickedTab to -1, which Populate and ShowUnlockedAndUnavailable read as "no tab picked".
 	/// </summary>
 	private void UpdateRankTab(FlatTextToggleButton b) {
 		var rank = int.Parse(b.id);
@@ -209,20 +209,20 @@ public class ResearchWindow : Layout {
 			b.toggle.interactable = false;
 			b.textWrapper.gameObject.SetActive(false);
 			if (lastPickedTab == rank) {
-				lastPickedTab = 0;
+				lastPickedTab = -1;
 			}
 		}
 	}
 
 	/// <summary>
-	/// Picks the highest rank that still has something locked. If none qualifies, lastPickedTab is
+	/// Picks the highest usable rank that still has something locked. If none qualifies, lastPickedTab is
 	/// left as it was.
 	/// </summary>
 	private void FindTabWithUnlockables() {
 		for (var i = rankTabs.Count - 1; i >= 0; i--) {
 			var button = rankTabs[i];
 			var rankNumber = int.Parse(button.id);
-			if (!ModelThread.model.playerData.unlockableManager.EverythingUnlockedAtRank(rankNumber, pointType)) {
+			if (button.toggle.interactable && !ModelThread.model.playerData.unlockableManager.EverythingUnlockedAtRank(rankNumber, pointType)) {
 				// Turning it off first makes the next assignment a change from off to on, which
 				// fires OnValueChanged and therefore SelectTab.
 				if (button.isOn) {
@@ -239,7 +239,7 @@ public class ResearchWindow : Layout {
 		foreach (var tab in rankTabs) {
 			UpdateRankTab(tab);
 		}
-		if (lastPickedTab == 0) {
+		if (lastPickedTab == -1) {
 			FindTabWithUnlockables();
 		}
 		else {
@@ -447,11 +447,11 @@ public class ResearchWindow : Layout {
 			foreach (var tab in rankTabs) {
 				UpdateRankTab(tab);
 			}
-			if (lastPickedTab == 0) {
+			if (lastPickedTab == -1) {
 				FindTabWithUnlockables();
 				// No rank has anything left, so the grid is emptied instead of keeping stale
 				// buttons.
-				if (lastPickedTab == 0) {
+				if (lastPickedTab == -1) {
 					researchButtonPool.ReturnAllToPool();
 					alreadyUnlockedPool.ReturnAllToPool();
 				}
@@ -476,6 +476,11 @@ public class ResearchWindow : Layout {
 			RenderThread.Do(() => {
 				// Hosted on Backbone, so the coroutine is not tied to this window's GameObject
 				// being active.
+				if (currentCoroutine != null) {
+					SingletonPrefab<Backbone>.instance.StopCoroutine(currentCoroutine);
+				}
+				researchButtonPool.ReturnAllToPool();
+				alreadyUnlockedPool.ReturnAllToPool();
 				currentCoroutine = SingletonPrefab<Backbone>.instance.StartCoroutine(PopulateButtonsCo(list, currentlyResearching));
 			});
 		});
