@@ -202,7 +202,7 @@ public class ResourceData
             // This is integer division before the ceiling. With totalDuration 12 and 5 points,
             // 12/5 = 2 gives a period of 2. The loop below then doubles it to 16 and sets
             // pointsPerBubble to 8.
-            period = Mathf.Max(1, Mathf.CeilToInt(totalDuration/remainingPoints));
+            period = Mathf.Max(1, Mathf.CeilToInt(totalDuration/(remainingPoints == 0 ? 1 : remainingPoints)));
             // The period is doubled until it reaches at least 12 ticks. pointsPerBubble doubles
             // with it, so the same total is paid out in fewer, larger bubbles.
             while (period < 12)
@@ -260,7 +260,9 @@ public class ResourceData
     public void ChangePointsAt(PointValueSet pointSums, Vector3 where, int delayTicks = 0, int durationTicks = 0)
     {
         int currentTickNumber = model.tickNumber;
-        pointChains.Add(new PointChain(pointSums.Clone(), where, currentTickNumber + delayTicks, durationTicks));
+        PointChain chain = new PointChain(pointSums.Clone(), where, currentTickNumber + delayTicks, durationTicks);
+        if (chain.remainingPoints != 0)
+            pointChains.Add(chain);
     }
 
     public void AddPointAt(PointType type, Vector3 where, int pointsPerBubble)
