@@ -181,6 +181,7 @@ public class SeatData : ObjectDataChild {
     }
 	private void AttractionViewedBy(ObjectData sitter) {
 		var position = GetSeatPosition(sitter);
+		if (position < 0) return;
 		if (o.GetWithDefault(Events.IsBrokenDown, false)) {
 			objectsUIDs[position] = 0;
 			objects[position] = null;
