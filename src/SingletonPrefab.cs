@@ -14,7 +14,7 @@ public class SingletonPrefab<T> : MonoBehaviour where T : MonoBehaviour
     {
         get
         {
-            // After any instance is destroyed this returns null and never creates a replacement.
+            // Once the application is quitting this returns null and never creates a replacement.
             if (applicationIsQuitting)
             {
                 return default(T);
@@ -79,8 +79,11 @@ public class SingletonPrefab<T> : MonoBehaviour where T : MonoBehaviour
 
     public void OnDestroy()
     {
-        // Any instance being destroyed, including on a scene unload, sets this flag, and nothing
-        // clears it.
+        // A destroyed instance compares equal to null, so the getter finds or creates a new one.
+    }
+
+    private void OnApplicationQuit()
+    {
         applicationIsQuitting = true;
     }
     
