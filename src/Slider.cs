@@ -131,6 +131,10 @@ public class Slider : UIObject, IDragHandler, IEventSystemHandler, IPointerDownH
         // Remembered so a right-button release can restore the value held before this press.
         startDragValue = lastDragValue;
         SetSliderWithMousePos(eventData.position);
+        if (startDragValue == -1)
+        {
+            startDragValue = lastDragValue;
+        }
         currentlyDragging = true;
     }
 
