@@ -7,6 +7,7 @@ public class SpecSearch
 {
     private static string ExactKeyword = "EXACT";
     Dictionary<string, HashSet<ObjectSpec>> cache = new Dictionary<string, HashSet<ObjectSpec>>();
+    HashSet<string> filterTerms = new HashSet<string>();
     HashSet<ObjectSpec> final = new HashSet<ObjectSpec>();
     /// <summary>
     /// Returns the shared final set, which is cleared and refilled by the next call, so callers
@@ -48,6 +49,7 @@ public class SpecSearch
             // The cache is keyed by the lowercased term, so "Zebra" and "zebra" share one entry.
             var searchTerm = initialSearchTerm.ToLowerInvariant();
             HashSet<ObjectSpec> hits;
+            bool isFilter = filterTerms.Contains(searchTerm);
             if (!cache.TryGetValue(searchTerm, out hits))
             {
                 hits = new HashSet<ObjectSpec>();
@@ -181,14 +183,19 @@ public class SpecSearch
 
                 // Count filters read live world counts, so their results are never cached. Plain
                 // words have r == null and are always cached.
+                isFilter = specFunc != null;
                 if(r == null || r.Length < 1 || !cannotCacheTerms.Contains(r[0]))
                 {
                     cache[searchTerm] = hits;
+                    if (isFilter)
+                    {
+                        filterTerms.Add(searchTerm);
+                    }
                 }
             }
             // For a term parsed as a filter, an empty hit set is still added so the intersection
             // comes out empty. An unmatched plain word is left out and does not narrow the result.
-            if (hits.Count > 0 || specFunc != null)
+            if (hits.Count > 0 || isFilter)
             {
                 results.Add(hits);
             }
@@ -222,12 +229,14 @@ public class SpecSearch
 
         // The cached sets are copied into final and only final is intersected, so cached entries
         // are not changed.
+        bool first = true;
         foreach (var result in results)
         {
-            // While final is empty the next set is copied in by union; otherwise final is narrowed
-            // by intersection.
-            if(final.Count == 0)
+            // The first set is copied in by union; every later set narrows final by
+            // intersection.
+            if(first)
             {
+                first = false;
                 final.UnionWithNoAlloc(result);
             }
             else
