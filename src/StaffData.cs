@@ -468,7 +468,7 @@ public class StaffData : ObjectDataChild
             }
         }
 
-        o.SetName(SS.Get(staffId + "Name"));
+        o.SetName(SS.Get(this.staffId + "Name"));
 
         ManualCreatePostProcess();
     }
