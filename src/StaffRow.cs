@@ -178,44 +178,45 @@ public class StaffRow : OnceLayoutHorizontal
     /// </summary>
     private void UpdateValuesModelThread()
     {
-        if (currentStaff == null)
+        var staffObject = currentStaff;
+        if (staffObject == null)
         {
             RenderThread.Do(() => gameObject.SetActive(false));
             return;
         }
 
-        var objectData = new ObjectButton.Data(currentStaff);
+        var objectData = new ObjectButton.Data(staffObject);
         var talents = new Dictionary<string, int>();
         var talentBonuses = new Dictionary<string, int>();
-        foreach (var talent in currentStaff.staff.talents.Keys)
+        foreach (var talent in staffObject.staff.talents.Keys)
         {
-            talents[talent] = currentStaff.staff.talents[talent];
-            talentBonuses[talent] = currentStaff.staff.GetTalentBonus(talent);
+            talents[talent] = staffObject.staff.talents[talent];
+            talentBonuses[talent] = staffObject.staff.GetTalentBonus(talent);
         }
         var skillValues = new Dictionary<string, int>();
         var skillPriorities = new Dictionary<string, int>();
         var skillTooltips = new Dictionary<string, string>();
-        var xp = currentStaff.staff.experience;
+        var xp = staffObject.staff.experience;
         // The priority keys decide which skills count as known. Each of them must also exist in
         // skills.
-        foreach (var skill in currentStaff.staff.priorities.Keys)
+        foreach (var skill in staffObject.staff.priorities.Keys)
         {
-            skillValues[skill] = currentStaff.staff.skills[skill];
-            skillPriorities[skill] = currentStaff.staff.priorities[skill];
-            skillTooltips[skill] = StaffDesign.GetSkillTooltip(skill, skillValues, talents, talentBonuses, currentStaff);
+            skillValues[skill] = staffObject.staff.skills[skill];
+            skillPriorities[skill] = staffObject.staff.priorities[skill];
+            skillTooltips[skill] = StaffDesign.GetSkillTooltip(skill, skillValues, talents, talentBonuses, staffObject);
         }
-        zoneButton.SetStaffObject(currentStaff);
+        zoneButton.SetStaffObject(staffObject);
 
-        string itemString = currentStaff.staff.GetCurrentlyString();
+        string itemString = staffObject.staff.GetCurrentlyString();
 
         if (ModelThread.model.IsAccessoriesPresent())
         {
-            accessoryPanel.SetStaff(currentStaff);
+            accessoryPanel.SetStaff(staffObject);
         }
 
         RenderThread.Do(() =>
         {
-            if (IsDestroyed()) return;   // catch a concurrancy bug
+            if (IsDestroyed() || currentStaff != staffObject) return;   // catch a concurrancy bug
             gameObject.SetActive(true);
             objectButton.SetData(objectData, true);
             // A known skill shows its value and priority toggle. An unknown one with at least 1
@@ -229,15 +230,15 @@ public class StaffRow : OnceLayoutHorizontal
                     skillBars[i]
                         .Value(skillValues[skillName])
                         .Label(SS.Get(skillName))
-                        .SetupToggle(currentStaff, skillPriorities[skillName], skillName)
+                        .SetupToggle(staffObject, skillPriorities[skillName], skillName)
                         .Tooltip(skillTooltips[skillName]);
                 }
-                else if (currentStaff.staff.experience >= 1)
+                else if (xp >= 1)
                 {
                     skillBars[i].canvasGroup.SetActive(true);
                     skillBars[i]
                         .Label(SS.Get(skillName))
-                        .SetLearnNewSkill(currentStaff, skillName)
+                        .SetLearnNewSkill(staffObject, skillName)
                         .Tooltip("");
                 }
                 else
