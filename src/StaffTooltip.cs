@@ -175,9 +175,8 @@ public class StaffTooltip : Layout
 					skillValues[skillName] = cachedStaffData.staff.skills[skillName];
 					skillPriorities[skillName] =  cachedStaffData.staff.priorities[skillName];
 				}
-				skillNamesSorted.Clear();
-				skillNamesSorted.AddRange(skillValues.Keys);
-				skillNamesSorted.Sort((a,b) =>
+				List<string> sortedNames = new List<string>(skillValues.Keys);
+				sortedNames.Sort((a,b) =>
 					{
 						return StaffDesign.OrderOfSkills[a].CompareTo(StaffDesign.OrderOfSkills[b]);
 					});
@@ -188,6 +187,9 @@ public class StaffTooltip : Layout
 					{
 						return;
 					}
+
+					skillNamesSorted.Clear();
+					skillNamesSorted.AddRange(sortedNames);
 
 					if (fade)
 					{
