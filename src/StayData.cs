@@ -71,7 +71,9 @@ public class StayData : ObjectDataChild {
                     }
 
                     // set up animation
-                    animationTimer = otherClumpers[0].contained.stay.animationTimer + Mathf.RoundToInt (o.model.RandomRange (-1f, 1f) * (float) spec.doAnimationPeriodically.outOfSyncFrames);
+                    if (spec.doAnimationPeriodically != null) {
+                        animationTimer = otherClumpers[0].contained.stay.animationTimer + Mathf.RoundToInt (o.model.RandomRange (-1f, 1f) * (float) spec.doAnimationPeriodically.outOfSyncFrames);
+                    }
 
                     Vector3 randomPosSearch = new Vector3 ();
                     attemptCounter = 0;
@@ -104,7 +106,7 @@ public class StayData : ObjectDataChild {
                                 randomPosSearch = GetRandomPosition (b);
                             } else {
                                 // loop around again!
-                                k = 0;
+                                k = -1;
                             }
                         }
                     }
@@ -269,7 +271,7 @@ public class StayData : ObjectDataChild {
 
     void FeedAtLocation () {
         // do feed animation
-        if (spec.doFeedAnimation != null && animationTimer < spec.doAnimationPeriodically.pause) {
+        if (spec.doFeedAnimation != null && (spec.doAnimationPeriodically == null || animationTimer < spec.doAnimationPeriodically.pause)) {
             try {
                 // Any failure here, such as no geometry or no "feed" animation, leaves the item
                 // without a feed.
