@@ -118,8 +118,8 @@ public class Store {
 					if (f.Substring(f.Length - 5) == ".data") {
 						try {
 							DataFile dataFile = JsonConvert.DeserializeObject<DataFile>(File.ReadAllText(f));
-							dataFiles.Add(dataFile);
 							dataFile.fileName = f.TrimBeforeFinalSlash();
+							dataFiles.Add(dataFile);
 						} catch (Exception e) {
 							onException(new Exception("Error encountered reading file: " + f.TrimBeforeFinalSlash() + "\n" + e.Message));
 						}
@@ -171,8 +171,8 @@ public class Store {
 						if (f.Substring(f.Length - 5) == ".json") {
 							try {
 								StringFile stringFile = JsonConvert.DeserializeObject<StringFile>(File.ReadAllText(f));
-								stringFiles.Add(new StringFileLanguageCode() { stringFile = stringFile, twoLetterCode = twoLetterCode });
 								stringFile.fileName = f.TrimBeforeFinalSlash();
+								stringFiles.Add(new StringFileLanguageCode() { stringFile = stringFile, twoLetterCode = twoLetterCode });
 							} catch (Exception e) {
 								onException(new Exception("Error encountered reading string file: " + f.TrimBeforeFinalSlash() + "\n" + e.Message));
 							}
@@ -309,7 +309,7 @@ public class Store {
 			}
 			// Menu tags missing from this button's tagCategories list are collected and ordered
 			// after all listed tags.
-			if (parameters.tagCategories.ContainsKey(os.menuButton) && !parameters.tagCategories[os.menuButton].Contains(os.menuTag)) {
+			if (os.menuTag != null && parameters.tagCategories.ContainsKey(os.menuButton) && !parameters.tagCategories[os.menuButton].Contains(os.menuTag)) {
 				extraMenuTags.Add(os.menuTag);
 			}
 		}
