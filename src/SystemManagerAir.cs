@@ -255,7 +255,7 @@ public class SystemManagerAir {
 	public static bool IsDoubleAC(ObjectData o) {
 		if (o != null && o.model.IsAirConditioningPresent()) {
 			SystemPoolAir c = o.model.systemManagerAir.GetPoolByNodeObject(o);
-			if (c.airHeatChill <= -2 * c.airVolume) {
+			if (c != null && c.airHeatChill <= -2 * c.airVolume) {
 				return true;
 			}
 		}
