@@ -168,7 +168,7 @@ public class Tasking
 
 	private void UpdateTask(Task task)
 	{
-		if(task.parent.isAlive)
+		if(task.isAlive && task.parent.isAlive)
 		{
 			task.UpdateThings();
 		}
@@ -363,7 +363,7 @@ public class Tasking
 			{
 				foreach(Task t in tasksByTag[tag])
 				{
-					if(t.NobodyAssigned() && o.staff.GetZone().Contains(t.parent))
+					if(t.NobodyAssigned() && (o.staff == null || o.staff.GetZone().Contains(t.parent)))
 					{
 						applicableTasks.Add(t);
 					}
