@@ -86,9 +86,12 @@ public class RecentThoughts : UIObject {
     void SwitchList(Tag tag, bool b) {
         if (b) {
             currentToggle = tag;
+            if (currentUpdate != null && SingletonPrefab<Backbone>.instance.gameUI != null)
+                SingletonPrefab<Backbone>.instance.gameUI.StopCoroutine(currentUpdate);
             currentUpdate = null;
             ModelThread.Do(() => {
                 currentlyUpdating = false;
+                lastData = null;
 
                 UpdateValuesModelThread();
             });
