@@ -78,7 +78,7 @@ public class VendingMachineData : ObjectDataChild
 	}
 	
 	private void AttractionViewedBy(ObjectData viewingObject) {
-		if(!ItemData.DoesHostHaveItem(o, spec.itemSpec.id) || o.GetWithDefault(Events.IsBrokenDown, false)) {
+		if(!ItemData.DoesHostHaveItem(o, spec.itemSpec.id) || o.GetWithDefault(Events.IsBrokenDown, false) || timer != -1) {
 			return;
 		}
 		float margin = CalculateMargin();
