@@ -406,7 +406,7 @@ namespace ZalsaRix.Fbx
             var triangleMatches = Regex.Matches(objectArrayString, @"PolygonVertexIndex:.*{[^}]*a:([^}]*)");
             var normalMatches   = Regex.Matches(objectArrayString, @"LayerElementNormal.*{[\s\S]*?MappingInformationType: ""(.*)""[\s\S]*?Normals:.*{[^}]*a:([^}]*)");
             var uvMatches       = Regex.Matches(objectArrayString, @"[^t]UV:.*{[^}]*a:([^}]*)");
-            var uvIndexMatches  = Regex.Matches(objectArrayString, @"UVIndex:.*{[^}]*a:([^}]*)}\s*}\s*Layer(?:ElementMaterial:[\s\S]*?MappingInformationType: ""([^""]*)""[\s\S] *? Materials.*{[^}]* a:([^}]*)})?");
+            var uvIndexMatches  = Regex.Matches(objectArrayString, @"UVIndex:.*{[^}]*a:([^}]*)}\s*}\s*Layer(?:ElementMaterial:[\s\S]*?MappingInformationType: ""([^""]*)""[\s\S]*?Materials.*{[^}]*a:([^}]*)})?");
 
             Log("vertexArrays.Count = " + vertexMatches.Count);
             // A missing array of any kind aborts the whole model load instead of skipping one
