@@ -369,7 +369,7 @@ namespace ZalsaRix.Fbx {
 		/// Groups 2 and 3, the material mapping type and material indices, are optional and stay
 		/// empty when no material layer follows.
 		/// </summary>
-		public const string UV_INDEX_REGEX					= "UVIndex:.*{[^}]*a:([^}]*)}\\s*}\\s*Layer(?:ElementMaterial:[\\s\\S]*?MappingInformationType: \"([^\"]*)\"[\\s\\S] *? Materials.*{[^}]* a:([^}]*)})?";
+		public const string UV_INDEX_REGEX					= "UVIndex:.*{[^}]*a:([^}]*)}\\s*}\\s*Layer(?:ElementMaterial:[\\s\\S]*?MappingInformationType: \"([^\"]*)\"[\\s\\S]*?Materials.*{[^}]*a:([^}]*)})?";
 		public const string GEOMETRY_TO_MODEL				= ";Geometry::.*\n.*C: \"OO\",(\\d*),(\\d*)";
 
 		/// <summary>
