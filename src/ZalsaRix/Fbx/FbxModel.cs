@@ -497,7 +497,7 @@ namespace ZalsaRix.Fbx
             {
                 Log("Adding joint " + long.Parse(matches[i].Groups[1].Value));
 
-                jointDataById[long.Parse(matches[i].Groups[1].Value)] = new JointData(matches[i].Groups[2].Value, ConvertToVector3(matches[i].Groups[3].Value), ConvertToVector3(matches[i].Groups[4].Value), long.Parse(matches[i].Groups[1].Value));
+                jointDataById[long.Parse(matches[i].Groups[1].Value)] = new JointData(matches[i].Groups[2].Value, ConvertToVector3(matches[i].Groups[3].Value), ConvertToVector3(matches[i].Groups[4].Value), long.Parse(matches[i].Groups[1].Value), flipZ);
             }
         }
 

@@ -19,9 +19,17 @@ namespace ZalsaRix.Fbx {
 		internal UnityEngine.Quaternion bindRotation = Quaternion.Euler(0, 0, 0);
 		internal bool bindSet;
 
-		public JointData(string name, UnityEngine.Vector3 translation, UnityEngine.Vector3 rotation, long id) {
+		public JointData(string name, UnityEngine.Vector3 translation, UnityEngine.Vector3 rotation, long id, bool flipZ) {
 			this.name = name;
 			this.jointId = id;
+			// Scaled and mirrored as in ModelData. A SubDeformer later replaces this pose with its bind pose.
+			if (flipZ) {
+				translation.z = -translation.z;
+				rotation.x = -rotation.x;
+				rotation.y = -rotation.y;
+			}
+			this.localOffset = this.globalPosition = translation * FBXModel.ScaleFactor;
+			this.localRotation = this.globalRotation = Utility.QuaternionAnyOrder(rotation, Utility.RotSeq.zyx);
 		}
 
 		internal void AddAnimationCurveNode(AnimationCurveNode animationCurveNode, AnimationCurveNode.Type type, bool flipZ) {
@@ -52,12 +60,11 @@ namespace ZalsaRix.Fbx {
 		public int GetAnimationLengthInFrames(string animationName) {
 			int length = 0;
 			if (animationName != null && this.animationCurveNodeByNameThenType.ContainsKey(animationName)) {
-				// A translation curve decides the length; the rotation curve is only consulted
-				// when there is no translation curve.
+				// The longer of the translation and rotation curves decides the length.
 				if (this.animationCurveNodeByNameThenType[animationName].ContainsKey(AnimationCurveNode.Type.LocalTranslation)) {
 					length = Mathf.Max(length, this.animationCurveNodeByNameThenType[animationName][AnimationCurveNode.Type.LocalTranslation].GetMaximumLengthInFrames());
 				}
-				else if (this.animationCurveNodeByNameThenType[animationName].ContainsKey(AnimationCurveNode.Type.LocalRotation)) {
+				if (this.animationCurveNodeByNameThenType[animationName].ContainsKey(AnimationCurveNode.Type.LocalRotation)) {
 					length = Mathf.Max(length, this.animationCurveNodeByNameThenType[animationName][AnimationCurveNode.Type.LocalRotation].GetMaximumLengthInFrames());
 				}
 			}
