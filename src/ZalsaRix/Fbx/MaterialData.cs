@@ -163,7 +163,7 @@ namespace ZalsaRix.Fbx {
 				hash = hash * 23 + emissive.GetHashCode();
 				hash = hash * 23 + (unshaded ? 1 : 0);
 				foreach (string type in textureTypes) {
-					hash = hash * 23 + type.GetHashCode();
+					hash += type.GetHashCode();
 				}
 				return hash;
 			}
