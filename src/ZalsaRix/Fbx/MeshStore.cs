@@ -461,7 +461,7 @@ namespace ZalsaRix.Fbx {
 			material = GetBaseMaterialOfDynamicMaterial(material); // preserves the non-dynamic properties of the original material
 
 			// finds any customizations doesn't make sense to combine with this material.
-			if (material.mainTexture.name.Contains("_fixed")) {
+			if (material.mainTexture != null && material.mainTexture.name.Contains("_fixed")) {
 				mainTex = null;
 				patternTex = null;
 			}
