@@ -113,7 +113,7 @@ public class ZoneTool : MouseTool
 		if (Backbone.instance.control.IsToolLocked())
 			return;
 
-		if (!currentZone.isEditable)
+		if (currentZone == null || !currentZone.isEditable)
 			return;
 
 		if(eventData.button == PointerEventData.InputButton.Left)
@@ -137,7 +137,7 @@ public class ZoneTool : MouseTool
 				Backbone.instance.PlaySound(SoundData.Create("deselect_tool"));
 			}
 		} else if (eventData.button == PointerEventData.InputButton.Left) {
-			if (!currentZone.isEditable)
+			if (currentZone == null || !currentZone.isEditable)
 				return;
 
 			if (startDrag == null)
