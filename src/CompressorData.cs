@@ -94,7 +94,10 @@ public class CompressorData : ObjectDataChild {
 	}
 
 	private void ConnectToUID(int uid) {
-		ConnectTo(o.model.GetObjectByUID(uid));
+		ObjectData other = o.model.GetObjectByUID(uid);
+		if (other != null) {
+			ConnectTo(other);
+		}
 	}
 
 	private void ConnectTo(ObjectData connectedTo) {

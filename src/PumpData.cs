@@ -160,7 +160,11 @@ public class PumpData : ObjectDataChild
 
     private void ConnectToUID(int uid)
     {
-        ConnectTo(o.model.GetObjectByUID(uid));
+        ObjectData other = o.model.GetObjectByUID(uid);
+        if(other != null)
+        {
+            ConnectTo(other);
+        }
     }
 
     private void ConnectTo(ObjectData connectedTo)
