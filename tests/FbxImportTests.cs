@@ -69,6 +69,8 @@ public class FbxImportTests : IDisposable {
 		Assert.Equal("fish.png", material.textureKey.textureByType[MeshStore.DiffuseColor].path);
 		Assert.False(material.diffuseHasAlpha);
 		Assert.Equal(new List<int> { 0 }, g.geometryMatNumberByModelMatNumber);
+		// Its "AllSame" material layer puts both triangles on that material.
+		Assert.Equal(new[] { 0, 0 }, g.materialIndex);
 
 		// 10 frames of movement give 11 frames; the bone carries every vertex 10 units (0.1 m) a frame.
 		Assert.Equal(11, g.GetAnimationLengthInFrames("swim"));

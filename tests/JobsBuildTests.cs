@@ -128,6 +128,13 @@ public class JobsBuildTests : IDisposable {
 		StepUntil(() => Build.placeButtonGrid.infoButtons.Select(b => b.id).SequenceEqual(new[] { "clownfish" }));
 		// Its stickers, filled while the tile waited out of sight, have room once it shows.
 		StepUntil(() => Build.placeButtonGrid.infoButtons.First().GetComponentsInChildren<Sticker>().Count(s => s.rectTransform.rect.width > 0) == 6);
+		// A filter no item passes, before a word that matches, lists nothing.
+		Assert.True(TextInput.Type("\b\b\b\b\brank>99 clown"));
+		OnModelThread(() => { });
+		Player.Step(10);
+		Assert.Empty(Build.placeButtonGrid.infoButtons);
+		Assert.True(TextInput.Type("\b\b\b\b\b\b\b\b\b\b\b\b\bclown"));
+		StepUntil(() => Build.placeButtonGrid.infoButtons.Select(b => b.id).SequenceEqual(new[] { "clownfish" }));
 		Choose("livestockButton", "clownfish");
 		Assert.Equal(new[] { "clownfish" }, Build.placeButtonGrid.infoButtons.Select(b => b.id));
 		Assert.Same(PlaceTool.instance, Backbone.instance.control.currentTool);

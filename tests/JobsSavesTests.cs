@@ -91,6 +91,19 @@ public class JobsSavesTests {
 			Assert.Equal(objects, ModelThread.model.objects.Count);
 			Assert.Equal(day, ModelThread.model.dayTick.dayNumber);
 
+			// Once the doors are open, a save that cannot be written (a folder stands where its file
+			// goes) is logged, and back from the menu the game runs on.
+			Assert.True(UIInput.Click(backbone.gameUI.gameBar.dateAndTimeControls.gameObject));
+			StepUntil(() => !ModelThread.model.isPaused);
+			Directory.CreateDirectory(user + "Saves/stuck.sav");
+			InMenu(backbone, "saveGame");
+			Assert.True(UIInput.Click(Rows(backbone, 3)[0].gameObject));
+			Assert.True(TextInput.Type("stuck\n"));
+			StepUntil(() => LogSink.ExceptionCount == exceptions + 1 && !backbone.mainMenu.gameObject.activeSelf);
+			float time = RenderThread.renderTime;
+			StepUntil(() => RenderThread.renderTime > time);
+			exceptions++;
+
 			// Deleted after the confirmation, from the newest row (the pool's former new-save row):
 			// the save and its thumbnail are gone.
 			InMenu(backbone, "loadGame");

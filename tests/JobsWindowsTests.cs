@@ -123,14 +123,21 @@ public class JobsWindowsTests {
 	public void PrestigeBarOpensPrestigeWindow() {
 		Run("first_steps", (backbone, model) => {
 			int exceptions = LogSink.ExceptionCount;
+			int? raised = null;
+			Func<int> target = () => (int)typeof(PrestigeList).GetMethod("GetTargetPrestige", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model.playerData.prestigeList, null);
 			ModelThread.Do(() => {
 				typeof(ResourceData).GetMethod("AddBasePrestige", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model.playerData.resources, new object[] { 50 });
 				GuestData guest = model.CreateFree("guest", new Coord(8, 3), 0).guest;
+				int before = target();
 				guest.AddThought(2, "good", PrestigeData.Animal, "clownfish");
+				// The same thought again in the same tick is kept once and counted once.
+				guest.AddThought(2, "good", PrestigeData.Animal, "clownfish");
+				raised = target() - before;
 				guest.AddThought(-1, "ill", PrestigeData.Animal, "clownfish");
 				guest.AddPaintCount("paintGroupBasic", Parameters.values.paintCountRequiredForThought);
 			});
-			Step(() => backbone.gameUI.gameBar.prestigeBar.gameObject.activeInHierarchy);
+			Step(() => backbone.gameUI.gameBar.prestigeBar.gameObject.activeInHierarchy && raised != null);
+			Assert.Equal(2, raised);
 			Assert.True(UIInput.Click(backbone.gameUI.gameBar.prestigeBar.gameObject));
 			PrestigeWindow window = backbone.gameUI.prestigeWindow;
 			// It rises into place first.
