@@ -786,10 +786,10 @@ public class StaffData : ObjectDataChild
         }
 
         // once we no longer have a child holding it, stop the pause and try using it again.
-        return IsItemDisallowed(itemName);
+        return IsItemAllowed(itemName);
     }
 
-    internal bool IsItemDisallowed(string itemName)
+    internal bool IsItemAllowed(string itemName)
     {
         // A null set means no items are disallowed.
         return disallowedItems == null || disallowedItems.Contains(itemName) == false;
@@ -806,7 +806,7 @@ public class StaffData : ObjectDataChild
         return disallowedSkills == null || disallowedSkills.Contains(skillNumberString) == false;
     }
 
-    public void SetItemAllowed(string itemName, bool value)
+    public void SetItemDisallowed(string itemName, bool value)
     {
         // A null set stands for an empty one. It is created only when adding and set back to null
         // when its last entry goes.
@@ -853,7 +853,7 @@ public class StaffData : ObjectDataChild
         }
     }
 
-    internal void SetSkillAllowed(string difficultyIcon, bool value)
+    internal void SetSkillDisallowed(string difficultyIcon, bool value)
     {
         if (disallowedSkills == null) // delayed instantiation
         {
@@ -882,7 +882,7 @@ public class StaffData : ObjectDataChild
             disallowedSkills.Add(difficultyIcon);
 
             // Matches the current task by rebuilding its tag_skill_number key; errors are
-            // swallowed as in SetItemAllowed.
+            // swallowed as in SetItemDisallowed.
             try
             {
                 // it could conceivably have been the case that even though we have the item in our inventory we were attempting to walk to it

@@ -223,7 +223,7 @@ public class TaskFilterGrid : GridLayoutWrapper
 		foreach (string itemID in itemHash)
 		{
 			// allObjectSpecs is indexed directly, so an unknown item id throws.
-			returnList.Add(Data.Get(SingletonPrefab<Backbone>.instance.store.allObjectSpecs[itemID], staffObject.staff.IsItemDisallowed(itemID)));
+			returnList.Add(Data.Get(SingletonPrefab<Backbone>.instance.store.allObjectSpecs[itemID], staffObject.staff.IsItemAllowed(itemID)));
 		}
 		
 		itemHash.ReturnToHashSetPool();

@@ -53,11 +53,11 @@ public class TaskFilterToggle : FlatModelToggleButton
         {
             if (data.itemSpec != null)
             {
-                ModelThread.Do(() => staffObject.staff.SetItemAllowed(data.itemSpec.id, v));
+                ModelThread.Do(() => staffObject.staff.SetItemDisallowed(data.itemSpec.id, v));
             }
             else if(data.difficultyIcon != null)
             {
-                ModelThread.Do(() => staffObject.staff.SetSkillAllowed("{0}_{1}".Insert(data.role, data.difficultyIcon), v));
+                ModelThread.Do(() => staffObject.staff.SetSkillDisallowed("{0}_{1}".Insert(data.role, data.difficultyIcon), v));
             }
             // data.allowed is not refreshed after the click, so flipped inverts it for this one
             // tooltip. It is then reset so hover tooltips read data.allowed as it is.
