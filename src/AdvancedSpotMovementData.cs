@@ -509,7 +509,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 			switch (state)
 			{
 				case State.Paused:
-					counter -= (int)ModelThread.GetGameSpeed();
+					counter -= ModelThread.GetGameSpeed();
 					if (hasTarget)
 					{
 						counter = 0;
@@ -576,7 +576,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 					break;
 				case State.SpeedingUp:
 					animationSpeedFactor = 1;
-					counter += (int)ModelThread.GetGameSpeed();
+					counter += ModelThread.GetGameSpeed();
 					if (counter < spec.speedingUpPeriod)
 					{
 						PulseSpeed(counter / spec.speedingUpPeriod);
@@ -614,7 +614,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 					// Timed swims end only without a target. A targeted move lasts until arrival.
 					if (!hasTarget)
 					{
-						counter += (int)ModelThread.GetGameSpeed();
+						counter += ModelThread.GetGameSpeed();
 						if (counter >= period)
 						{
 							StartSlowingDown();
@@ -628,7 +628,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 					DoMove();
 					break;
 				case State.SlowingDown:
-					counter += (int)ModelThread.GetGameSpeed();
+					counter += ModelThread.GetGameSpeed();
 					// Swimming ground dwellers take swimFasterThanWalk times longer to slow,
 					// matching their higher speed.
 					var n = groundDwellerIsSwimming ? spec.swimFasterThanWalk * spec.slowDownPeriod : spec.slowDownPeriod;
@@ -641,11 +641,11 @@ public class AdvancedSpotMovementData : ObjectDataChild
 							Vector3 rot = currentRotation.eulerAngles;
 							if (Mathf.DeltaAngle(rot.x, 0) > 1)
 							{
-								SetRotation(Quaternion.Euler(rot + new Vector3(15f * currentSpeed * (int)ModelThread.GetGameSpeed(), 0f, 0f)));
+								SetRotation(Quaternion.Euler(rot + new Vector3(15f * currentSpeed * ModelThread.GetGameSpeed(), 0f, 0f)));
 							}
 							else if (Mathf.DeltaAngle(rot.x, 0) < 1)
 							{
-								SetRotation(Quaternion.Euler(rot + new Vector3(-15f * currentSpeed * (int)ModelThread.GetGameSpeed(), 0f, 0f)));
+								SetRotation(Quaternion.Euler(rot + new Vector3(-15f * currentSpeed * ModelThread.GetGameSpeed(), 0f, 0f)));
 							}
 							o.contained.offset[i].y = Mathf.Lerp(bottomDwellerStartDescentHeight, data.adjustedBounds.min.y + 0.05f, counter / n);
 							data.SetWobbleAmplitude((1 - counter / n) * WobbleAmplitude);
@@ -670,7 +670,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 					DoMove();
 					break;
 				case State.Feed:
-					counter += (int)ModelThread.GetGameSpeed();
+					counter += ModelThread.GetGameSpeed();
 					// Feeding lasts 120 ticks unless the spec sets a custom length.
 					if (counter > (spec.feedingAnimationCustomLength == 0 ? 120 : spec.feedingAnimationCustomLength))
 					{
@@ -695,7 +695,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 					break;
 				case State.ToFloating:
 					{
-						counter += (int)ModelThread.GetGameSpeed();
+						counter += ModelThread.GetGameSpeed();
 						Quaternion rot = currentRotation;
 						// The roll step is applied once per game-speed unit, so the roll finishes
 						// in the same game time at any speed.
@@ -728,7 +728,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 						break;
 					}
 				case State.Floating:
-					counter += (int)ModelThread.GetGameSpeed();
+					counter += ModelThread.GetGameSpeed();
 					if (counter >= spec.floatOnWater.floatPeriod)
 					{
 						state = State.FromFloating;
@@ -736,7 +736,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 					}
 					break;
 				case State.FromFloating:
-					counter += (int)ModelThread.GetGameSpeed();
+					counter += ModelThread.GetGameSpeed();
 					o.Do(Events.SetAnimationByIndex, AnimationData.Create("float").ManualBlend("static", counter / spec.floatOnWater.floatTransitionPeriod / 2f, GetAnimationSpeed(o)).Speed(GetAnimationSpeed(o)), i);
 					// Sinks only while within 0.1 of the surface, so it leaves the surface without
 					// diving.
@@ -791,7 +791,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 		{
 			if (spec.varySwimSpeedPeriod != 0)
 			{
-				varySpeedCounter += (int)ModelThread.GetGameSpeed();
+				varySpeedCounter += ModelThread.GetGameSpeed();
 				// Sine around the centre. For centre 1, magnitude 0.2 and period 240, the speed
 				// moves between 0.8 and 1.2 times the base every 240 units.
 				var speedFactor = spec.varySwimSpeedCenter + (Mathf.Sin((varySpeedCounter / (float)spec.varySwimSpeedPeriod) * Mathf.PI * 2) * spec.varySwimSpeedMagnitude);
@@ -864,11 +864,11 @@ public class AdvancedSpotMovementData : ObjectDataChild
 				wobbleCounterY++;
 				wobbleCounterZ++;
 				float value = o.contained.advancedSpotMovement.wobbleAmplitude;
-				positionWobble.x = Mathf.Sin(wobbleCounterX * 2 * Mathf.PI / (float)WobblePeriod) * value;
+				positionWobble.x = Mathf.Sin(wobbleCounterX * 2 * Mathf.PI / WobblePeriod) * value;
 				// Counters advance by 1 per call, not by game speed. Bottom dwellers bob
 				// vertically at 40% of the amplitude.
-				positionWobble.y = (spec.bottomDweller != null ? 0.4f : 1f) * Mathf.Sin(wobbleCounterY * 2 * Mathf.PI / (float)WobblePeriod) * value;
-				positionWobble.z = Mathf.Sin(wobbleCounterZ * 2 * Mathf.PI / (float)WobblePeriod) * value;
+				positionWobble.y = (spec.bottomDweller != null ? 0.4f : 1f) * Mathf.Sin(wobbleCounterY * 2 * Mathf.PI / WobblePeriod) * value;
+				positionWobble.z = Mathf.Sin(wobbleCounterZ * 2 * Mathf.PI / WobblePeriod) * value;
 			}
 		}
 
@@ -899,7 +899,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 				{
 					dirFromTarget.y = 0;
 				}
-				Vector3 maxMoveOffset = dirFromTarget.normalized * currentSpeed * 1.5f * (int)ModelThread.GetGameSpeed();
+				Vector3 maxMoveOffset = dirFromTarget.normalized * currentSpeed * 1.5f * ModelThread.GetGameSpeed();
 				// Arrival test: the member snaps the rest of the way once the remaining squared
 				// distance is at most twice the squared step, i.e. within about 1.41 steps. With a
 				// step of 0.03 it arrives from 0.042 away.
@@ -957,7 +957,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 						{
 							PulseSpeed(distanceToCollision / 0.8f / ModelThread.GetGameSpeed());
 						}
-						AddOffset(currentDir * currentSpeed * (int)ModelThread.GetGameSpeed());
+						AddOffset(currentDir * currentSpeed * ModelThread.GetGameSpeed());
 						float turnSpeed = Mathf.Max((1f / distanceToCollision), 1f) * 50f * data.GetSpeed(this, false) * ModelThread.GetGameSpeed();
 						Vector3 rot = currentRotation.eulerAngles;
 						// Yaw only when the point ahead at the wall distance lies outside the
@@ -981,8 +981,8 @@ public class AdvancedSpotMovementData : ObjectDataChild
 							// turn side. 1.05^speed - 1 is 0.05 at speed 1 and 0.1025 at speed 2,
 							// so the easing keeps pace with game speed.
 							float newZ = Mathf.Clamp01((animTurn) / spec.turnUpDown.fullBankAtTurnSpeed) * (-leftRight) * spec.turnUpDown.maxBankDegrees;
-							rot.z = Mathf.LerpAngle(rot.z, newZ, Mathf.Pow(1.05f, (int)ModelThread.GetGameSpeed()) - 1);
-							swimTurnBlendMagnitude += ((Mathf.Clamp01((animTurn) / spec.turnUpDown.fullAnimationAtTurnSpeed) - swimTurnBlendMagnitude) * 0.05f * (int)ModelThread.GetGameSpeed());
+							rot.z = Mathf.LerpAngle(rot.z, newZ, Mathf.Pow(1.05f, ModelThread.GetGameSpeed()) - 1);
+							swimTurnBlendMagnitude += ((Mathf.Clamp01((animTurn) / spec.turnUpDown.fullAnimationAtTurnSpeed) - swimTurnBlendMagnitude) * 0.05f * ModelThread.GetGameSpeed());
 							if (state != State.SpeedingUp && state != State.SlowingDown && state != State.Feed)
 							{
 								if (o.GetSpec().fbx.animationsById.ContainsKey("turnUp"))
@@ -994,7 +994,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 						else if (spec.turnAnimationAtTurnSpeed != 0 && !groundDwellerIsSwimming)
 						{
 							var animTurn = Mathf.Abs(turnSpeed) / ModelThread.GetGameSpeed();
-							swimTurnBlendMagnitude += ((Mathf.Clamp01((animTurn) / spec.turnAnimationAtTurnSpeed) - swimTurnBlendMagnitude) * 0.05f * (int)ModelThread.GetGameSpeed());
+							swimTurnBlendMagnitude += ((Mathf.Clamp01((animTurn) / spec.turnAnimationAtTurnSpeed) - swimTurnBlendMagnitude) * 0.05f * ModelThread.GetGameSpeed());
 							lastRotY = yRot;
 							if (state != State.SpeedingUp && state != State.SlowingDown && state != State.Feed)
 							{
@@ -1005,7 +1005,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 					}
 					else
 					{
-						AddOffset(currentDir * currentSpeed * (int)ModelThread.GetGameSpeed());
+						AddOffset(currentDir * currentSpeed * ModelThread.GetGameSpeed());
 						if (spec.turnUpDown != null)
 						{
 							Vector3 rot = currentRotation.eulerAngles;
@@ -1020,13 +1020,13 @@ public class AdvancedSpotMovementData : ObjectDataChild
 							}
 							else
 							{
-								rot.z += sign * Mathf.Clamp(deltaZ * (Mathf.Pow(1.05f, (int)ModelThread.GetGameSpeed()) - 1) * (spec.turnUpDown.maxBankSpeed), 0, spec.turnUpDown.maxBankSpeed * (int)ModelThread.GetGameSpeed());
+								rot.z += sign * Mathf.Clamp(deltaZ * (Mathf.Pow(1.05f, ModelThread.GetGameSpeed()) - 1) * (spec.turnUpDown.maxBankSpeed), 0, spec.turnUpDown.maxBankSpeed * ModelThread.GetGameSpeed());
 							}
 							SetRotation(Quaternion.Euler(rot));
 
 							if (swimTurnBlendMagnitude != 0f)
 							{
-								swimTurnBlendMagnitude += -swimTurnBlendMagnitude * 0.05f * (int)ModelThread.GetGameSpeed();
+								swimTurnBlendMagnitude += -swimTurnBlendMagnitude * 0.05f * ModelThread.GetGameSpeed();
 								if (state != State.SpeedingUp && state != State.SlowingDown && state != State.Paused && state != State.Feed)
 								{
 									if (swimTurnBlendMagnitude < 0.05f)
@@ -1045,7 +1045,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 						{
 							if (swimTurnBlendMagnitude != 0f)
 							{
-								swimTurnBlendMagnitude += -swimTurnBlendMagnitude * 0.05f * (int)ModelThread.GetGameSpeed();
+								swimTurnBlendMagnitude += -swimTurnBlendMagnitude * 0.05f * ModelThread.GetGameSpeed();
 								if (state != State.SpeedingUp && state != State.SlowingDown && state != State.Feed)
 								{
 									if (swimTurnBlendMagnitude < 0.05f)
@@ -1082,19 +1082,19 @@ public class AdvancedSpotMovementData : ObjectDataChild
 						{
 							if (Mathf.DeltaAngle(currentRotation.eulerAngles.x, spec.bottomDweller.GetTurnUpAngle()) < 0)
 							{
-								SetRotation(Quaternion.Euler(currentRotation.eulerAngles + new Vector3(-30f * currentSpeed * (int)ModelThread.GetGameSpeed(), 0f, 0f)));
+								SetRotation(Quaternion.Euler(currentRotation.eulerAngles + new Vector3(-30f * currentSpeed * ModelThread.GetGameSpeed(), 0f, 0f)));
 							}
 						}
 						else if ((o.contained.offset[i].y > prefHeight + 0.1f) && state != State.SlowingDown)
 						{
 							if (Mathf.DeltaAngle(currentRotation.eulerAngles.x, -spec.bottomDweller.GetTurnUpAngle()) > 0)
 							{
-								SetRotation(Quaternion.Euler(currentRotation.eulerAngles + new Vector3(30f * currentSpeed * (int)ModelThread.GetGameSpeed(), 0f, 0f)));
+								SetRotation(Quaternion.Euler(currentRotation.eulerAngles + new Vector3(30f * currentSpeed * ModelThread.GetGameSpeed(), 0f, 0f)));
 							}
 						}
 						else if (Mathf.DeltaAngle(currentRotation.eulerAngles.x, 0) > 0)
 						{
-							SetRotation(Quaternion.Euler(currentRotation.eulerAngles + new Vector3(30f * currentSpeed * (int)ModelThread.GetGameSpeed(), 0f, 0f)));
+							SetRotation(Quaternion.Euler(currentRotation.eulerAngles + new Vector3(30f * currentSpeed * ModelThread.GetGameSpeed(), 0f, 0f)));
 						}
 					}
 				}
@@ -1188,12 +1188,12 @@ public class AdvancedSpotMovementData : ObjectDataChild
 
 		private void DoTurn()
 		{
-			counter += (int)ModelThread.GetGameSpeed();
+			counter += ModelThread.GetGameSpeed();
 			if (counter < period)
 			{
 				// Non-looping turns ease in and out. Looping turns advance linearly so the loop
 				// plays at a constant rate.
-				var t = spec.loopTurningAnimation == 0 ? GoEaseCubic.EaseInOut(counter, 0, 1, period) : ((float)counter) / period;
+				var t = spec.loopTurningAnimation == 0 ? GoEaseCubic.EaseInOut(counter, 0, 1, period) : counter / period;
 				t = Mathf.Clamp01(t);
 				SetRotation(Quaternion.Lerp(startRotation, endRotation, t));
 				SetOffset(Vector3.Lerp(startRTranslate, endRTranslate, t));
@@ -1318,7 +1318,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 			}
 			else
 			{
-				animLength = (float)(spec.fbxTurnAnimFrames * 2) / period;
+				animLength = spec.fbxTurnAnimFrames * 2 / period;
 			}
 			if (Mathf.Sign(turnAmount) > 0)
 			{
@@ -1475,14 +1475,14 @@ public class AdvancedSpotMovementData : ObjectDataChild
 						{
 							if (Mathf.DeltaAngle(currentRotation.eulerAngles.x, 0) > 0)
 							{
-								xDelta = 15f * currentSpeed * (int)ModelThread.GetGameSpeed();
+								xDelta = 15f * currentSpeed * ModelThread.GetGameSpeed();
 							}
 						}
 						else
 						{
 							if (Mathf.DeltaAngle(currentRotation.eulerAngles.x, 0) < 0)
 							{
-								xDelta = -15f * currentSpeed * (int)ModelThread.GetGameSpeed();
+								xDelta = -15f * currentSpeed * ModelThread.GetGameSpeed();
 							}
 						}
 					}
@@ -1495,7 +1495,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 						// behind.
 						if (Mathf.Abs(deltaAngle) > 20f)
 						{
-							yDelta = Mathf.Sign(deltaAngle) * spec.grouping.turnSpeed * distanceFactor * (int)ModelThread.GetGameSpeed();
+							yDelta = Mathf.Sign(deltaAngle) * spec.grouping.turnSpeed * distanceFactor * ModelThread.GetGameSpeed();
 						}
 						if (spec.grouping.catchUpSpeed != 0)
 						{

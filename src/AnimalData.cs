@@ -497,7 +497,7 @@ public class AnimalData : ObjectDataChild {
         // gives 0.4 here, and about 0.58 as a volume factor.
         if (sizeBeforeFoodAmount == 0) return 1;
 
-        return (float)sizeBeforeFoodAmount / (float)spec.GetMaxSizeBeforeFoodAmount();
+        return sizeBeforeFoodAmount / (float)spec.GetMaxSizeBeforeFoodAmount();
     }
 
     internal float GetVolumeSizeFactor() {

@@ -582,7 +582,7 @@ public partial class AnimalStats
 		{
 			// The counter is clamped to [-5, 0], so the penalty runs from 0 down to -1. At -3 days
 			// it is -3 * 0.2 = -0.6. From -5 days on it stays at -1.
-			return (float)Mathf.Clamp(o.animal.daysUntilNextObservation, -5, 0) * BonusPerNotDay;
+			return Mathf.Clamp(o.animal.daysUntilNextObservation, -5, 0) * BonusPerNotDay;
 		}
 
 		public override bool IsFullyMet(ObjectData o)

@@ -91,7 +91,7 @@ public class AquascapingSpec : AbstractObjectSpec
 			return 0;
 		}
 		// Each 'x' or '.' in the map counts as 5. "xx." gives 15, and a spec with no map gives 0.
-		return Mathf.RoundToInt((float)(spec.map.Count('x') + spec.map.Count('.')) * 5f);
+		return Mathf.RoundToInt((spec.map.Count('x') + spec.map.Count('.')) * 5f);
 	}
 
 	private string GetUniqueThoughtCode()

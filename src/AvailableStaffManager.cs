@@ -249,7 +249,7 @@ public partial class AvailableStaffManager
 
         // Example with MaxStaff 10, startingStaff 2 and currStaff 6: (6-2)/(10-2)*10 = 5, so
         // (1+5)^2 = 36, giving prestige 108 and tick 28800.
-        float tempDecimalStaff = (((float)currStaff - (float)startingStaff) / ((float)StaffDesign.MaxStaff - (float) startingStaff)) * StaffDesign.MaxStaff;
+        float tempDecimalStaff = ((currStaff - (float)startingStaff) / (StaffDesign.MaxStaff - (float) startingStaff)) * StaffDesign.MaxStaff;
 
         // I use tempDecimalStaff to make a curve that growths gets faster the more staff we have.
 

@@ -1091,7 +1091,7 @@ public partial class CameraControl : BaseGameObject
     }
 
     internal void UpdateCameraMode() {
-        string alteredCameraMode = (string)GlobalSave.instance.GetGenericSetting("cameraMode", "perspective");
+        string alteredCameraMode = GlobalSave.instance.GetGenericSetting("cameraMode", "perspective");
         if(alteredCameraMode != GetCurrentCameraMode()) {
             // The zoomFactor getter reads whichever projection property is active, so the value is
             // taken before the switch and written back after it into the other mode's property.

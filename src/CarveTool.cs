@@ -216,7 +216,7 @@ public class CarveTool: MouseTool {
 		// When nothing is worth carving, the status bar keeps the empty text set by
 		// ResetHighlight.
 		if (worthCarving > 0) {
-			SingletonPrefab<Backbone>.instance.gameUI.gameBar.Context(SS.Get("carving", Utility.GetMoneyString((float)ModelThread.model.costData.GetCost("tile"), 1), worthCarving, Utility.GetMoneyString((float)(ModelThread.model.costData.GetCost("tile") * worthCarving), 1)));
+			SingletonPrefab<Backbone>.instance.gameUI.gameBar.Context(SS.Get("carving", Utility.GetMoneyString(ModelThread.model.costData.GetCost("tile"), 1), worthCarving, Utility.GetMoneyString(ModelThread.model.costData.GetCost("tile") * worthCarving, 1)));
 		}
 	}
 

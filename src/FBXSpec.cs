@@ -320,7 +320,7 @@ public class FBXSpec : AbstractObjectSpec, IGeometryContainer
 
     internal IGeometryContainer GetGeometryContainer()
     {
-        return tileFbx != null ? tileFbx : (IGeometryContainer)this;
+        return tileFbx != null ? tileFbx : this;
     }
 
     /// <summary>

@@ -187,7 +187,7 @@ public class FlyMovementData : ObjectDataChild
     {
         counter += ModelThread.GetGameSpeed();
 
-        var norm = GoEaseCubic.EaseIn((float)counter / (float)spec.takeOffPerchAnimationLength);
+        var norm = GoEaseCubic.EaseIn(counter / (float)spec.takeOffPerchAnimationLength);
 
         this.SetOffset(Vector3.Lerp(nextPerchPoint.position, nextPerchPoint.position + specialVector + nextPerchPoint.GetAdjustedTakeOffVector(GetFlySpeed()), norm));
         return norm >= 1;
@@ -251,7 +251,7 @@ public class FlyMovementData : ObjectDataChild
                 int gs = ModelThread.GetGameSpeed();
                 // Turning gets sharper as the wall nears, e.g. dist 0.5, fly speed 0.02 and game
                 // speed 1 give 2*50*0.02 = 2 degrees per tick.
-                float turnSpeed = Mathf.Max(1f / dist, 0f) * 50 * GetFlySpeed() * (float)gs;
+                float turnSpeed = Mathf.Max(1f / dist, 0f) * 50 * GetFlySpeed() * gs;
                 
                 euler.y += advancedMovementSpecData.leftRight * turnSpeed;
                 euler.x += GetXTurn(o.contained.offset[0], dist * forward, adjustedBounds) * turnSpeed*0.1f;
@@ -375,7 +375,7 @@ public class FlyMovementData : ObjectDataChild
     {
         counter += ModelThread.GetGameSpeed();
 
-        var norm = (float)counter / (float)spec.landingOnPerchAnimationLength;
+        var norm = counter / (float)spec.landingOnPerchAnimationLength;
 
         //quicker downward.
         float v1Weight = 1f - (GoEaseCubic.EaseOut(norm));
@@ -422,7 +422,7 @@ public class FlyMovementData : ObjectDataChild
     {
         counter += ModelThread.GetGameSpeed();
 
-        var norm = (float)counter / (float)spec.landingOnWaterAnimationLength;
+        var norm = counter / (float)spec.landingOnWaterAnimationLength;
 
         var normEased = GoEaseCubic.EaseOut(norm);
 
@@ -508,7 +508,7 @@ public class FlyMovementData : ObjectDataChild
     {
         counter += ModelThread.GetGameSpeed();
 
-        var norm = (float)counter / (float)spec.takeoffOnWaterAnimationLength;
+        var norm = counter / (float)spec.takeoffOnWaterAnimationLength;
 
         var normEased = GoEaseCubic.EaseIn(norm);
 

@@ -408,7 +408,7 @@ public class GuestData : ObjectDataChild {
     internal void ResetMoodlet(GuestData.Moodlet moodlet, float multiplier = 1f)
     {
         // Clears the current issue as well as refilling the moodlet.
-        this.moodlets[moodlet] = Mathf.RoundToInt((float)GuestData.MoodletResetValue[moodlet] * multiplier);
+        this.moodlets[moodlet] = Mathf.RoundToInt(GuestData.MoodletResetValue[moodlet] * multiplier);
         this.currentMoodlet = GuestData.Moodlet.None;
     }
 

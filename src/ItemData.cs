@@ -201,7 +201,7 @@ public class ItemData : ObjectDataChild {
                                         itemPos.z = Mathf.RoundToInt(itemPos.z);
                                     }
                                     litterObject.free.SetPosition(itemPos);
-                                    litterObject.Do(Events.ViewRotationUpdated, Quaternion.Euler(0f, (float)o.model.RandomRange(0, 360), 0f));
+                                    litterObject.Do(Events.ViewRotationUpdated, Quaternion.Euler(0f, o.model.RandomRange(0, 360), 0f));
                                     // The guest records the litter it dropped.
                                     g.litterEncountered.Add(litterObject.uid);
 

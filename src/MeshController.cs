@@ -260,7 +260,7 @@ public class MeshController : MonoBehaviour
 			return false;
 		}
 		for (int i = 0; i < a.Length; i++) {
-			if ((object)a[i] != (object)b[i]) {
+			if (a[i] != (object)b[i]) {
 				return false;
 			}
 		}

@@ -304,7 +304,7 @@ public static class ModelThread
             if (Math.Abs(stopwatch.ElapsedMilliseconds - animationSpeedCalcTimer - UpdatePeriod) < 0.1 * UpdatePeriod) {
                 // UpdatePeriod*60/1000 is the tick count expected in one window at speed 1, 12 for
                 // 200 ms at 60 ticks per second. So 24 ticks in a window gives a target of 2.
-                targetGameSpeed = gameSpeedAdjustment * ((float)model.tickNumber - (float)animationSpeedCalcTicks) / (UpdatePeriod * 60 / 1000);
+                targetGameSpeed = gameSpeedAdjustment * (model.tickNumber - (float)animationSpeedCalcTicks) / (UpdatePeriod * 60 / 1000);
                 animationSpeedCalcTimer += UpdatePeriod;
             } else { // restart filter
                 animationSpeedCalcTimer = stopwatch.ElapsedMilliseconds;

@@ -119,7 +119,7 @@ public class PipeConnectorTool : MouseTool {
 				RenderThread.Do(PIPE_TOOL, () => {
 					// This runs later on the render thread, so skip drawing if the player has
 					// switched tools in the meantime.
-					if (Backbone.instance.control.currentTool != (MouseTool)this) {
+					if (Backbone.instance.control.currentTool != this) {
 						return;
 					}
 

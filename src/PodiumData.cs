@@ -321,7 +321,7 @@ public class PodiumData : ObjectDataChild
         SeenHistory seh = guest.guest.seen;
         // Probabilistic rounding keeps the expected value. Prestige 3 at view 0.5 gives 1.5: that
         // is 1 point, plus 1 more half the time.
-        float pValue = (float) stats.prestige.value * GetViewPercentage();
+        float pValue = stats.prestige.value * GetViewPercentage();
         int pTruncVal = (int)pValue;
         int p = pTruncVal + (o.model.RandomRange(0f, 1f) < pValue % 1f ? 1 : 0);
         int i;

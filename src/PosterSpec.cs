@@ -92,15 +92,15 @@ public class PosterSpec : AbstractObjectSpec
 	List<StickerData> retVal = new List<StickerData>();
 	if(ecologyPerUniqueChild > 0 || ecologyPerBonusTag > 0 || ecologyPerBiggestFamilyGroup > 0 || ecologyPerPrestigeOfHighestPrestigeChild > 0)
 	{
-	    retVal.Add(new StickerData("ecology", " ", (string)SS.Get(pointIntroString, (string)SS.Get("ecology"), "ecology"), 0, (int)0));
+	    retVal.Add(new StickerData("ecology", " ", SS.Get(pointIntroString, SS.Get("ecology"), "ecology"), 0, 0));
 	}
 	if(sciencePerUniqueChild > 0 || sciencePerBonusTag > 0 || sciencePerBiggestFamilyGroup > 0 || sciencePerPrestigeOfHighestPrestigeChild > 0)
 	{
-	    retVal.Add(new StickerData("science", " ", (string)SS.Get(pointIntroString, (string)SS.Get("science"), "science"), 1, (int)0));
+	    retVal.Add(new StickerData("science", " ", SS.Get(pointIntroString, SS.Get("science"), "science"), 1, 0));
 	}
 	if(prestigePerUniqueChild > 0 || prestigePerBonusTag > 0 || prestigePerBiggestFamilyGroup > 0 || prestigePerPrestigeOfHighestPrestigeChild > 0)
 	{
-	    retVal.Add(new StickerData("prestige", " ", (string)SS.Get(pointIntroString, (string)SS.Get("prestige"), "prestige"), 2, (int)0));
+	    retVal.Add(new StickerData("prestige", " ", SS.Get(pointIntroString, SS.Get("prestige"), "prestige"), 2, 0));
 	}
 	retVal.Add(StickerData.Model("1", SS.Get("posterLimit1PerTank"), spec.fbx.name, 99)); //storing model id in text is dodgy but there's no other way with the Get
 	return retVal;

@@ -38,7 +38,7 @@ public class RawImageWrapper : UIObject {
       FlexibleHeight (0f);
     } else {
       FixedWidth (width);
-      FixedHeight (((float)tex.height / (float)tex.width) * width);
+      FixedHeight ((tex.height / (float)tex.width) * width);
     }
 
     return this;

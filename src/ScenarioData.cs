@@ -606,7 +606,7 @@ public class ScenarioData
             int times = (setup.sideObjectives + 1) * 10;
             for (int i = 1; i <= times; i++) {
                 int prestige = GetPrestigeForEvent(i * eventMultiplier / times);
-                int thisRank = model.gameParameters.GetRank((int)(prestige * 1));
+                int thisRank = model.gameParameters.GetRank(prestige * 1);
                 // The base reward grows by 1000 per rank, so rank 0 gives 1000 and rank 3 gives
                 // 4000.
                 int reward = thisRank * 1000 + 1000;

@@ -1718,7 +1718,7 @@ public class SideObjective : ISpec, IEquatable<SideObjective>
 
 				// The object budget is the reward times the money modifier, truncated to int. It
 				// is used only for the cost-based count.
-				reward = (int)((float)reward * Parameters.values.sandboxSideObjectiveMoneyRewardModifier);
+				reward = (int)(reward * Parameters.values.sandboxSideObjectiveMoneyRewardModifier);
 
 				int number;
 				if (this.number != null)
@@ -2031,7 +2031,7 @@ public class SideObjective : ISpec, IEquatable<SideObjective>
 									// The rank-based value is a floor, and the larger of the two
 									// is kept. multiplyByRank 5 at rankNumber 3 with modifier 0
 									// gives 5 * 4 = 20.
-									updatedQuantity = Mathf.Max(updatedQuantity, Utility.RoundToNearest((int)(Mathf.FloorToInt((multiplyByRank * (model.playerData.resources.rankNumber + rankModifier + 1)))), roundToNearest == 0 ? 1 : roundToNearest));
+									updatedQuantity = Mathf.Max(updatedQuantity, Utility.RoundToNearest(Mathf.FloorToInt((multiplyByRank * (model.playerData.resources.rankNumber + rankModifier + 1))), roundToNearest == 0 ? 1 : roundToNearest));
 								}
 
 								condition.exist.quantity = updatedQuantity;

@@ -706,7 +706,7 @@ public class StaffData : ObjectDataChild
         }
 
         // Skill equal to difficulty gives speed 1; higher skill is faster.
-        return (float)skillLevel / (float)difficulty;
+        return skillLevel / (float)difficulty;
     }
 
     private float GetTaskProgress()

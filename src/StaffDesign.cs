@@ -183,7 +183,7 @@ public class StaffDesign : ISpec
     internal static float CalculateFitnessSpeed(int fitness)
     {
         // Fitness 0 gives the base speed, and each point multiplies it once more.
-        return Mathf.Pow((Parameters.values.staffSpeedIncreasePerFitness), (float)fitness) * Parameters.values.staffSpeedBase;
+        return Mathf.Pow((Parameters.values.staffSpeedIncreasePerFitness), fitness) * Parameters.values.staffSpeedBase;
     }
 
     internal static float GetLearnSpeedFromMemory(int memory)

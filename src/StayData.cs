@@ -67,12 +67,12 @@ public class StayData : ObjectDataChild {
                     if (spec.clump.copyAngle) {
                         // Copies the first peer's facing, shifted by a whole number of degrees
                         // within angleVariance.
-                        angle = otherClumpers[0].contained.rotation[0].eulerAngles.y + Mathf.RoundToInt (o.model.RandomRange (-1f, 1f) * (float) spec.clump.angleVariance);
+                        angle = otherClumpers[0].contained.rotation[0].eulerAngles.y + Mathf.RoundToInt (o.model.RandomRange (-1f, 1f) * spec.clump.angleVariance);
                     }
 
                     // set up animation
                     if (spec.doAnimationPeriodically != null) {
-                        animationTimer = otherClumpers[0].contained.stay.animationTimer + Mathf.RoundToInt (o.model.RandomRange (-1f, 1f) * (float) spec.doAnimationPeriodically.outOfSyncFrames);
+                        animationTimer = otherClumpers[0].contained.stay.animationTimer + Mathf.RoundToInt (o.model.RandomRange (-1f, 1f) * spec.doAnimationPeriodically.outOfSyncFrames);
                     }
 
                     Vector3 randomPosSearch = new Vector3 ();
@@ -88,7 +88,7 @@ public class StayData : ObjectDataChild {
                             // A draw above k skips the direction, so earlier peers are skipped
                             // more often than later ones.
                             if (o.model.RandomRange (0, otherClumpers.Count) > k) continue;
-                            randomPosSearch = curPos + Quaternion.Euler (0, i, 0) * new Vector3 (o.model.RandomRange (1f, (float)Parameters.values.clumpingFactor) * spec.clump.distance, 0, 0);
+                            randomPosSearch = curPos + Quaternion.Euler (0, i, 0) * new Vector3 (o.model.RandomRange (1f, Parameters.values.clumpingFactor) * spec.clump.distance, 0, 0);
                             if (!IsOutOfBounds (randomPosSearch, b) && IsNotOccupied (otherClumpers, randomPosSearch)) {
                                 // Set when an in-bounds spot clear of every peer is found. It ends
                                 // both loops.
@@ -128,7 +128,7 @@ public class StayData : ObjectDataChild {
             // The object already has a position, so only the animation timer is offset, by up to
             // outOfSyncFrames either way.
             if (spec.doAnimationPeriodically != null) {
-                animationTimer = Mathf.RoundToInt (o.model.RandomRange (-1f, 1f) * (float) spec.doAnimationPeriodically.outOfSyncFrames);
+                animationTimer = Mathf.RoundToInt (o.model.RandomRange (-1f, 1f) * spec.doAnimationPeriodically.outOfSyncFrames);
             }
         }
 
@@ -246,9 +246,9 @@ public class StayData : ObjectDataChild {
             int period = GetWaterPeriod();
             Vector3 maxTranslation = GetWaterWobble();
             // With period 600 and counter 150 this gives sin(pi/2) = 1, the full amplitude.
-            positionWobble.x = Mathf.Sin (wobbleCounterX * 2 * Mathf.PI / (float) period) * maxTranslation.x;
-            positionWobble.y = Mathf.Sin (wobbleCounterY * 2 * Mathf.PI / (float) period) * maxTranslation.y;
-            positionWobble.z = Mathf.Sin (wobbleCounterZ * 2 * Mathf.PI / (float) period) * maxTranslation.z;
+            positionWobble.x = Mathf.Sin (wobbleCounterX * 2 * Mathf.PI / period) * maxTranslation.x;
+            positionWobble.y = Mathf.Sin (wobbleCounterY * 2 * Mathf.PI / period) * maxTranslation.y;
+            positionWobble.z = Mathf.Sin (wobbleCounterZ * 2 * Mathf.PI / period) * maxTranslation.z;
             updatePositionEndOfFrame = true;
         }
     }

@@ -127,8 +127,8 @@ public class TakeScreenshotCamera : MonoBehaviour
             for (int Index2 = 0; Index2 < Width; Index2++)
             {
                 // Samples the source bilinearly at u = x / Width and v = y / Height.
-                float U = Index2 * (1.0f / (float)Width);
-                float V = Index * (1.0f / (float)Height);
+                float U = Index2 * (1.0f / Width);
+                float V = Index * (1.0f / Height);
                 Colors[(Index * Width) + Index2] = sourceTex.GetPixelBilinear(U, V);
             }
         }

@@ -484,7 +484,7 @@ public class UnlockableManager
 		else
 		{
 			// Clamped so surplus points show a full bar: 150 points on cost 100 gives 1.
-			return Mathf.Clamp01((float)model.playerData.resources.GetPoints(pointType) / (float)spec.unlockable.GetCost(model));
+			return Mathf.Clamp01(model.playerData.resources.GetPoints(pointType) / (float)spec.unlockable.GetCost(model));
 		}
 	}
 

@@ -95,7 +95,7 @@ public class VendingMachineData : ObjectDataChild
 	}
 
 	private float CalculateMargin() {
-		return (float)o.model.playerData.values[o.specId] / (float)o.model.costData.GetCost(spec.itemSpec, default(ObjectData)) - 1;
+		return o.model.playerData.values[o.specId] / (float)o.model.costData.GetCost(spec.itemSpec, default(ObjectData)) - 1;
 	}
 
 	private void BuyItem() {

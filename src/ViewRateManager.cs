@@ -111,7 +111,7 @@ public class ViewRateManager : HashSet<ViewData>
 		{
 			// Share of all recorded views that include this exhibit: 30 of 120 gives 25. The saved
 			// rate wins if higher.
-			liveRate = Mathf.RoundToInt((float)(100 * byTank[o.uid].Count) / (float)sum);
+			liveRate = Mathf.RoundToInt(100 * byTank[o.uid].Count / (float)sum);
 		}
 		int saveRate = model.playerData.prestigeList.GetCurrentViewRate(o);
 		return Mathf.Max(liveRate, saveRate);

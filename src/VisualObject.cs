@@ -412,7 +412,7 @@ public class VisualObject : MonoBehaviour {
     prefabGameObject.transform.localEulerAngles = Vector3.zero;
     prefabGameObject.transform.localScale = localScale;
     foreach (MeshRenderer mr in prefabGameObject.GetComponentsInChildren<MeshRenderer>()) {
-      MeshController mc = (MeshController)mr.gameObject.AddComponent<MeshController>();
+      MeshController mc = mr.gameObject.AddComponent<MeshController>();
       mc.SetupPrefab();
       mc.SetVisualObject(this);
     }
@@ -545,7 +545,7 @@ public class VisualObject : MonoBehaviour {
     GameObject go = new GameObject {
       transform = {parent = transform}
     };
-    MeshController mc = (MeshController)go.AddComponent<MeshController>();
+    MeshController mc = go.AddComponent<MeshController>();
     mc.SetVisualObject(this);
     mc.AssignMeshData(g, modelOffset, scaleVector, useCanvasRenderer, g.materialSetById[materialSetId]);
     return mc;

@@ -25,7 +25,7 @@ namespace ZalsaRix.Fbx {
 			if (other == null) {
 				return false;
 			}
-			return (object)material == (object)other.material
+			return material == (object)other.material
 				&& hueShift == other.hueShift
 				&& mainTex == other.mainTex
 				&& patternTex == other.patternTex
