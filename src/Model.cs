@@ -124,8 +124,7 @@ public partial class Model {
 	//! This will create a fresh Model.
 	static public Model New()
 	{
-		Model o = new Model ();
-		return o;
+		return new Model ();
 	}
 
 	/// <summary>

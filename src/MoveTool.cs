@@ -119,7 +119,6 @@ public class MoveTool : MouseTool
     private Coord GetCoordForMousePos(Vector3 mousePos)
     {
         var pos = SingletonPrefab<Backbone>.instance.control.CalculateWorldPosition(mousePos, 0);
-        var c = new Coord(pos);
-        return c;
+        return new Coord(pos);
     }
 }

@@ -148,8 +148,7 @@ public class DeleteTool : MouseTool
     private Coord GetCoordForMousePos(Vector3 mousePos)
     {
         var pos = SingletonPrefab<Backbone>.instance.control.CalculateWorldPosition(mousePos, 0);
-        var c = new Coord(pos);
-        return c;
+        return new Coord(pos);
     }
 
     /// <summary>

@@ -97,8 +97,7 @@ public class NoTool : MouseTool
     private Coord GetCoordForMousePos(Vector3 mousePos)
     {
         var pos = SingletonPrefab<Backbone>.instance.control.CalculateWorldPosition(mousePos, 0);
-        var c = new Coord(pos);
-        return c;
+        return new Coord(pos);
     }
 
     public override void OnDeselectTool()

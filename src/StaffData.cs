@@ -364,8 +364,7 @@ public class StaffData : ObjectDataChild
                 // the outer Walking/Doing/Fetching template.
                 string phrase = SS.Get("currentTask." + walkingOrDoing + "." + taskfinderTag.UppercaseFirst(),
                     string.Empty, objectName, fetchingString, doingString);
-                string action = SS.Get("currentTask." + walkingOrDoing, phrase, objectName, fetchingString, doingString);
-                return action;
+                return SS.Get("currentTask." + walkingOrDoing, phrase, objectName, fetchingString, doingString);
             }
 
             if (o.free.move.currentPathfind != null && o.free.move.currentPathfind.eventId == Events.CollectItem &&
