@@ -82,7 +82,7 @@ namespace ZalsaRix.Fbx {
 			for (int i = 0; i < oldVertices.Length; i++) {
 				// Positions are scaled by 0.01 after the optional z flip: (100, 0, 50) with flipZ
 				// becomes (1, 0, -0.5).
-				oldVertices[i] = new Vector3(vertexFloats[i * 3], vertexFloats[i * 3 + 1], vertexFloats[i * 3 + 2] * (flipZ ? -1 : 1)) * 0.01f;
+				oldVertices[i] = new Vector3(vertexFloats[i * 3], vertexFloats[i * 3 + 1], vertexFloats[i * 3 + 2] * (flipZ ? -1 : 1)) * FBXModel.ScaleFactor;
 			}
 			
 			if ((uvFloats.Length / 2) * 2 != uvFloats.Length) {

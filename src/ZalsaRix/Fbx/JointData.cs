@@ -104,7 +104,7 @@ namespace ZalsaRix.Fbx {
 			}
 			Vector3 localOffset1;
 			if (animationName != "bind" && this.animationCurveNodeByNameThenType.ContainsKey(animationName) && this.animationCurveNodeByNameThenType[animationName].ContainsKey(AnimationCurveNode.Type.LocalTranslation)) {
-				localOffset1 = this.animationCurveNodeByNameThenType[animationName][AnimationCurveNode.Type.LocalTranslation].GetTransformation(frame) * 0.01f;
+				localOffset1 = this.animationCurveNodeByNameThenType[animationName][AnimationCurveNode.Type.LocalTranslation].GetTransformation(frame) * FBXModel.ScaleFactor;
 			}
 			else {
 				localOffset1 = this.localOffset;
