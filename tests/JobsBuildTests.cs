@@ -115,7 +115,7 @@ public class JobsBuildTests : IDisposable {
 		return (string)typeof(NotificationBox).GetField("currentText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Backbone.instance.gameUI.notificationBox);
 	}
 
-	// Job 6: the search field, clicked at its centre and typed into, lists what matches, stickers and
+	// The search field, clicked at its centre and typed into, lists what matches, stickers and
 	// all; a category lists only its unlocked specs (blue_tang is locked in the sandbox), and an item
 	// clicked arms the place tool with it.
 	[Fact]
@@ -141,7 +141,7 @@ public class JobsBuildTests : IDisposable {
 		Assert.Equal("clownfish", PlaceTool.instance.currentSpec.id);
 	}
 
-	// Job 7: a tank clicked onto the floor is charged its cost; a fish clicked onto it is hosted
+	// A tank clicked onto the floor is charged its cost; a fish clicked onto it is hosted
 	// there; over the wall or without the money nothing is built and the reason is shown.
 	[Fact]
 	public void PlacedObjectsAreChargedAndRefusedWithTheirReason() {
@@ -166,7 +166,7 @@ public class JobsBuildTests : IDisposable {
 		Assert.Single(model.objects.Where(o => o.tank != null));
 	}
 
-	// Job 8: with the copy keys bound (as the options' bindings are saved), the tank under the
+	// With the copy keys bound (as the options' bindings are saved), the tank under the
 	// pointer arms the place tool with its spec, unless that spec is locked, and its paint arms the
 	// paint tool with its theme.
 	[Fact]
@@ -209,7 +209,7 @@ public class JobsBuildTests : IDisposable {
 		Player.Step();
 	}
 
-	// Job 9: the move tool leaves the wall and picks the tank up, and the carry tool drops it
+	// The move tool leaves the wall and picks the tank up, and the carry tool drops it
 	// elsewhere at no cost; a drop over the wall is refused.
 	[Fact]
 	public void MovedObjectChangesPlaceAtNoCost() {
@@ -233,7 +233,7 @@ public class JobsBuildTests : IDisposable {
 		Assert.Equal(money, model.playerData.resources.money);
 	}
 
-	// Job 10: the delete tool sells a tank for the refund its hover shows; a tank with a fish in
+	// The delete tool sells a tank for the refund its hover shows; a tank with a fish in
 	// it, with its contents, only once the player confirms; the wall is never sold.
 	[Fact]
 	public void DeletedObjectIsSoldForTheRefundShown() {

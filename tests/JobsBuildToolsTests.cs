@@ -4,7 +4,7 @@ using StandIn;
 using UnityEngine;
 using Xunit;
 
-// Jobs 11-18: the build tools picked as the build window, zone screen or pump window picks them
+// The build tools picked as the build window, zone screen or pump window picks them
 // and driven with the pointer over the map, as a player does, on the first campaign map.
 [Collection("Engine")]
 public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
@@ -175,7 +175,7 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 		});
 	}
 
-	// Job 18: with no tool a right click on the tank opens nothing and a left click opens its window.
+	// With no tool a right click on the tank opens nothing and a left click opens its window.
 	[Fact]
 	public void NoToolClickOpensTheObjectsWindow() {
 		Run((backbone, model) => {
@@ -207,7 +207,7 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 		return placed;
 	}
 
-	// Job 15: the theme picked with its button in the build grid's scenery category, then a click on
+	// The theme picked with its button in the build grid's scenery category, then a click on
 	// the tank and a drag over the floor paint them, free of charge, and the themed texture is found.
 	[Fact]
 	public void PaintToolPaintsTheClickedObjectAndTheDraggedFloor() {
@@ -232,7 +232,7 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 		});
 	}
 
-	// Job 16: a pump placed beside two tanks gets the pipe tool; a click on each tank connects it and
+	// A pump placed beside two tanks gets the pipe tool; a click on each tank connects it and
 	// their water pools become one. Right-clicking a tank in the pump's window disconnects it.
 	[Fact]
 	public void PumpConnectsTanksIntoOnePoolAndDisconnectsFromItsWindow() {
@@ -271,7 +271,7 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 		});
 	}
 
-	// Job 17: in the zone screen (opened with the zone tool, as the staff window's zone button does)
+	// In the zone screen (opened with the zone tool, as the staff window's zone button does)
 	// the create row makes an editable zone, a drag paints tiles in and one started on its tiles
 	// takes them out, and a zone that is not editable ignores drags.
 	[Fact]
@@ -301,7 +301,7 @@ public class JobsBuildToolsTests : IClassFixture<JobsBuildToolsTests.Game> {
 		});
 	}
 
-	// Job 17: the zone button in a hired aquarist's window opens the zone screen for that staff; a
+	// The zone button in a hired aquarist's window opens the zone screen for that staff; a
 	// new zone row's assign cell moves the aquarist into it, its rename button and typing rename it,
 	// and its delete button removes it and sends the aquarist back to the default zone.
 	[Fact]

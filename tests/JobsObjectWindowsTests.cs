@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-// Jobs 30, 32, 33 and 35: object windows, bubbles, side objectives, trades and the rank-up page,
+// Object windows, bubbles, side objectives, trades and the rank-up page,
 // opened and clicked as the player does while the model thread runs.
 [Collection("Engine")]
 public class JobsObjectWindowsTests {
@@ -76,7 +76,7 @@ public class JobsObjectWindowsTests {
 		return tank;
 	}
 
-	// Job 30: the size toggle of the top-right bar puts the capacity bubble over the tank of the
+	// The size toggle of the top-right bar puts the capacity bubble over the tank of the
 	// second level, showing its fish's size against its volume, and takes it down again.
 	[Fact]
 	public void SizeToggleShowsTankCapacityBubble() {
@@ -96,7 +96,7 @@ public class JobsObjectWindowsTests {
 		});
 	}
 
-	// Job 30: the tank's window lists its fish; with the move tool on, a click on one (the third
+	// The tank's window lists its fish; with the move tool on, a click on one (the third
 	// cell, the grid's last column in view) picks it up into the hand (a right click, with any
 	// tool, is the trade's way below).
 	[Fact]
@@ -114,7 +114,7 @@ public class JobsObjectWindowsTests {
 		});
 	}
 
-	// Job 30: the autofeeder's window offers the unlocked dispensers' food and "nothing"; the
+	// The autofeeder's window offers the unlocked dispensers' food and "nothing"; the
 	// choice is the feeder's food.
 	[Fact]
 	public void AutofeederFoodIsChosenFromItsWindow() {
@@ -157,7 +157,7 @@ public class JobsObjectWindowsTests {
 		return window;
 	}
 
-	// Job 32: a new sandbox game brings side objectives by message; accepting one adds its tab,
+	// A new sandbox game brings side objectives by message; accepting one adds its tab,
 	// whose window abandons it only once the player confirms.
 	[Fact]
 	public void SandboxSideObjectiveIsAcceptedThenAbandonedWithConfirmation() {
@@ -184,7 +184,7 @@ public class JobsObjectWindowsTests {
 		});
 	}
 
-	// Job 33: a trade message wants a blue tang and a clownfish. With the clownfish picked up from
+	// A trade message wants a blue tang and a clownfish. With the clownfish picked up from
 	// its tank, the blue tang's slot refuses it and the clownfish's takes it; the trade completes
 	// and pays only once the blue tang is handed over too.
 	[Fact]
@@ -234,7 +234,7 @@ public class JobsObjectWindowsTests {
 		return backbone.gameUI.notificationBox.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text == SS.Get(id));
 	}
 
-	// Job 35: prestige reaching the next rank forces a pause whose clock button opens the rank-up
+	// Prestige reaching the next rank forces a pause whose clock button opens the rank-up
 	// page; its button raises the rank and lists what came with it, then continue ends the pause.
 	[Fact]
 	public void RankUpPageRaisesTheRankAndEndsThePause() {

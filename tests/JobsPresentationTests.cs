@@ -8,7 +8,7 @@ using StandIn;
 using UnityEngine;
 using Xunit;
 
-// Jobs 38-44 (camera, screenshots, models, mods, languages, sound, debug keys) as a player runs
+// The jobs (camera, screenshots, models, mods, languages, sound, debug keys) as a player runs
 // them: keys through Control and CameraControl, the menu through its UI, a mod folder read at start.
 [Collection("Engine")]
 public class JobsPresentationTests : IDisposable {

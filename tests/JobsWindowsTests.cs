@@ -7,7 +7,7 @@ using StandIn;
 using UnityEngine;
 using Xunit;
 
-// Jobs 29-37: the in-game windows opened as the game bar or a click on an object opens them,
+// The in-game windows opened as the game bar or a click on an object opens them,
 // and their buttons clicked as a player clicks them, while the model thread runs.
 [Collection("Engine")]
 public class JobsWindowsTests {
@@ -36,7 +36,7 @@ public class JobsWindowsTests {
 		Player.Step();
 	}
 
-	// Job 30: the entrance opens and closes from its window; a locked entrance stays shut.
+	// The entrance opens and closes from its window; a locked entrance stays shut.
 	[Fact]
 	public void EntranceWindowOpensAndLockedEntranceRefuses() {
 		Run("first_steps", (backbone, model) => {
@@ -53,7 +53,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 30: the vending machine's window raises its price and lowers it down to the minimum,
+	// The vending machine's window raises its price and lowers it down to the minimum,
 	// never below.
 	[Fact]
 	public void VendingPriceGoesUpAndStopsAtTheMinimum() {
@@ -74,7 +74,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 28: the money button opens the cashflow window inside the screen, its rows' text filling
+	// The money button opens the cashflow window inside the screen, its rows' text filling
 	// the rows, where its title bar's close button, clicked at its centre, closes it.
 	[Fact]
 	public void CashflowWindowOpensOnTheScreenAndClosesFromItsTitleBar() {
@@ -89,7 +89,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 34: the ledger lists the tank, then its animals on the animal tab, where a row's tank
+	// The ledger lists the tank, then its animals on the animal tab, where a row's tank
 	// link and portrait, clicked at their centres, open the tank's and the animal's windows.
 	[Fact]
 	public void LedgerListsTanksThenAnimals() {
@@ -115,7 +115,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Jobs 22, 35: the prestige bar opens the prestige window, whose recent thoughts tab sums up
+	// The prestige bar opens the prestige window, whose recent thoughts tab sums up
 	// the guests' thoughts by thing, animals and decorations each on their own tab, in sight under
 	// the tabs; the title bar's close button closes it. Tabs, their labels filling them, and buttons
 	// are clicked at their centres.
@@ -163,7 +163,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 31: the first science point shows the science bar and forces a pause whose clock button
+	// The first science point shows the science bar and forces a pause whose clock button
 	// opens the research window, where the next unlock is picked. Switching away from unfinished research later halves
 	// its progress.
 	[Fact]
@@ -194,7 +194,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 36: an option picked by the pointer in the main menu's options is stored in global.data.
+	// An option picked by the pointer in the main menu's options is stored in global.data.
 	[Fact]
 	public void AutosavePeriodOptionIsStored() {
 		Run("first_steps", (backbone, model) => {
@@ -209,7 +209,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 29: a candidate hired from the staff window's hire tab enters at the entrance; Fire
+	// A candidate hired from the staff window's hire tab enters at the entrance; Fire
 	// asks first and the member leaves only on the second click.
 	[Fact]
 	public void HireFromStaffWindowThenFireWithConfirmation() {
@@ -234,7 +234,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 32: with a tank, two fish and the aquarium open, the first level's objectives are met,
+	// With a tank, two fish and the aquarium open, the first level's objectives are met,
 	// its last section completes the level and global.data records it.
 	[Fact]
 	public void MeetingTheObjectivesCompletesTheLevel() {
@@ -252,7 +252,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 33: the message button opens the inbox, where a message is read by clicking its row; the
+	// The message button opens the inbox, where a message is read by clicking its row; the
 	// scenario's own messages refuse the row's delete button.
 	[Fact]
 	public void ScenarioMessageRefusesDelete() {
@@ -271,7 +271,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 29: from the staff window's manage tab a skill's priority is cycled and a member's window
+	// From the staff window's manage tab a skill's priority is cycled and a member's window
 	// opens; there the current task
 	// is cancelled, a skill's priority cycled, an item and a skill level forbidden, and the zone
 	// button leads to the zone screen, where the member is put in another zone.
@@ -342,7 +342,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 29: a member's level-up message, read in the inbox, raises the skill picked there once
+	// A member's level-up message, read in the inbox, raises the skill picked there once
 	// (a second click does not), keeps the spare experience, and goes.
 	[Fact]
 	public void LevelUpMessageRaisesTheChosenSkill() {
@@ -376,7 +376,7 @@ public class JobsWindowsTests {
 		});
 	}
 
-	// Job 36: each choice in the options' general, graphics and interface tabs is stored in
+	// Each choice in the options' general, graphics and interface tabs is stored in
 	// global.data and applied at once: the screen, cursor, model thread, shadows, camera and the
 	// object window that a second selection keeps open.
 	[Fact]
