@@ -64,7 +64,7 @@ public class Graph : UIObject {
             for(int i = 0; i < points[l].Count; i++)
             {
                 // Every call moves the updated label's stored points one slot right. With an x range of 0 to 60
-                // and 600 points, each call adds 0.1 to every x.
+                // and 600 points, each call adds 0.1 to each of those x.
                 if(l == updatedLabel)
                     points[l][i] = new Vector2(points[l][i].x + graphWidth / pointCount, points[l][i].y);
                 // With an x range of 60 on a 200-wide rect, x = 30 lands 100 units right of the
