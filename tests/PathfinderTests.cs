@@ -52,5 +52,9 @@ public class PathfinderTests {
 		Assert.Null(finder.FindPath(g[0, 0], g[3, 0], Walk.Any, 2));
 		g[2, 0].blocked = true;
 		Assert.Null(finder.FindPath(g[0, 0], g[3, 0], Walk.Any, 100));
+		// A node first reached by a step beyond maxDistance is still reached by a cheaper route.
+		var square = Grid(2, 2);
+		var costly = new Pathfinder<Cell, Walk>((prev, a, b) => a == square[0, 0] && b == square[1, 0] ? 10f : 1f, (a, b) => 0f, (a, b, p) => true);
+		Assert.Equal(4, costly.FindPath(square[0, 0], square[1, 0], Walk.Any, 5).Count);
 	}
 }

@@ -40,8 +40,8 @@ namespace CyneNex
 			Path<Node> pathToReturn = null;
 
 			queue.Enqueue(0, pathPool.StartPath(start));
-			// Nodes are closed when first reached rather than when expanded, so each node keeps
-			// the first path that reaches it.
+			// Nodes are closed when first queued rather than when expanded, so each node keeps
+			// the first queued path that reaches it.
 			closed.Add(start);
 
 			while (!queue.IsEmpty)
@@ -63,13 +63,13 @@ namespace CyneNex
 						var incrementalStepCost = CalculateDistance(lastStep.previousSteps == null ? default(Node) : lastStep.previousSteps.lastStep, lastStep.lastStep, adjacentNode);
 						var path = pathPool.AddStepToPath(lastStep, adjacentNode, incrementalStepCost);
 						var estimatedTotalCost = path.totalCost + EstimateToDestination(adjacentNode, destination);
-						// A path whose estimate exceeds maxDistance is not queued, but its node is
-						// still closed below. No other route reaches it in this search.
+						// A path whose estimate exceeds maxDistance is not queued, and its node stays
+						// open, so a cheaper route can still reach it.
 						if (estimatedTotalCost <= maxDistance)
 						{
 							queue.Enqueue(estimatedTotalCost, path);
+							closed.Add(path.lastStep);
 						}
-						closed.Add(path.lastStep);
 					}
 				}
 			}
