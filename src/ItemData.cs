@@ -91,10 +91,10 @@ public class ItemData : ObjectDataChild {
             o.model.RemoveObject(o);
         } else {
             ObjectData existing = GetItemOnHost(newOwner, o.GetSpec().id);
-            // Cleared first; it is set again only when the item leaves an item box.
-            fromUID = 0;
             if (transferAmount >= howMany) {
                 if (existing == null) {
+                    // Cleared first; it is set again only when the item leaves an item box.
+                    fromUID = 0;
                     // The source box is read while still attached, before DetachFromHost below.
                     if (o.hosting.hostObject.itemBox != null) {
                         fromUID = o.hosting.hostObject.uid;
