@@ -381,8 +381,8 @@ public partial class AnimalStats
 
     public void AddAdjustedPoints (PointValueSet pvs, ObjectData o)
     {
-        // An object that gives no global modifier uses a factor of 1.
-        pvs.AddWithFactor(basicPoints, o.GetWithDefault(Events.GetGlobalPointModifier, 1f));
+        // An object that gives no global modifier, or no object (a spec), uses a factor of 1.
+        pvs.AddWithFactor(basicPoints, o == null ? 1f : o.GetWithDefault(Events.GetGlobalPointModifier, 1f));
     }
 
     public int GetHealth (ObjectData o)

@@ -210,6 +210,14 @@ public class PointGeneratorData : ObjectDataChild
                 }
             }
         }
+        if (addObject != null)
+        {
+            AddPoints(ref pvs, addObject);
+        }
+        if (addSpec != null)
+        {
+            addSpec.Get<AnimalStats>(Events.GetAnimalStats)?.AddAdjustedPoints(pvs, null);
+        }
 
         return pvs;
     }
