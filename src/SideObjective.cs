@@ -78,11 +78,12 @@ public class SideObjective : ISpec, IEquatable<SideObjective>
 
 	public bool IsConditionsMet(Model model, HashSet<string> objectiveTracker)
 	{
-		// Any exception while checking, including a null message or message.id, makes the
-		// definition count as not available. It is not reported.
+		// Any exception while checking, including a null message, makes the definition count as
+		// not available. It is not reported.
 		try
 		{
-			if (message.id.Contains("merchant"))
+			// A message with no id of its own is sent under id, as Generate does.
+			if ((message.id != null ? message.id : id).Contains("merchant"))
 			{
 				if (model.scenarioSetup.merchants == -1)
 					return false;
@@ -529,7 +530,7 @@ public class SideObjective : ISpec, IEquatable<SideObjective>
 			{
 				if (action.merchant.id != null)
 				{
-					action.merchant.id = ReplaceInsertIfNecessary(replace, action.merchant.messageId);
+					action.merchant.id = ReplaceInsertIfNecessary(replace, action.merchant.id);
 				}
 				else if (action.merchant.ids != null)
 				{

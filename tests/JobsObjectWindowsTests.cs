@@ -181,6 +181,25 @@ public class JobsObjectWindowsTests {
 			Step(() => scenario.sections.Contains(section));
 			ClickText(backbone.gameUI.dialog, SS.Get("confirmAbandonObjective"));
 			Step(() => !scenario.sections.Contains(section) && !scenario.currentSections.Contains(section.sectionId));
+
+			// A definition whose message has no id of its own is offered under its id, and its
+			// merchant action's placeholder id is filled in.
+			SideObjective merchant = new SideObjective() {
+				id = "soMerchant",
+				reward = new SideObjective.RewardGen() { money = new SideObjective.RewardGen.Money() },
+				replace = new[] { new SideObjective.Replace() { replace = "seller", withStringPlusNumber = new SideObjective.Replace.WithStringPlusNumber() { text = "seller", addNumberMin = 2, addNumberMax = 2 } } },
+				message = new MessageData() { trade = new TradeData() { doOnComplete = new[] { new ScenarioAction() { merchant = new MerchantData() { id = "<seller>" } } } } }
+			};
+			bool offered = false;
+			MessageData sent = null;
+			ModelThread.Do(() => {
+				offered = merchant.IsConditionsMet(model, new System.Collections.Generic.HashSet<string>());
+				merchant.Generate(model, scenario, scenario.sideObjectiveManager, false, out ScenarioSection none, out MessageData generated);
+				sent = generated;
+			});
+			Step(() => sent != null);
+			Assert.True(offered);
+			Assert.Equal("seller2", sent.trade.doOnComplete[0].merchant.id);
 		});
 	}
 
