@@ -14,7 +14,8 @@ public class ScenePointerTests : IDisposable {
 	}
 
 	static Camera SetUp() {
-		Player.Reset();
+		// The menu's model thread is stopped first: left running, it would make a Backbone of its own.
+		GameFixture.Wipe();
 		Backbone backbone = new GameObject("Backbone").AddComponent<Backbone>();
 		backbone.enabled = false;
 		UIKit.uiCanvas = new GameObject("UICanvas").AddComponent<Canvas>();
